@@ -1,0 +1,59 @@
+using System;
+using SyvaNix.WelraTro.Managers;
+using UniRx;
+using UnityEngine;
+
+namespace SyvaNix.WelraTro.Components
+{
+    /// <summary>
+    /// Turns its colliders on or off to follow IsVisible, so hidden meshes do not take part in
+    /// physics.
+    /// </summary>
+    public class CollidableMesh : MonoBehaviour
+    {
+        [SerializeField] Collider[] _colliders;
+        [SerializeField] Renderer _filterRenderer;
+        private IDisposable _physicsStateDisposable;
+
+        public Renderer FilterRenderer => _filterRenderer;
+
+        public BoolReactiveProperty IsVisible=new BoolReactiveProperty();
+
+        void OnEnable()
+        {
+            // Subscribing pushes the current value immediately, so colliders match visibility as
+            // soon as the component is enabled.
+            _physicsStateDisposable = IsVisible.Subscribe((value) =>
+            {
+                if (value == true)
+                {
+                    EndbleColliders();
+                    return;
+                }
+
+                DisableColliders();
+            });
+        }
+
+        private void OnDisable()
+        {
+            _physicsStateDisposable?.Dispose();
+        }
+
+        void EndbleColliders()
+        {
+            for (int a = 0; a < _colliders.Length; a++)
+            {
+                _colliders[a].enabled = true;
+            }
+        }
+        
+        void DisableColliders()
+        {
+            for (int a = 0; a < _colliders.Length; a++)
+            {
+                _colliders[a].enabled = false;
+            }
+        }
+    }
+}

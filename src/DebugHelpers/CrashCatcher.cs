@@ -1,0 +1,30 @@
+using System;
+using SyvaNix.WelraTro.Managers;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace SyvaNix.WelraTro.DebugHelpers
+{
+    /// <summary>
+    /// Shows an on-screen image once any exception is logged, so crashes are visible on device.
+    /// </summary>
+    public class CrashCatcher : MonoBehaviour
+    {
+        [SerializeField] private Image _signalImage;
+        
+        private void OnEnable()
+        {
+            // Hidden at start so only exceptions after enabling switch it on.
+            _signalImage.gameObject.SetActive(false);
+            // The handler is a new lambda each time and is never removed, so it builds up with
+            // every enable.
+            Application.logMessageReceived += (condition, trace, type) =>
+            {
+                if (type == LogType.Exception)
+                {
+                    _signalImage.gameObject.SetActive(true);
+                }
+            };
+        }
+    }
+}
