@@ -1,0 +1,10 @@
+namespace SyvaNix.WelraTro.Components
+{
+    public enum CrashState
+    {
+        Solid,
+        Crashed,
+        Dead,
+        Removed
+    }
+}

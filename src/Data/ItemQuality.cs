@@ -1,0 +1,8 @@
+namespace SyvaNix.WelraTro.Data
+{
+    public enum ItemQuality
+    {
+        Gray,
+        Rare
+    }
+}

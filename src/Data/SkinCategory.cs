@@ -1,0 +1,7 @@
+namespace SyvaNix.WelraTro.Data
+{
+    public enum SkinCategory
+    {
+        None
+    }
+}

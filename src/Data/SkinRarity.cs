@@ -1,0 +1,10 @@
+namespace SyvaNix.WelraTro.Data
+{
+    public enum SkinRarity
+    {
+        Vegan,
+        Epic,
+        Top,
+        Best
+    }
+}

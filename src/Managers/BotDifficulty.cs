@@ -1,0 +1,9 @@
+namespace SyvaNix.WelraTro.Managers
+{
+    public enum BotDifficulty
+    {
+        Easy,
+        Medium,
+        Hard
+    }
+}

@@ -1,0 +1,12 @@
+namespace SyvaNix.WelraTro
+{
+    public enum VibrationEvents
+    {
+        Tick,
+        EatFood,
+        EatPlayer,
+        Death,
+        BoostTick,
+        Damage
+    }
+}

@@ -1,0 +1,9 @@
+namespace SyvaNix.WelraTro.UI
+{
+    public enum DailyRewardState
+    {
+        Blocked,
+        ReadyToCollect,
+        Collected
+    }
+}

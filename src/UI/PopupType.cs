@@ -1,0 +1,11 @@
+namespace SyvaNix.WelraTro
+{
+    public enum PopupType
+    {
+        Information,
+        Choice,
+        Warning,
+        Error,
+        LoadingProcess
+    }
+}

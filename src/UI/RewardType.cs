@@ -1,0 +1,10 @@
+namespace SyvaNix.WelraTro.UI
+{
+    public enum RewardType
+    {
+        None,
+        Match,
+        Daily,
+        PurchaseItem
+    }
+}
