@@ -73,7 +73,7 @@ namespace SyvaNix.WelraTro
             // The default mode shows the points total; Single shows the share of food eaten; any
             // other mode leaves the text unbound.
             if (_userData.SelectedMode.Value == default(GameModes))
-                _pointsText.SubscribeToText(player.Points)
+                player.Points.SubscribeToText(_pointsText)
                     .AddTo(_showtimeDisposables);
             else if (_userData.SelectedMode.Value == GameModes.Single)
             {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UniRx;
-using Ninject;
 using Common;
 using SyvaNix.WelraTro.Managers;
 using SyvaNix.WelraTro.Components;

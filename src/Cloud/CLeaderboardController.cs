@@ -1,7 +1,6 @@
 using Common;
 using PlayFab.ClientModels;
 using System.Collections.Generic;
-using UnibusEvent;
 using UniRx;
 
 namespace SyvaNix.WelraTro.Cloud

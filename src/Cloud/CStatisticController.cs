@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Common;
 using PlayFab.ClientModels;
-using UnibusEvent;
 using UniRx;
 
 namespace SyvaNix.WelraTro.Cloud

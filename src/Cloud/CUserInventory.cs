@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using PlayFab.ClientModels;
 using SyvaNix.WelraTro.Cloud;
-using Common.Contract;
+using Common;
 using UniRx;
 
 namespace SyvaNix.WelraTro.Cloud

@@ -1,8 +1,6 @@
 using SyvaNix.WelraTro.Managers;
-using SyvaNix.WelraTro.Models;
 using Common;
 using Facebook.Unity;
-using SpaceDiscoveries.Scripts.Cloud;
 using UnityEngine;
 using UniRx;
 

@@ -6,7 +6,6 @@ using SyvaNix.WelraTro.Managers;
 using Common;
 using PlayFab;
 using PlayFab.ClientModels;
-using UnibusEvent;
 using UnityEngine;
 using UniRx;
 

@@ -7,7 +7,6 @@ using Common;
 using UnityEngine.AI;
 using SyvaNix.WelraTro.Managers;
 using UniRx;
-using UnityEngine.Assertions;
 
 namespace SyvaNix.WelraTro.Components
 {

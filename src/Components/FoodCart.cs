@@ -1,7 +1,5 @@
 using System;
-using SyvaNix.Common.Vibration;
 using SyvaNix.WelraTro.Managers;
-using SyvaNix.WelraTro.Services;
 using SyvaNix.WelraTro.Systems;
 using Common;
 using UniRx;

@@ -1,9 +1,6 @@
 using System;
 using SyvaNix.WelraTro.Managers;
 using Common;
-using Components;
-using Core.Snippets.CSharp;
-using Core.Snippets.Unity;
 using UniRx;
 using UnityEngine;
 

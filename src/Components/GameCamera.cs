@@ -1,7 +1,6 @@
 using System;
 using SyvaNix.WelraTro.Managers;
 using Common;
-using Core.Snippets.CSharp;
 using DG.Tweening;
 using UniRx;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using SyvaNix.WelraTro.Common;
 using SyvaNix.WelraTro.Managers;
 using SyvaNix.WelraTro.Systems;
 using UniRx;

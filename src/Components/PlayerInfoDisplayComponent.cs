@@ -1,9 +1,7 @@
 using SyvaNix.WelraTro.Cloud;
-using SyvaNix.WelraTro.Common;
 using SyvaNix.WelraTro.Managers;
 using SyvaNix.WelraTro.UI;
 using Lean.Pool;
-using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -35,8 +35,8 @@ namespace SyvaNix.WelraTro.Components
             _rigidbody = GetComponent<Rigidbody>();
             _input.Joystick.LastDirection.Subscribe(OnInputUpdate).AddTo(_lifetimeDisposables);
 
-            // Relies on enum order: every state at or after Active drives movement.
-            _updateMove = Observable.EveryUpdate().Where(_ => _match.State.Value >= CMatchManager.EMatchState.Active).Subscribe(_ =>
+            // Relies on enum order: every state at or after Game drives movement.
+            _updateMove = Observable.EveryUpdate().Where(_ => _match.State.Value >= MatchState.Game).Subscribe(_ =>
             {
                 UpdateMoveJoystick();
             });

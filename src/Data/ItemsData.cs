@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using I2.Loc;
+using SyvaNix.WelraTro.Managers;
 using UnityEngine;
 
 namespace SyvaNix.WelraTro.Data

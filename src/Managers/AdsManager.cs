@@ -9,8 +9,8 @@ using UnityEngine;
 namespace SyvaNix.WelraTro.Managers
 {
     /// <summary>
-    /// Bridges the ad network to the game through the CAdsManager contract found on the same
-    /// object; SDK callbacks are queued and handled one per frame in Update.
+    /// Bridges the ad network to the game through the CAdsManager contract it owns; SDK
+    /// callbacks are queued and handled one per frame in Update.
     /// </summary>
     public class AdsManager : MonoBehaviour, IInterstitialAdListener, IBannerAdListener, IRewardedVideoAdListener
     {
@@ -59,7 +59,7 @@ namespace SyvaNix.WelraTro.Managers
 		private async void OnEnable()
 		{
 			_userData = await App.Common.ResolveAsync<CUserDataManager>();
-			_contract = GetComponent<CAdsManager>();
+			_contract = this.Get<CAdsManager>();
 			App.Common.Register(_contract);
 
 			if (_disableLogic)

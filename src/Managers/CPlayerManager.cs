@@ -1,7 +1,4 @@
-using SyvaNix.WelraTro.Common;
 using SyvaNix.WelraTro.Components;
-using SyvaNix.WelraTro.FSM;
-using SyvaNix.WelraTro.Utils;
 using UniRx;
 using UnityEngine;
 using Common;

@@ -1,5 +1,4 @@
 using Common;
-using Security;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UniRx;
-using FullSerializer;
 using SyvaNix.WelraTro.Cloud;
 using Common;
 using SyvaNix.WelraTro.Items;

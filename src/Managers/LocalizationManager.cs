@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace SyvaNix.WelraTro.Managers
+namespace SyvaNix.WelraTro.Localization
 {
     public class LocalizationManager : MonoBehaviour
     {

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using Common;
 using UniRx;
 using UnityEngine;
-using UnityEngine.Networking;
 using Debug = UnityEngine.Debug;
 using Stopwatch = System.Diagnostics.Stopwatch;
 

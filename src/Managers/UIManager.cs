@@ -327,9 +327,9 @@ namespace SyvaNix.WelraTro.Managers
 		{
 			if (Input.GetKeyDown(KeyCode.Escape))
 			{
-				// Any popup state from Appeared upward counts as open, so back closes the popup
+				// Any popup state from Shown upward counts as open, so back closes the popup
 				// before it can affect menus.
-				if (_uiRoot.Popup.State >= UI.PopupState.Appeared)
+				if (_uiRoot.Popup.State >= UI.VisbilityStates.Shown)
 				{
 					_contract.ClosePopup.Execute();
 					//скрываем бургер, если закрытие попапа было послдений в стеке и показываем его обратно в случае отмены закрытия попапа

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SyvaNix.WelraTro.Cloud;
-using SyvaNix.WelraTro.Infrastructure;
 using SyvaNix.WelraTro.Items;
 using SyvaNix.WelraTro.Managers;
 using SyvaNix.WelraTro.Systems;
@@ -30,12 +29,12 @@ namespace SyvaNix.WelraTro.Scenarios
             var network = await App.Common.ResolveAsync<CNetworkManager>();
             // A status that is already known skips the check, so the wait only happens on the
             // first load.
-            if (network.InternetStatus.Value == NetworkManager.InternetStatus.NotInitialized)
+            if (network.InternetStatus.Value == NetworkManager.InternetStatus.None)
             {
                 // Waiting for the internet check to finish
                 network.UpdateConnectionStatus.Execute(config.Core.DurationCheckOnLoadMenu);
-                // Resumes on the first status other than NotInitialized, whether connected or not.
-                await network.InternetStatus.Where(s => s != NetworkManager.InternetStatus.NotInitialized).First();
+                // Resumes on the first status other than None, whether connected or not.
+                await network.InternetStatus.Where(s => s != NetworkManager.InternetStatus.None).First();
             }
             
             var playfab = await App.Common.ResolveAsync<CPlayFabManager>();
@@ -94,7 +93,7 @@ namespace SyvaNix.WelraTro.Scenarios
             if (!userData.ComicsViewed.Value)
                 uiManager.Comics.Show.Execute();
             else
-                uiManager.ShowMenu.Execute(Menus.Main);
+                uiManager.ShowMenu.Execute(Menus.MainMenu);
 
             StatsManager.CheckMissions();
 

@@ -23,7 +23,7 @@ namespace SyvaNix.WelraTro.Scenarios
             var config          = App.Common.Resolve<CConfig>();
             var userData        = App.Common.Resolve<CUserDataManager>();
 
-            uiManager.CloseCurrentMenu.Execute();
+            uiManager.CloseCurrentMenu.Execute(false);
             // The loading menu stays up through scene loading, spawning and setup, until the pause
             // below.
             uiManager.ShowMenu.Execute( Menus.Loading );
@@ -94,7 +94,7 @@ namespace SyvaNix.WelraTro.Scenarios
             System.GC.Collect();
             await System.TimeSpan.FromSeconds(1);
 
-            uiManager.CloseCurrentMenu.Execute();
+            uiManager.CloseCurrentMenu.Execute(false);
 
             // Show main screen with tutorial elements over it
             if ( !userData.InformedAboutGameplay.Value )

@@ -1,4 +1,3 @@
-using SyvaNix.WelraTro.Common;
 using SyvaNix.WelraTro.Components;
 using SyvaNix.WelraTro.Managers;
 using UniRx;
@@ -114,9 +113,9 @@ namespace SyvaNix.WelraTro.Systems
             App.Common.Resolve<CAudio>().OnApocalypseStarted.Execute();
 
             // The interval runs for the whole lifetime, but it only acts while the match state is
-            // at least Started.
+            // at least Game.
             Observable.Interval(System.TimeSpan.FromSeconds(_settings.ShakeInterval))
-                .Where(_ => _match.State.Value >= CMatchManager.MatchState.Started)
+                .Where(_ => _match.State.Value >= MatchState.Game)
                 .Subscribe(_ =>
                 {
                     SendCameraShake();
@@ -145,8 +144,8 @@ namespace SyvaNix.WelraTro.Systems
 
         private System.Collections.IEnumerator CrashCeiling()
         {
-            // The coroutine ends on its own once the match state falls below Started.
-            while (_match.State.Value >= CMatchManager.MatchState.Started)
+            // The coroutine ends on its own once the match state falls below Game.
+            while (_match.State.Value >= MatchState.Game)
             {
                 var spawnRadius = _settings.FallRadius;
                 SpawnPiece(spawnRadius);

@@ -15,7 +15,7 @@ namespace SyvaNix.WelraTro.Systems
         {
             // Waits for the first non-null self player; only that player's events trigger
             // vibration.
-            var player = (await App.Common.ResolveAsync<Managers.CPlayerManager>()).SelfPlayer.First(p => p != null);
+            var player = await (await App.Common.ResolveAsync<Managers.CPlayerManager>()).SelfPlayer.First(p => p != null);
 
             player.IsAlive.Where(isAlive => !isAlive).Subscribe(_ => Managers.VibrationManager.VibrateEvent(VibrationEvents.Death))
                 .AddTo(_lifetimeDisposables);

@@ -6,7 +6,6 @@ using SyvaNix.WelraTro.Managers;
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Components;
 using BayatGames.SaveGameFree;
-using SyvaNix.WelraTro.Common;
 
 namespace SyvaNix.WelraTro.Systems
 {

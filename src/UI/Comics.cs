@@ -161,7 +161,7 @@ namespace SyvaNix.WelraTro.UI
         {
             _timer?.Dispose();
             _uiManager.Comics.Hide.Execute();
-            _uiManager.ShowMenu.Execute(Menus.Main);
+            _uiManager.ShowMenu.Execute(Menus.MainMenu);
 
             // show banner
             App.Common.Resolve<CAdsManager>().ShowBanner.Execute();

@@ -8,7 +8,6 @@ using I2.Loc;
 using Lean.Pool;
 using System;
 using System.Collections.Generic;
-using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
@@ -142,7 +141,7 @@ namespace SyvaNix.WelraTro.UI
 
             _canCollect = false;
             
-            UIManager.CloseCurrentMenu.Execute();
+            UIManager.CloseCurrentMenu.Execute(false);
             UIManager.GetReward.ShowReward.Execute(_rewardAmount);
             
             // Picks the box sprite index for the next showing; the range is the number of day

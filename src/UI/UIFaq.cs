@@ -97,7 +97,7 @@ namespace SyvaNix.WelraTro.UI
 
         void OnSkipButtonHandler()
         {
-            UIManager.CloseCurrentMenu.Execute();
+            UIManager.CloseCurrentMenu.Execute(false);
             UIManager.ShowMenu.Execute(Menus.GameMain);
             
             // The match is started after the menus switch, so the game screen is already up when

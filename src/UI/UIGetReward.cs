@@ -3,14 +3,11 @@ using System.Threading.Tasks;
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Items;
 using SyvaNix.WelraTro.Managers;
-using SyvaNix.WelraTro.UI.Legacy;
-using didoo;
 using DG.Tweening;
 using I2.Loc;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using Zenject;
 
 namespace SyvaNix.WelraTro.UI
 {

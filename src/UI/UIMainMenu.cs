@@ -6,7 +6,6 @@ using Lean.Pool;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
-using Zenject;
 
 namespace SyvaNix.WelraTro.UI
 {

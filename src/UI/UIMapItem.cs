@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using SyvaNix.WelraTro.Items;
 using SyvaNix.WelraTro.Managers;
 using SyvaNix.WelraTro.Systems;
-using SyvaNix.WelraTro.UI.Panels;
 using DevToDev;
 using I2.Loc;
 using UniRx;

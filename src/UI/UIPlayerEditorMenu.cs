@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using SyvaNix.AssetLoader;
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Data;
 using SyvaNix.WelraTro.Items;

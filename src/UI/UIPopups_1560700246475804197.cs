@@ -1,6 +1,5 @@
 using System;
 using SyvaNix.WelraTro.Systems;
-using TMPro;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 using SyvaNix.WelraTro;
-using IListExtension = SyvaNix.WelraTro.Common.IListExtension;
 
 namespace SyvaNix.WelraTro.UI
 {

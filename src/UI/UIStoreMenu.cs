@@ -99,9 +99,9 @@ namespace SyvaNix.WelraTro.UI
         /// </summary>
         private void OnCurrencyToggleClick(bool val)
         {
-            // While the menu is in the Enable state, an inactive tab is left for OnShowBegin to
+            // While the menu is in the Showing state, an inactive tab is left for OnShowBegin to
             // open.
-            if (!_currencyTab.gameObject.activeInHierarchy & val && State == States.Enable)
+            if (!_currencyTab.gameObject.activeInHierarchy & val && State == VisbilityStates.Showing)
             {
                 return;
             }
@@ -122,7 +122,7 @@ namespace SyvaNix.WelraTro.UI
         /// </summary>
         private void OnSkinsToggleClick(bool val)
         {
-            if (!_skinsTab.gameObject.activeInHierarchy & val && State == States.Enable)
+            if (!_skinsTab.gameObject.activeInHierarchy & val && State == VisbilityStates.Showing)
             {
                 return;
             }

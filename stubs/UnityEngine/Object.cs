@@ -66,6 +66,7 @@ namespace UnityEngine
                 Engine.Activate(copy);
                 return (T)map[original];
             }
+            if (original is Material material) return (T)(Object)new Material(material);
             var clone = (T)Activator.CreateInstance(original.GetType(), true);
             CopyFields(original, clone, new Dictionary<Object, Object>());
             clone.name = original.name + "(Clone)";
