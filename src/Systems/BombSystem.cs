@@ -4,7 +4,6 @@ using System.Linq;
 using SyvaNix.WelraTro.Components;
 using SyvaNix.WelraTro.Managers;
 using Common;
-using Common.UI;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Serialization;

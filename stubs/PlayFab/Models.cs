@@ -39,6 +39,9 @@ namespace PlayFab.ClientModels
     public class TagModel { public string TagValue; }
     public class UserDataRecord { public string Value; public DateTime LastUpdated; }
 
+    public class AddUserVirtualCurrencyRequest { public string VirtualCurrency; public int Amount; }
+    public class ModifyUserVirtualCurrencyResult { public string VirtualCurrency; public int Balance; }
+
     public class ItemInstance
     {
         public string ItemId, ItemInstanceId, ItemClass, DisplayName;

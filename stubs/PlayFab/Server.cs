@@ -155,6 +155,14 @@ namespace PlayFab
             return Copy(added);
         }
 
+        internal static int AddVirtualCurrency(string id, string currency, int amount)
+        {
+            var p = P(id);
+            AddCurrency(p, currency, amount);
+            Save();
+            return Balance(p, currency);
+        }
+
         /// <summary>A store receipt ({"json": "{\"productId\":...}", "signature": ...} or the inner JSON itself) grants the
         /// catalog item named by productId, once per order.</summary>
         internal static void Redeem(string id, string receipt)

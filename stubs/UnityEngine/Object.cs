@@ -106,7 +106,7 @@ namespace UnityEngine
             var list = new List<FieldInfo>();
             for (var t = type; t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType)
                 foreach (var fi in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!fi.IsInitOnly && !fi.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(fi.FieldType)
+                    if (!fi.IsInitOnly && !fi.IsDefined(typeof(NonSerializedAttribute)) && !typeof(Delegate).IsAssignableFrom(fi.FieldType)
                         && (fi.IsPublic || fi.IsDefined(typeof(SerializeField))))
                         list.Add(fi);
             return Fields[type] = list.ToArray();
@@ -138,7 +138,7 @@ namespace UnityEngine
             var vt = v.GetType();
             if (vt.IsPrimitive || vt.IsEnum || vt.IsValueType) return true;
             if (vt.Assembly == typeof(object).Assembly) return false;
-            if (!vt.IsSerializable || vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null)
+            if (!vt.IsDefined(typeof(SerializableAttribute), false) || vt.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null)
                 return false;
             result = Activator.CreateInstance(vt, true);
             CopyFields(v, result, map);
