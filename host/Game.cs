@@ -1,15 +1,61 @@
 // The host's hold on the running game: boot, frames, and the typed commands' effects.
+using System.Linq;
+using System.Text;
+using SyvaNix.WelraTro.Managers;
+using SyvaNix.WelraTro.UI;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
     public static class Game
     {
-        public static void Boot() { }
+        /// <summary>Builds the boot scene, as the player loads the first scene of the build.</summary>
+        public static void Boot() => Engine.Build(BootScene.Build);
+
         public static void Run(float seconds) => Engine.Advance(seconds);
-        public static bool Tap(string name) => false;
-        public static bool Type(string name, string text) => false;
-        public static void Joystick(float x, float y) { }
-        public static string Screen() => "";
+
+        static CUIManager UI => App.Common.Resolve<CUIManager>();
+
+        /// <summary>The shown menu's object, or the open popup's.</summary>
+        static Transform Shown()
+        {
+            var root = Object.FindObjectOfType<UIRoot>();
+            if (root == null) return null;
+            if (root.Popup.State == VisbilityStates.Shown) return root.Popup.transform;
+            return root.AvialiableMenus.FirstOrDefault(m => m.MenuType == UI.CurrentMenuType.Value && m.State == VisbilityStates.Shown)?.transform;
+        }
+
+        /// <summary>Clicks the active, interactable button or toggle of that name, the shown menu's first.</summary>
+        public static bool Tap(string name)
+        {
+            var shown = Shown();
+            return Object.FindObjectsOfType<Selectable>().Where(s => s.name == name)
+                .OrderBy(s => shown != null && s.transform.IsChildOf(shown) ? 0 : 1)
+                .Any(s => s.Press());
+        }
+
+        public static bool Type(string name, string text) =>
+            Object.FindObjectsOfType<InputField>().Where(f => f.name == name).Any(f => f.Type(text));
+
+        public static void Joystick(float x, float y)
+        {
+            foreach (var j in Object.FindObjectsOfType<global::Joystick>()) j.Set(x, y);
+        }
+
+        /// <summary>The shown menu and popup, with their visible texts and the names of their buttons.</summary>
+        public static string Screen()
+        {
+            var s = new StringBuilder();
+            s.AppendLine("menu: " + UI?.CurrentMenuType.Value);
+            var shown = Shown();
+            if (shown == null) return s.ToString();
+            s.AppendLine("shown: " + shown.name);
+            foreach (var text in shown.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)))
+                s.AppendLine($"  {text.name}: {text.text}");
+            var buttons = shown.GetComponentsInChildren<Selectable>().Where(b => b.IsInteractable()).Select(b => b.name);
+            s.AppendLine("  buttons: " + string.Join(", ", buttons));
+            return s.ToString();
+        }
     }
 }

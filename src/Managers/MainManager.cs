@@ -65,6 +65,15 @@ namespace SyvaNix.WelraTro.Managers
             _playFab = await App.Common.ResolveAsync<CPlayFabManager>();
         }
 
+        /// <summary>
+        /// Unity calls Start after every OnEnable of the scene, so all managers are registered
+        /// before the first menu load begins.
+        /// </summary>
+        private void Start()
+        {
+            _contract.MenuScenarios.Load.Execute(LoadMenuReferrer.Start);
+        }
+
         private void BindScenarios()
         {
             _contract.MenuScenarios.Load.SubscribeScenario(new LoadMenuScenario());

@@ -1,0 +1,210 @@
+// The boot scene and the Menu scene, built as the Unity project's scenes and prefabs would hold them: MainManager
+// with every manager under it, the in-game roots, and the UI root prefab with one object per menu.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PlayFab.ClientModels;
+using SyvaNix.WelraTro.Cloud;
+using SyvaNix.WelraTro.Components;
+using SyvaNix.WelraTro;
+using SyvaNix.WelraTro.Data;
+using SyvaNix.WelraTro.DebugHelpers;
+using SyvaNix.WelraTro.Localization;
+using SyvaNix.WelraTro.Managers;
+using SyvaNix.WelraTro.Systems;
+using SyvaNix.WelraTro.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using static Host.Placeholders;
+
+namespace Host
+{
+    public static class BootScene
+    {
+        static readonly Type[] Menus =
+        {
+            typeof(UILoading), typeof(UIMainMenu), typeof(UIGameMain), typeof(UIGameModeMenu), typeof(UIMapMenu),
+            typeof(UIPlayerEditorMenu), typeof(UILeaderboardMenu), typeof(UIQualitySettingsMenu), typeof(UISettingsMenu),
+            typeof(UIStoreMenu), typeof(UIDailyReward), typeof(UIGetReward), typeof(UIMatchEnded), typeof(UICrestInfo),
+            typeof(UIFaq), typeof(UIRateUs),
+        };
+
+        static readonly Type[] Systems =
+        {
+            typeof(FoodEatingSystem), typeof(PlayerEatingSystem), typeof(LevelUpSystem), typeof(PlayerCollisionsSystem),
+            typeof(PlayerViewSystem), typeof(RespawnSystem), typeof(PlayerFreefallSystem), typeof(BombSystem),
+            typeof(FireBurningSystem), typeof(FogSlowdownSystem), typeof(PoisonSystem), typeof(SpeedBoostSystem),
+            typeof(FallingFloorSystem), typeof(ApocalypseSystem), typeof(BotSystem), typeof(ConveyorSystem),
+            typeof(PlayerVibrationsSystem), typeof(TranparencySystem), typeof(SyvaNix.WelraTro.VisibilityCheckSystem),
+        };
+
+        /// <summary>Loads a data asset shipped under Resources and gives its art blank placeholders.</summary>
+        public static T Data<T>(string path) where T : ScriptableObject
+        {
+            var asset = Resources.Load<T>(path) ?? throw new InvalidOperationException("missing Resources/" + path + ".json");
+            FillFields(asset, null, 0);
+            return asset;
+        }
+
+        public static void Build()
+        {
+            Engine.RegisterScene(Scenes.Menu.ToString(), BuildMenuScene);
+            Maps.Register();
+
+            var root = Make<MainManager>("MainManager");
+            var t = root.transform;
+            var managers = Object("IngameManagers", t, false);
+            Make<MatchManager>("MatchManager", managers.transform);
+            Make<InputManager>("InputManager", managers.transform);
+            var systems = Object("IngameSystems", t, false);
+            foreach (var type in Systems) Object(type.Name, systems.transform).AddComponent(type);
+            var seeThrough = systems.GetComponentInChildren<TranparencySystem>(true);
+            seeThrough.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+            seeThrough.Set("_layermask", (LayerMask)~0);
+            root.Set("_itemsData", Data<ItemsData>("ItemsData")).Set("_missionsData", Data<MissionsData>("MissionsData"))
+                .Set("_ingameManagersRoot", managers).Set("_ingameSystemsRoot", systems);
+
+            Make<NetworkManager>("NetworkManager", t);
+            Make<PlayFabManager>("PlayFabManager", t).Set("_loginRequestParams", new GetPlayerCombinedInfoRequestParams
+            {
+                GetPlayerProfile = true, GetUserVirtualCurrency = true, GetUserInventory = true, GetUserData = true,
+                GetTitleData = true, GetPlayerStatistics = true,
+                ProfileConstraints = new PlayerProfileViewConstraints { ShowDisplayName = true, ShowStatistics = true, ShowTags = true },
+            });
+            var store = Make<StoreController>("StoreController", t);
+            store.gameObject.AddComponent<AdjustController>().InAppTokenAndroid = "inapp";
+            Make<LeaderboardController>("LeaderboardController", t).Set("_maxResultsCount", 10)
+                .Set("_profileViewConstraintsForLeaderboard", new PlayerProfileViewConstraints { ShowDisplayName = true, ShowTags = true });
+            Make<MissionController>("MissionController", t);
+            Make<StatisticController>("StatisticController", t);
+            Make<FacebookController>("FacebookController", t);
+            Make<AccountController>("AccountController", t);
+            Make<InventoryController>("InventoryController", t);
+            Make<ConfigManager>("ConfigManager", t).Set("_defaultConfig", Data<ConfigContainer>("Configs/Default"))
+                .Set("_classicMode", Data<ConfigContainer>("Configs/Classic")).Set("_singleMode", Data<ConfigContainer>("Configs/Single"));
+            Make<UserDataManager>("UserDataManager", t);
+            Make<UIManager>("UIManager", t).Set("_uiRootPrefab", UIRootPrefab());
+            var cameras = Make<CameraManager>("CameraManager", t);
+            var gameCamera = Make<GameCamera>("GameCamera", cameras.transform, false);
+            gameCamera.Set("_unityCamera", gameCamera.gameObject.AddComponent<Camera>());
+            cameras.Set("_gameCamera", gameCamera).Set("_menuCamera", Make<MenuCamera>("MenuCamera", cameras.transform, false))
+                .Set("_uiCamera", Make<Camera>("UICamera", cameras.transform));
+            var audio = Make<AudioManager>("AudioManager", t);
+            foreach (var source in new[] { "_musicSource", "_uiSource", "_eatingSource", "_explosionSource", "_tickSource", "_effectSource", "_apocalypseSource", "_apocalypseTickSource" })
+                audio.Set(source, audio.gameObject.AddComponent<AudioSource>());
+            Make<AdsManager>("AdsManager", t);
+            Make<NotificationManager>("NotificationManager", t);
+            Make<QualitySettingsManager>("QualitySettingsManager", t);
+            Make<MapManager>("MapManager", t);
+            Make<PlayerManager>("PlayerManager", t);
+            Make<ObjectManager>("ObjectManager", t).Set("_playerPrefab", Prefabs.Player()).Set("_botPrefab", Prefabs.Bot()).Set("_skins", Prefabs.Skins());
+            var effects = Make<EffectsManager>("EffectsManager", t);
+            Prefabs.Effects(effects);
+            foreach (var size in new[] { "_eatFoodEffectBufferSize", "_eatPlayerEffectBufferSize", "_poisonSmokeEffectBufferSize", "_petardExplosionEffectBufferSize", "_eatHumanEffectBufferSize" })
+                effects.Set(size, 4);
+            Make<LocalizationManager>("LocalizationManager", t);
+            Make<CrashCatcher>("CrashCatcher", t);
+            Fill(root.gameObject);
+        }
+
+        static void BuildMenuScene()
+        {
+            Make<Light>("Directional Light");
+        }
+
+        /// <summary>The UI root prefab: canvas, shared parts, the popup, the comics prefab and one object per menu.</summary>
+        static GameObject UIRootPrefab() => Prefab("UIRoot", go =>
+        {
+            go.AddComponent<RectTransform>();
+            var root = go.AddComponent<UIRoot>();
+            go.AddComponent<Canvas>();
+            go.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1080, 1920);
+            var t = go.transform;
+
+            var close = Make<UICloseButton>("UICloseButton", t);
+            close.CloseButton = Make<Button>("closeButton", close.transform);
+            var menus = Menus.Select(type => Menu(type, t)).ToList();
+            var popup = (UIPopup)Menu(typeof(UIPopup), t);
+            foreach (var module in new[] { "_informationModule", "_choiceModule", "_warningModule", "_errorModule", "_loadingModule" })
+                popup.Set(module, Object(module.TrimStart('_'), popup.transform, false));
+
+            var main = menus.OfType<UIMainMenu>().Single();
+            main.Set("_burgerForMenuPrefab", Prefab("burgerForMenu", b => b.AddComponent<UIBurger>()));
+            var gameMain = menus.OfType<UIGameMain>().Single();
+            gameMain.Set("_debuffPrefab", Prefab("debuff", d => d.AddComponent<UIDebuff>()));
+            var respawn = Make<UIRespawn>("uiRespawn", gameMain.transform);
+            respawn.Set("_defaultSkinPrefab", Prefab("respawnSkin", b => b.AddComponent<UIBurger>()));
+            var emotion = Make<Button>("emotion", respawn.transform).gameObject.AddComponent<UIEmotionElement>();
+            emotion.Set("_emotionPrefab", Prefab("emotionImage", e => e.AddComponent<Image>()));
+            respawn.Set("_emotionElements", new List<UIEmotionElement> { emotion });
+            gameMain.Set("_uiRespawn", respawn);
+            menus.OfType<UILeaderboardMenu>().Single().Set("_leaderboardElementPrefab", Prefab("leaderboardElement", e => e.AddComponent<UILeaderboardElement>()));
+            foreach (var menu in menus)
+                Toggles(menu.gameObject, "_dailyToggle", "_weeklyToggle", "_monthlyToggle", "_currencyTabToggle", "_skinsTabToggle");
+            var settings = menus.OfType<UISettingsMenu>().Single();
+            var android = Make<UISettingsAndroid>("uiSettingsAndroid", settings.transform);
+            Toggles(android.gameObject, "_lowQualityToggle", "_mediumQualityToggle", "_highQualityToggle");
+            settings.Set("_uiSettingsAndroid", android);
+
+            var badges = Make<BadgeController>("BadgeController", t);
+            badges.Set("_badges", new List<UIBadge>
+            {
+                Badge(main, "_skinEditorButton", BadgeTargetType.Skin), Badge(main, "_playerAreaButton", BadgeTargetType.Crest),
+                Badge(main, "_mapMenuButton", BadgeTargetType.Map), Badge(main, "_gameModeButton", BadgeTargetType.GameMode),
+            });
+            root.Set("_uiCloseButton", close).Set("_popup", popup).Set("_badgeController", badges)
+                .Set("_availableMenus", menus.Cast<UIBase>().ToList())
+                .Set("_comicsCanvasPrefab", Prefab("ComicsCanvas", c =>
+                {
+                    var comics = c.AddComponent<Comics>();
+                    var pages = Enumerable.Range(1, 6).Select(i => (UIBase)Menu(typeof(UIBase), c.transform, "comics" + i)).ToList();
+                    comics.Set("_comicsElems", pages);
+                }))
+                .Set("_inGameWindows", new List<GameObject> { gameMain.gameObject })
+                .Set("_inMenuWindows", menus.Where(m => m is UIMainMenu || m is UIStoreMenu || m is UIMapMenu || m is UIGameModeMenu
+                    || m is UIPlayerEditorMenu || m is UILeaderboardMenu || m is UICrestInfo || m is UIDailyReward || m is UIRateUs)
+                    .Select(m => m.gameObject).ToList());
+            Make<Joystick>("Joystick", t);
+            Fill(go);
+            foreach (var window in root.Get<List<GameObject>>("_inMenuWindows").Concat(root.Get<List<GameObject>>("_inGameWindows")))
+                window.SetActive(false);
+        });
+
+        /// <summary>A menu object: its UIBase type, the CanvasGroup it requires and its menu type.</summary>
+        static MonoBehaviour Menu(Type type, Transform parent, string name = null)
+        {
+            var go = Object(name ?? type.Name, parent);
+            var group = go.AddComponent<CanvasGroup>();
+            var menu = (MonoBehaviour)go.AddComponent(type);
+            menu.Set("_canvasGroup", group);
+            if (Enum.TryParse<SyvaNix.WelraTro.Managers.Menus>(type.Name.Replace("UI", "").Replace("Menu", ""), out var menuType)
+                || Enum.TryParse(type.Name.Replace("UI", ""), true, out menuType))
+                menu.Set("_menuType", menuType);
+            return menu;
+        }
+
+        /// <summary>Toggles that switch tabs sit in one group, so turning one on turns the others off.</summary>
+        static void Toggles(GameObject owner, params string[] fields)
+        {
+            var component = owner.GetComponents<MonoBehaviour>().FirstOrDefault(c => fields.Any(f => c.GetType().GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null));
+            if (component == null) return;
+            var group = owner.AddComponent<ToggleGroup>();
+            foreach (var f in fields.Where(f => component.GetType().GetField(f, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic) != null))
+            {
+                var toggle = Make<Toggle>(f.TrimStart('_'), owner.transform);
+                toggle.group = group;
+                component.Set(f, toggle);
+            }
+        }
+
+        static UIBadge Badge(MonoBehaviour menu, string buttonField, BadgeTargetType type)
+        {
+            var field = menu.GetType().GetField(buttonField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var button = field?.GetValue(menu) as Button;
+            if (button == null) { button = Make<Button>(buttonField.TrimStart('_'), menu.transform); field?.SetValue(menu, button); }
+            var badge = Make<UIBadge>("badge", button.transform, false);
+            badge.BadgeTargetType = type;
+            return badge;
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using Host;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>A fresh game world per test: the boot scene built as the host builds it, a new data folder.</summary>
+    public sealed class World : IDisposable
+    {
+        readonly string _data = Path.Combine(Path.GetTempPath(), "welratro-" + Guid.NewGuid().ToString("N"));
+
+        public World(bool online = true, bool boot = true)
+        {
+            Engine.Reset();
+            foreach (var scope in new[] { typeof(App.Common), typeof(App.IngameVisibleOnly) })
+            {
+                var field = scope.GetField("Contracts", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+                field.SetValue(null, Activator.CreateInstance(field.FieldType, true));
+            }
+            Directory.CreateDirectory(_data);
+            Application.persistentDataPath = _data;
+            Engine.Online = online;
+            Debug.Echo = false;
+            UnityEngine.Random.InitState(1);
+            if (boot) Game.Boot();
+        }
+
+        public static T Resolve<T>() => App.Common.Resolve<T>();
+
+        public void Run(float seconds) => Engine.Advance(seconds);
+
+        public void Dispose()
+        {
+            Engine.Reset();
+            Engine.Online = true;
+            try { Directory.Delete(_data, true); } catch (IOException) { }
+        }
+    }
+}
