@@ -36,14 +36,14 @@ namespace Host
                 }
         }
 
-        /// <summary>The floor reaches this far past the playing area: bots wander up to 25 units off a point inside it.</summary>
+        /// <summary>The floor reaches this far past the playing area (bots wander up to 25 units off a point inside it).</summary>
         const float Margin = 27f;
         const float Tile = 4f;
 
         /// <summary>
         /// Everything hangs under one root, so every collider has a parent (TranparencySystem looks there). The floor is
         /// boxes 4 units thick with their top at y = 0 (the NavMesh stand-in's plane), around a 3×3 field of falling
-        /// tiles just east of the playing area, where no food lies and the NPCs, who keep to the playing area, never walk.
+        /// tiles just west of the playing area, where no food lies and the NPCs, who keep to the playing area, never walk.
         /// </summary>
         static void Build(Layout l)
         {
@@ -55,10 +55,13 @@ namespace Host
             Vector3 Take(float u, float v, float r) { taken.Add((At(u, v), r)); return At(u, v); }
 
             float x0 = c.x - h.x - Margin, x1 = c.x + h.x + Margin, z0 = c.z - h.z - Margin, z1 = c.z + h.z + Margin;
-            float tx0 = c.x + h.x + 1, tx1 = tx0 + 3 * Tile, tz0 = c.z - 1.5f * Tile, tz1 = c.z + 1.5f * Tile;
+            float tx1 = c.x - h.x - 1, tx0 = tx1 - 3 * Tile, tz0 = c.z - 1.5f * Tile, tz1 = c.z + 1.5f * Tile;
             var floor = Placeholders.Object("Floor", map).transform;
             foreach (var (a, b, d, e) in new[] { (x0, tx0, z0, z1), (tx1, x1, z0, z1), (tx0, tx1, z0, tz0), (tx0, tx1, tz1, z1) })
                 Box("Slab", floor, new Vector3((a + b) / 2, -2, (d + e) / 2), new Vector3(b - a, 4, e - d));
+            // Walls round the floor keep pushed food, debris and players on it: falls happen through the tile field.
+            foreach (var (x, z, sx, sz) in new[] { (c.x, z0 - .5f, x1 - x0 + 2, 1f), (c.x, z1 + .5f, x1 - x0 + 2, 1f), (x0 - .5f, c.z, 1f, z1 - z0), (x1 + .5f, c.z, 1f, z1 - z0) })
+                Box("Wall", floor, new Vector3(x, 1.5f, z), new Vector3(sx, 3, sz));
             // Even tiles fall in every tier, odd ones in tiers 2 and 3 only.
             for (var i = 0; i < 9; i++)
                 FallingTile(map, new Vector3(tx0 + (i % 3 + .5f) * Tile, 0, tz0 + (i / 3 + .5f) * Tile),
@@ -66,10 +69,8 @@ namespace Host
 
             Bomb(map, Take(.35f, .3f, 2));
             Bomb(map, Take(-.4f, -.15f, 2));
-            Node<FireTrap>("FireTrap", map, Take(-.3f, .45f, 2)).Set("_coverageRadius", 1.2f).Set("_burningFactor", 1f)
-                .Set("_alternationFigure", new List<float> { 3f, 3f });
-            Node<FireTrap>("FireTrap", map, Take(.45f, -.4f, 2)).Set("_coverageRadius", 1.2f).Set("_burningFactor", 1f)
-                .Set("_startWithIdle", true).Set("_alternationFigure", new List<float> { 2f, 4f });
+            Fire(map, Take(-.3f, .45f, 2), false, 3f, 3f);
+            Fire(map, Take(.45f, -.4f, 2), true, 2f, 4f);
             Node<FogTrap>("FogTrap", map, Take(.05f, -.45f, 3.5f)).Set("_coverageRadius", 3f);
             Breakable<FoodCart>(map, Take(-.7f, .7f, 2), new Vector3(2, 1, 1.2f));
             Breakable<FoodFridge>(map, Take(.7f, .7f, 2), new Vector3(1.2f, 2.2f, 1));
@@ -160,6 +161,7 @@ namespace Host
             var box = Box("Food" + level, parent, at + Vector3.up * size / 2, Vector3.one * size);
             var body = box.gameObject.AddComponent<Rigidbody>();
             body.mass = 1 + level;
+            body.drag = 3f; // the physics stand-in has no friction: without drag pushed food slides off the map
             var food = AsFood(box.gameObject, level, points, body, box);
             food.NavMeshObstacles = new[] { box.gameObject.AddComponent<NavMeshObstacle>() };
             return food;
@@ -212,6 +214,14 @@ namespace Host
                 .Set("_viewTransform", View(tile.transform).transform);
         }
 
+        /// <summary>A fire trap firing and idling in turn for the given seconds.</summary>
+        static void Fire(Transform parent, Vector3 at, bool startIdle, params float[] phases)
+        {
+            var trap = Node<FireTrap>("FireTrap", parent, at);
+            trap.Set("_coverageRadius", 1.2f).Set("_burningFactor", 1f).Set("_fireView", Make<ParticleSystem>("Fire", trap.transform))
+                .Set("_startWithIdle", startIdle).Set("_alternationFigure", new List<float>(phases));
+        }
+
         static void Bomb(Transform parent, Vector3 at)
         {
             var bomb = Node<BombInfoComponent>("Bomb", parent, at);
@@ -262,7 +272,7 @@ namespace Host
 
         /// <summary>
         /// A straight teleporting belt: a trigger over it, four waypoints as its first children (their sibling order is the
-        /// route), the scrolling belt beside it and five conveyable food items on it at the waypoints' height.
+        /// route), the scrolling belt under it and five conveyable food items on it at the waypoints' height.
         /// </summary>
         static void Conveyor(Transform parent, Vector3 from, Vector3 to)
         {
@@ -283,6 +293,14 @@ namespace Host
             }
         }
 
+        static void Piece(GameObject go)
+        {
+            var body = go.AddComponent<Rigidbody>();
+            body.mass = 5;
+            body.drag = 1; // stands in for the floor's friction, which the physics stand-in lacks
+            View(go.transform);
+        }
+
         static List<GameObject> _debris;
 
         /// <summary>The apocalypse's falling pieces (ApocalypseSystem adds their AppocalypseFallingPiece), made once.</summary>
@@ -291,8 +309,8 @@ namespace Host
             if (_debris != null && _debris[0]) return _debris;
             return _debris = new List<GameObject>
             {
-                Prefab("Debris", go => { go.AddComponent<Rigidbody>().mass = 5; go.AddComponent<BoxCollider>().size = Vector3.one * 1.2f; View(go.transform); }),
-                Prefab("Lamp", go => { go.AddComponent<Rigidbody>().mass = 5; go.AddComponent<SphereCollider>().radius = .7f; View(go.transform); }),
+                Prefab("Debris", go => { Piece(go); go.AddComponent<BoxCollider>().size = Vector3.one * 1.2f; }),
+                Prefab("Lamp", go => { Piece(go); go.AddComponent<SphereCollider>().radius = .7f; }),
             };
         }
     }
