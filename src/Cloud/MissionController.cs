@@ -4,7 +4,6 @@ using SyvaNix.WelraTro;
 using SyvaNix.WelraTro.Data;
 using SyvaNix.WelraTro.Managers;
 using Common;
-using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
 using UniRx;

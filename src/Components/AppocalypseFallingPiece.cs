@@ -1,6 +1,5 @@
 using System;
 using SyvaNix.WelraTro.Managers;
-using UniRx;
 using UnityEngine;
 
 namespace SyvaNix.WelraTro.Components

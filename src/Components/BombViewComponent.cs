@@ -1,5 +1,4 @@
 using SyvaNix.WelraTro.Managers;
-using DG.Tweening;
 using UniRx;
 using UnityEngine;
 

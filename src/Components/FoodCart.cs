@@ -5,7 +5,6 @@ using Common;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace SyvaNix.WelraTro.Components
 {

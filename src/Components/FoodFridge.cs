@@ -2,7 +2,6 @@ using System;
 using SyvaNix.WelraTro.Managers;
 using Common;
 using UniRx;
-using UnityEngine;
 
 namespace SyvaNix.WelraTro.Components
 {

@@ -1,6 +1,5 @@
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Data;
-using PlayFab.ClientModels;
 using UnityEngine;
 
 namespace SyvaNix.WelraTro.Items

@@ -1,6 +1,5 @@
 using Common;
 using UniRx;
-using UnityEngine;
 
 namespace SyvaNix.WelraTro.Managers
 {

@@ -1,6 +1,5 @@
 using SyvaNix.WelraTro.Components;
 using UniRx;
-using UnityEngine;
 
 namespace SyvaNix.WelraTro.Managers
 {

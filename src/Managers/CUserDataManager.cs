@@ -1,4 +1,3 @@
-using UnityEngine;
 using UniRx;
 using SyvaNix.WelraTro.Cloud;
 using Common;

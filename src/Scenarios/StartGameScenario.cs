@@ -4,7 +4,6 @@ using Common;
 using SyvaNix.WelraTro.Components;
 using SyvaNix.WelraTro.Managers;
 using DevToDev;
-using PlayFab.ClientModels;
 using UniRx;
 using UnityEngine;
 

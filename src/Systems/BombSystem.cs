@@ -6,7 +6,6 @@ using SyvaNix.WelraTro.Managers;
 using Common;
 using UniRx;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 
 namespace SyvaNix.WelraTro.Systems

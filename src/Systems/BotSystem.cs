@@ -5,7 +5,6 @@ using SyvaNix.WelraTro.Managers;
 using Common;
 using UnityEngine;
 using UniRx;
-using UnityEngine.Serialization;
 
 namespace SyvaNix.WelraTro.Systems
 {

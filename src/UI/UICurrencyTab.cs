@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using PlayFab.ClientModels;
 using UniRx;
 using Lean.Pool;
 using SyvaNix.WelraTro.Items;

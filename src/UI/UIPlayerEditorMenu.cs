@@ -9,7 +9,6 @@ using SyvaNix.WelraTro.Managers;
 using SyvaNix.WelraTro.Systems;
 using I2.Loc;
 using Lean.Pool;
-using PlayFab.ClientModels;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Managers;
-using PlayFab.ClientModels;
 using System;
 using System.Threading.Tasks;
 using UniRx;

@@ -8,7 +8,6 @@ using SyvaNix.WelraTro.Items;
 using SyvaNix.WelraTro.Managers;
 using Lean.Pool;
 using I2.Loc;
-using PlayFab.ClientModels;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
