@@ -85,11 +85,11 @@ namespace SyvaNix.WelraTro.Managers
             var map = userData.SelectedMap.Value.ToString();
             var mode = userData.SelectedMode.Value.ToString();
             
-            // Multiplay and Single each send their own events first. The events after this block
+            // Classic and Single each send their own events first. The events after this block
             // are sent for every mode and are tagged with the map and mode names.
-            if (userData.SelectedMode.Value == GameModes.Multiplay)
+            if (userData.SelectedMode.Value == GameModes.Classic)
             {
-                // Multiplay also reports how many times the player was eaten and the final place
+                // Classic also reports how many times the player was eaten and the final place
                 // on this map.
                 var parameters1 = new CustomEventParams();
                 parameters1.AddParam("int", matchStats.EatenByEnemy);

@@ -188,7 +188,7 @@ namespace SyvaNix.WelraTro.Managers
             if (_contract.SelectedMode.Value == GameModes.Classic)
             {
                 int place = result.Place;
-                int rewardWithoutAds = (place > 2) ? _config.Core.Rewards[_config.Core.PlaceForFixedAdsVideoReward] : (int)(result.Reward * _config.Core.AdRewardMultiplier);
+                int rewardWithoutAds = (place > 2) ? _config.Core.Rewards[_config.Core.PlaceForFixedAdsVideoReward - 1] : (int)(result.Reward * _config.Core.AdRewardMultiplier);
                 reward = (adsWatched) ? result.Reward : rewardWithoutAds;
                 
                 if (_playFab.IsLogged) SendMatchResult(place, adsWatched, result.Points, GameModes.Classic.ToString());

@@ -73,9 +73,9 @@ namespace SyvaNix.WelraTro.UI
             ReactiveCollection<PlayerMatchResult> results = _match.MatchResults;
             _playedMatchGM = App.Common.Resolve<CUserDataManager>().SelectedMode.Value;
 
-            // Only VegetablesWars shows the ranked list. Every other mode shows the percentage bar
+            // Only Classic shows the ranked list. Every other mode shows the percentage bar
             // with reward thresholds.
-            if (_playedMatchGM == GameModes.VegetablesWars)
+            if (_playedMatchGM == GameModes.Classic)
             {
                 _titleText.enabled = true;
                 _classicGMPanel.SetActive(true);
@@ -210,7 +210,7 @@ namespace SyvaNix.WelraTro.UI
         {
             UIManager.CloseCurrentMenu.Execute(false);
             UIManager.ShowMenu.Execute(Menus.GetReward);
-            if (_playedMatchGM == GameModes.VegetablesWars)
+            if (_playedMatchGM == GameModes.Classic)
             {
                 // Classic mode pays the match reward. Other modes pay the count of the
                 // SingleRewards entry at _rewardIndex.

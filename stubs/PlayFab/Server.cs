@@ -309,7 +309,7 @@ namespace PlayFab
                         var rewards = Ints("Rewards");
                         var multiplier = float.Parse(_title["AdRewardMultiplier"], CultureInfo.InvariantCulture);
                         reward = (bool?)Arg("Rewarded") == true ? rewards[place - 1]
-                            : place > 2 ? rewards[(int?)Arg("PlaceForFixedReward") ?? 0] : (int)(rewards[place - 1] * multiplier);
+                            : place > 2 ? rewards[((int?)Arg("PlaceForFixedReward") ?? 1) - 1] : (int)(rewards[place - 1] * multiplier);
                     }
                     AddCurrency(p, "CO", reward);
                     Save();
