@@ -46,6 +46,14 @@ namespace Host
             return asset;
         }
 
+        /// <summary>A config profile; its list of bite sounds gets one blank clip.</summary>
+        static ConfigContainer Config(string name)
+        {
+            var config = Data<ConfigContainer>("Configs/" + name);
+            config.View.Sounds.EatFood.Add(new AudioClip());
+            return config;
+        }
+
         public static void Build()
         {
             Engine.RegisterScene(Scenes.Menu.ToString(), BuildMenuScene);
@@ -80,8 +88,8 @@ namespace Host
             Make<FacebookController>("FacebookController", t);
             Make<AccountController>("AccountController", t);
             Make<InventoryController>("InventoryController", t);
-            Make<ConfigManager>("ConfigManager", t).Set("_defaultConfig", Data<ConfigContainer>("Configs/Default"))
-                .Set("_classicMode", Data<ConfigContainer>("Configs/Classic")).Set("_singleMode", Data<ConfigContainer>("Configs/Single"));
+            Make<ConfigManager>("ConfigManager", t).Set("_defaultConfig", Config("Default"))
+                .Set("_classicMode", Config("Classic")).Set("_singleMode", Config("Single"));
             Make<UserDataManager>("UserDataManager", t);
             Make<UIManager>("UIManager", t).Set("_uiRootPrefab", UIRootPrefab());
             var cameras = Make<CameraManager>("CameraManager", t);
@@ -157,7 +165,7 @@ namespace Host
                 .Set("_comicsCanvasPrefab", Prefab("ComicsCanvas", c =>
                 {
                     var comics = c.AddComponent<Comics>();
-                    var pages = Enumerable.Range(1, 6).Select(i => (UIBase)Menu(typeof(UIBase), c.transform, "comics" + i)).ToList();
+                    var pages = Enumerable.Range(1, 8).Select(i => (UIBase)Menu(typeof(UIBase), c.transform, "comics" + i)).ToList();
                     comics.Set("_comicsElems", pages);
                 }))
                 .Set("_inGameWindows", new List<GameObject> { gameMain.gameObject })

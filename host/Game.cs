@@ -23,6 +23,8 @@ namespace Host
             var root = Object.FindObjectOfType<UIRoot>();
             if (root == null) return null;
             if (root.Popup.State == VisbilityStates.Shown) return root.Popup.transform;
+            var comics = Object.FindObjectOfType<Comics>();
+            if (comics != null) return comics.transform;
             return root.AvialiableMenus.FirstOrDefault(m => m.MenuType == UI.CurrentMenuType.Value && m.State == VisbilityStates.Shown)?.transform;
         }
 
