@@ -25,6 +25,8 @@ namespace Tests
             Application.persistentDataPath = _data;
             Engine.Online = online;
             Debug.Echo = false;
+            Application.version = "1.0.0";
+            Application.OpenedUrls.Clear();
             UnityEngine.Random.InitState(1);
             if (boot) Game.Boot();
         }
