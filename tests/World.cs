@@ -13,7 +13,12 @@ namespace Tests
     {
         readonly string _data = Path.Combine(Path.GetTempPath(), "welratro-" + Guid.NewGuid().ToString("N"));
 
-        public World(bool online = true, bool boot = true)
+        public World(bool online = true, bool boot = true) => Start(online, boot);
+
+        /// <summary>Quits the game and starts it again on the same data folder.</summary>
+        public void Restart(bool online = true) => Start(online, true);
+
+        void Start(bool online, bool boot)
         {
             Engine.Reset();
             foreach (var scope in new[] { typeof(App.Common), typeof(App.IngameVisibleOnly) })
@@ -26,6 +31,7 @@ namespace Tests
             Engine.Online = online;
             Debug.Echo = false;
             Application.version = "1.0.0";
+            Application.systemLanguage = SystemLanguage.English;
             Application.OpenedUrls.Clear();
             UnityEngine.Random.InitState(1);
             if (boot) Game.Boot();
