@@ -130,7 +130,8 @@ namespace Host
             var t = go.transform;
 
             var close = Make<UICloseButton>("UICloseButton", t);
-            close.CloseButton = Make<Button>("closeButton", close.transform);
+            close.CloseButton = Make<Button>("closeButton", close.transform, false);
+            close.CloseButton.onClick.AddPersistentListener(close, nameof(UICloseButton.Close));
             var menus = Menus.Select(type => Menu(type, t)).ToList();
             var popup = (UIPopup)Menu(typeof(UIPopup), t);
             foreach (var module in new[] { "_informationModule", "_choiceModule", "_warningModule", "_errorModule", "_loadingModule" })
@@ -153,6 +154,7 @@ namespace Host
             var android = Make<UISettingsAndroid>("uiSettingsAndroid", settings.transform);
             Toggles(android.gameObject, "_lowQualityToggle", "_mediumQualityToggle", "_highQualityToggle");
             settings.Set("_uiSettingsAndroid", android);
+            MenuParts(menus, popup);
 
             var badges = Make<BadgeController>("BadgeController", t);
             badges.Set("_badges", new List<UIBadge>
@@ -177,6 +179,64 @@ namespace Host
             foreach (var window in root.Get<List<GameObject>>("_inMenuWindows").Concat(root.Get<List<GameObject>>("_inGameWindows")))
                 window.SetActive(false);
         });
+
+        /// <summary>The menu screens' parts a scene groups or wires in the inspector: the menus with the shared close button,
+        /// panels holding their own buttons, the crest grid and its pager, the crest card's info button, the daily reward's
+        /// five day cells and box sprites, the popup's texts and choice buttons in their modules.</summary>
+        static void MenuParts(List<MonoBehaviour> menus, UIPopup popup)
+        {
+            static Sprite[] Sprites(int n) => Enumerable.Range(0, n).Select(_ => new Sprite()).ToArray();
+            GameObject Panel(MonoBehaviour menu, string field, params (string name, string field, Type type)[] parts)
+            {
+                var panel = Object(field.TrimStart('_'), menu.transform);
+                menu.Set(field, panel);
+                foreach (var (name, f, type) in parts)
+                {
+                    var part = Object(name, panel.transform);
+                    if (typeof(Selectable).IsAssignableFrom(type)) part.AddComponent<Image>();
+                    menu.Set(f, part.AddComponent(type));
+                }
+                return panel;
+            }
+
+            foreach (var menu in menus.Where(m => m is UIPlayerEditorMenu || m is UICrestInfo || m is UIMapMenu || m is UIGameModeMenu
+                || m is UISettingsMenu || m is UIQualitySettingsMenu || m is UIFaq || m is UIRateUs || m is UIDailyReward))
+                menu.Set("_withCloseButton", true);
+            var editor = menus.OfType<UIPlayerEditorMenu>().Single();
+            var scroll = Make<ScrollRect>("scrollRect", editor.transform);
+            var grid = Object("grid", scroll.transform).AddComponent<GridLayoutGroup>();
+            scroll.content = (RectTransform)grid.transform;
+            var snap = Make<UIGridHorizontalScrollSnap>("gridSnap", editor.transform).Set("_gridLG", grid).Set("_scrollRect", scroll);
+            var dots = Object("dots", snap.transform).AddComponent<ToggleGroup>();
+            snap.Set("_dotToggles", Enumerable.Range(0, 3).Select(i => { var t = Make<Toggle>("dot" + i, dots.transform); t.group = dots; return t; }).ToArray());
+            editor.Set("_scrollRect", scroll).Set("_gridLayoutGroup", grid).Set("_gridSnap", snap).Set("_uiCrestPrefab", Prefab<UICrestItem>("crestItem", c =>
+            {
+                Make<Button>("infoButton", c.transform).onClick.AddPersistentListener(c, nameof(UICrestItem.OnCrestInfoButtonClick));
+                Panel(c, "_priceElemsHolder", ("priceText", "_priceText", typeof(Text)));
+            }));
+
+            var daily = menus.OfType<UIDailyReward>().Single();
+            var rewardPanel = Panel(daily, "_rewardPanel", ("collectButton", "_collectButton", typeof(Button)), ("collectButtonText", "_collectButtonText", typeof(Text)));
+            Panel(daily, "_infoPanel", ("infoOKButton", "_infoOKButton", typeof(Button))).SetActive(false);
+            daily.Set("_dailyRewards", Enumerable.Range(1, 5).Select(i => Make<UIDailyRewardElement>("day" + i, rewardPanel.transform).Set("_isDay5", i == 5)).ToList())
+                .Set("_fifthDayBoxes", Sprites(5).ToList());
+            var settings = menus.OfType<UISettingsMenu>().Single();
+            Panel(settings, "_defaultSettingsPanel", ("musicToggle", "_musicToggle", typeof(Toggle)), ("soundToggle", "_soundToggle", typeof(Toggle)),
+                ("vibrationToggle", "_vibrationToggle", typeof(Toggle)), ("faqButton", "_faqButton", typeof(Button)),
+                ("privacyPolicyButton", "_privacyPolicyButton", typeof(Button)), ("restorePurchasesButton", "_restorePurchasesButton", typeof(Button)));
+            Panel(settings, "_pauseBlock", ("exitGameButton", "_exitGameButton", typeof(Button)));
+            var android = settings.Get<UISettingsAndroid>("_uiSettingsAndroid");
+            foreach (var preset in new[] { "_lowQualityToggle", "_mediumQualityToggle", "_highQualityToggle" }) // the saved preset turns one on
+                android.Get<Toggle>(preset).Set("m_IsOn", false);
+
+            var choice = popup.Get<GameObject>("_choiceModule").transform;
+            popup.Set("_yesButton", Make<Button>("yesButton", choice)).Set("_noButton", Make<Button>("noButton", choice))
+                .Set("_choiceMessageText", Make<Text>("choiceMessageText", choice))
+                .Set("_infomationText", Make<Text>("infomationText", popup.Get<GameObject>("_informationModule").transform));
+
+            var getReward = menus.OfType<UIGetReward>().Single();
+            getReward.Set("_dailyBoxes", Sprites(5).ToList()).Set("_collectButton", Make<Button>("collectButton", getReward.transform, false));
+        }
 
         /// <summary>A menu object: its UIBase type, the CanvasGroup it requires and its menu type.</summary>
         static MonoBehaviour Menu(Type type, Transform parent, string name = null)

@@ -45,7 +45,8 @@ namespace Host
             foreach (var j in Object.FindObjectsOfType<global::Joystick>()) j.Set(x, y);
         }
 
-        /// <summary>The shown menu and popup, with their visible texts and the names of their buttons.</summary>
+        /// <summary>The shown menu and popup, with their visible texts and input fields and the names of their buttons
+        /// (toggles with their state).</summary>
         public static string Screen()
         {
             var s = new StringBuilder();
@@ -53,9 +54,12 @@ namespace Host
             var shown = Shown();
             if (shown == null) return s.ToString();
             s.AppendLine("shown: " + shown.name);
-            foreach (var text in shown.GetComponentsInChildren<Text>().Where(t => !string.IsNullOrEmpty(t.text)))
+            foreach (var text in shown.GetComponentsInChildren<Text>().Where(t => t.enabled && !string.IsNullOrEmpty(t.text)))
                 s.AppendLine($"  {text.name}: {text.text}");
-            var buttons = shown.GetComponentsInChildren<Selectable>().Where(b => b.IsInteractable()).Select(b => b.name);
+            foreach (var field in shown.GetComponentsInChildren<InputField>().Where(f => f.isActiveAndEnabled))
+                s.AppendLine($"  {field.name}: {field.text}");
+            var buttons = shown.GetComponentsInChildren<Selectable>().Where(b => b.isActiveAndEnabled && b.IsInteractable())
+                .Select(b => b is Toggle t ? b.name + (t.isOn ? " (on)" : " (off)") : b.name);
             s.AppendLine("  buttons: " + string.Join(", ", buttons));
             return s.ToString();
         }

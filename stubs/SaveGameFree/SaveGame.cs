@@ -2,9 +2,11 @@
 // under Application.persistentDataPath, encrypted with the Encoder and EncodePassword while Encode is on.
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using UnityEngine;
 
 namespace BayatGames.SaveGameFree
@@ -50,6 +52,19 @@ namespace BayatGames.SaveGameFree
         public static string EncodePassword { get; set; } = "welratro-save";
         public static ISaveGameEncoder Encoder { get; set; } = new SaveGameAesEncoder();
 
+        /// <summary>A saved class without a parameterless constructor is made blank and filled from its saved members.</summary>
+        static readonly JsonSerializerSettings Settings = new JsonSerializerSettings { ContractResolver = new BlankCreator() };
+
+        sealed class BlankCreator : DefaultContractResolver
+        {
+            protected override JsonObjectContract CreateObjectContract(Type type)
+            {
+                var contract = base.CreateObjectContract(type);
+                if (contract.DefaultCreator == null && !type.IsAbstract) contract.DefaultCreator = () => RuntimeHelpers.GetUninitializedObject(type);
+                return contract;
+            }
+        }
+
         static string PathOf(string identifier) => Path.Combine(Application.persistentDataPath, identifier);
 
         public static bool Exists(string identifier) => File.Exists(PathOf(identifier));
@@ -68,7 +83,7 @@ namespace BayatGames.SaveGameFree
             if (!Exists(identifier)) return default;
             var text = File.ReadAllText(PathOf(identifier));
             if (Encode) text = Encoder.Decode(text, EncodePassword);
-            return JsonConvert.DeserializeObject<T>(text);
+            return JsonConvert.DeserializeObject<T>(text, Settings);
         }
     }
 }
