@@ -150,6 +150,7 @@ namespace Host
             menus.OfType<UILeaderboardMenu>().Single().Set("_leaderboardElementPrefab", Prefab("leaderboardElement", e => e.AddComponent<UILeaderboardElement>()));
             foreach (var menu in menus)
                 Toggles(menu.gameObject, "_dailyToggle", "_weeklyToggle", "_monthlyToggle", "_currencyTabToggle", "_skinsTabToggle");
+            Store(menus.OfType<UIStoreMenu>().Single());
             var settings = menus.OfType<UISettingsMenu>().Single();
             var android = Make<UISettingsAndroid>("uiSettingsAndroid", settings.transform);
             Toggles(android.gameObject, "_lowQualityToggle", "_mediumQualityToggle", "_highQualityToggle");
@@ -249,6 +250,27 @@ namespace Host
                 || Enum.TryParse(type.Name.Replace("UI", ""), true, out menuType))
                 menu.Set("_menuType", menuType);
             return menu;
+        }
+
+        /// <summary>The store opens the tab its caller asks for: both tabs start closed and both toggles off. Each tab scrolls
+        /// a content of its own; the currency tab's holds the starter and free-coins holders, each pack card its effect's.</summary>
+        static void Store(UIStoreMenu store)
+        {
+            RectTransform Content(MonoBehaviour tab)
+            {
+                var scroll = Make<ScrollRect>("scrollRect", tab.transform);
+                scroll.content = (RectTransform)Object("content", scroll.transform).transform;
+                tab.Set("_scrollRect", scroll);
+                return scroll.content;
+            }
+            var currency = Make<UICurrencyTab>("currencyTab", store.transform, false);
+            var packs = Content(currency);
+            currency.Set("_starterHolder", Object("starterHolder", packs).transform).Set("_freeCoinsHolder", Object("freeCoinsHolder", packs).transform);
+            foreach (var prefab in new[] { "_currencyPackItemPrefab", "_freeCoinsPackItemPrefab", "_starterPackItemPrefab" })
+                currency.Set(prefab, Prefab<UICurrencyPackItem>(prefab.TrimStart('_'), p => p.Set("_fxHolder", Object("fxHolder", p.transform).transform)));
+            var skins = Make<UISkinsTab>("skinsTab", store.transform, false);
+            foreach (var toggle in new[] { store.CurrencyToggle, store.SkinsToggle }) toggle.Set("m_IsOn", false);
+            store.Set("_currencyTab", currency).Set("_skinsTab", skins.Set("_content", Content(skins)));
         }
 
         /// <summary>Toggles that switch tabs sit in one group, so turning one on turns the others off.</summary>
