@@ -229,5 +229,20 @@ namespace Tests
             var starter = Item<CurrencyItem>("starter_pack");
             Assert.Equal((ItemStoreState.Locked, 1000, 299), (starter.State, starter.CurrencyAmount, starter.Price));
         }
+
+        [Fact]
+        public void RestoringPurchasesFromTheSettingsClosesItsLoadingPopupWhenTheStoreAnswers()
+        {
+            using var world = AtMainMenu();
+            Assert.True(Game.Tap("settingsButton"));
+            world.Run(1);
+            var popup = Object.FindObjectOfType<UIRoot>().Popup;
+
+            Assert.True(Game.Tap("restorePurchasesButton"));
+            Assert.Equal(VisbilityStates.Shown, popup.State);
+            world.Run(1);
+
+            Assert.Equal(VisbilityStates.Hidden, popup.State);
+        }
     }
 }

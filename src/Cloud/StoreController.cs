@@ -379,6 +379,7 @@ namespace SyvaNix.WelraTro.Cloud
 
 			// Show loading popup.
 			App.Common.Resolve<CUIManager>().ShowPopup.Execute(PopupType.LoadingProcess);
+			_storeExtensionProvider.GetExtension<IGooglePlayStoreExtensions>().RestoreTransactions(OnRestorePurchasesEventHandler);
 		}
 
 		/// <summary>

@@ -115,7 +115,9 @@ namespace UnityEngine.Purchasing
         void ConfirmPendingPurchase(Product product);
     }
 
-    public interface IExtensionProvider { }
+    public interface IStoreExtension { }
+    public interface IGooglePlayStoreExtensions : IStoreExtension { void RestoreTransactions(Action<bool> callback); }
+    public interface IExtensionProvider { T GetExtension<T>() where T : IStoreExtension; }
 
     public static class UnityPurchasing
     {
@@ -130,8 +132,13 @@ namespace UnityEngine.Purchasing
             });
         }
 
-        sealed class Store : IStoreController, IExtensionProvider
+        sealed class Store : IStoreController, IExtensionProvider, IGooglePlayStoreExtensions
         {
+            public T GetExtension<T>() where T : IStoreExtension => (T)(object)this;
+
+            /// <summary>Every purchase the stand-in was paid for is already delivered, so a restore finds nothing new.</summary>
+            public void RestoreTransactions(Action<bool> callback) => LaterFrame.Run(() => callback(true));
+
             readonly IStoreListener _listener;
             public Store(IStoreListener listener, Product[] products) { _listener = listener; this.products = new ProductCollection(products); }
             public ProductCollection products { get; }
