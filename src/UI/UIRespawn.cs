@@ -72,6 +72,7 @@ namespace SyvaNix.WelraTro.UI
             DisposeShowTimeObjects();
 
             _respTimeLeft = new ReactiveProperty<int>(respawnTime);
+            _emotionElements.ForEach(e => e.LinkTimer(_respTimeLeft));
             _timeLeft.text = _respTimeLeft.ToString();
 
             _haha = Observable.FromCoroutine(HahaBubble).Subscribe();
