@@ -234,8 +234,21 @@ namespace Host
                 .Set("_choiceMessageText", Make<Text>("choiceMessageText", choice))
                 .Set("_infomationText", Make<Text>("infomationText", popup.Get<GameObject>("_informationModule").transform));
 
+            var ended = menus.OfType<UIMatchEnded>().Single(); // the ranked rows and the single mode's slider sit in their mode's panel
+            var classic = Panel(ended, "_classicGMPanel");
+            ended.Set("_content", (RectTransform)Object("content", classic.transform).transform);
+            Panel(ended, "_singleGMPanel", ("singleResultText", "_singleResultText", typeof(Text)), ("singleResultSlider", "_singleResultSlider", typeof(Slider)));
+            // The leaderboard opens on the daily toggle; the top list and the board around the player have contents of their own.
+            var board = menus.OfType<UILeaderboardMenu>().Single();
+            foreach (var toggle in new[] { "_weeklyToggle", "_monthlyToggle" }) board.Get<Toggle>(toggle).Set("m_IsOn", false);
+            var viewport = (RectTransform)Object("viewport", board.transform).transform;
+            board.Set("_viewport", viewport).Set("_content", Object("content", viewport).transform).Set("_aroundPlayerContent", Object("aroundPlayerContent", board.transform).transform)
+                .Set("_contentCanvasGroup", viewport.gameObject.AddComponent<CanvasGroup>());
+
             var getReward = menus.OfType<UIGetReward>().Single();
             getReward.Set("_dailyBoxes", Sprites(5).ToList()).Set("_collectButton", Make<Button>("collectButton", getReward.transform, false));
+            var triple = Make<Button>("getTripleRewardButton", getReward.transform); // greyed out alone while no ad is loaded
+            getReward.Set("_getTripleRewardButton", triple).Set("_getTripleRewardCanvasGroup", triple.gameObject.AddComponent<CanvasGroup>());
         }
 
         /// <summary>A menu object: its UIBase type, the CanvasGroup it requires and its menu type.</summary>

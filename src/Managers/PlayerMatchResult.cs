@@ -2,9 +2,9 @@ namespace SyvaNix.WelraTro.Managers
 {
     /// <summary>
     /// One player's result of a match. Place is 1-based; FoodEatenPercentage is the player's share
-    /// of the match's food, in percent.
+    /// of the match's food, in percent. A value: a match left before its end reads the default, place 0.
     /// </summary>
-    public class PlayerMatchResult
+    public struct PlayerMatchResult
     {
         public string Name;
         public int Place;

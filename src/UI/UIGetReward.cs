@@ -98,7 +98,7 @@ namespace SyvaNix.WelraTro.UI
                     case RewardType.Daily:
                         if (!_rewardedVideoFinished) InvokeGetReward(false);
                         if (UIManager.CurrentMenuType.Value == Menus.GetReward)
-                            UIManager.CloseCurrentMenu.Execute(_isDailyReward);
+                            UIManager.CloseCurrentMenu.Execute(true);
                         break;
                     case RewardType.PurchaseItem:
                         // A store purchase never triggers a video from this pop-up, so no reward
@@ -117,8 +117,6 @@ namespace SyvaNix.WelraTro.UI
                 {
                     case RewardType.Match:
                     case RewardType.Daily:
-                        // On a daily reward, InvokeGetReward clears _isDailyReward. A close event
-                        // after this therefore passes false to CloseCurrentMenu.
                         InvokeGetReward(true);
                         break;
                 }

@@ -221,12 +221,13 @@ namespace UnityEngine
             Walk(go, becameActive);
         }
 
+        /// <summary>The object whose activity changed, then its children that are active themselves.</summary>
         static void Walk(GameObject go, bool activate)
         {
-            if (!go.activeSelf) return;
             foreach (var b in go.components.OfType<Behaviour>().ToArray())
                 if (activate) Wake(b); else Sleep(b);
-            foreach (Transform child in go.transform) Walk(child.gameObject, activate);
+            foreach (Transform child in go.transform)
+                if (child.gameObject.activeSelf) Walk(child.gameObject, activate);
         }
 
         internal static void Destroy(Object obj, float t)

@@ -1,0 +1,272 @@
+using System.Linq;
+using AppodealAds.Unity.Api;
+using Host;
+using SyvaNix.WelraTro;
+using SyvaNix.WelraTro.Cloud;
+using SyvaNix.WelraTro.Items;
+using SyvaNix.WelraTro.Managers;
+using SyvaNix.WelraTro.Systems;
+using SyvaNix.WelraTro.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    public class MatchEndTests
+    {
+        static Menus Menu => World.Resolve<CUIManager>().CurrentMenuType.Value;
+        static CUserDataManager User => World.Resolve<CUserDataManager>();
+        static CPlayFabManager PlayFab => World.Resolve<CPlayFabManager>();
+        static CMatchManager Match => App.IngameVisibleOnly.Resolve<CMatchManager>();
+
+        /// <summary>A world whose player has seen the intro and the gameplay tips, at the main menu.</summary>
+        static World AtMainMenu(bool online = true, GameModes mode = GameModes.Classic)
+        {
+            var world = new World(online, boot: false);
+            SaveSystem.SaveUserData(new UserData { comicsViewed = true, informedAboutGameplay = true, informedAboutDailyReward = true, showButtonsInMainMenu = true, selectedMode = (int)mode });
+            Game.Boot();
+            world.Run(5);
+            if (Menu == Menus.DailyReward) Back(world); // the first check-in's reward
+            return world;
+        }
+
+        static void Back(World world)
+        {
+            Input.PressKey(KeyCode.Escape);
+            world.Run(1);
+        }
+
+        static void Tap(World world, string name, float seconds = 1)
+        {
+            Assert.True(Game.Tap(name), "no " + name);
+            world.Run(seconds);
+        }
+
+        /// <summary>Plays a match with a 2-second round (the config is read as the match starts); <paramref name="score"/>
+        /// runs in the middle of it.</summary>
+        static void PlayMatch(World world, System.Action score)
+        {
+            World.Resolve<CConfig>().Core.RoundTime = 2;
+            Tap(world, "playButton", 4);
+            Assert.Equal(Menus.GameMain, Menu);
+            score();
+            world.Run(6);
+        }
+
+        static void Win() => Match.AllPlayers.Single(p => p.IsSelf.Value).Points.Value = 1000;
+        static void Lose()
+        {
+            foreach (var bot in Match.AllPlayers.Where(p => !p.IsSelf.Value)) bot.Points.Value = 1000;
+        }
+
+        static string[] ResultRows() => Object.FindObjectsOfType<UIMatchEndedResultElement>()
+            .Select(r => $"{r.Get<Text>("_placeText").text} {r.Get<Text>("_nameText").text} {r.Get<Text>("_rewardText").text}").OrderBy(r => int.Parse(r.Split(' ')[0])).ToArray();
+
+        static int? Stat(StatisticNameEnum name) => PlayFab.Payload.Value.PlayerProfile.Statistics.Find(s => s.Name == name.ToString())?.Value;
+
+        [Fact]
+        public void AWonMatchShowsTheRankedResultsRaisesTheDifficultyAndSavesTheMatch()
+        {
+            using var world = AtMainMenu();
+            PlayMatch(world, Win);
+
+            Assert.Equal(Menus.MatchEnded, Menu);
+            var rows = ResultRows();
+            Assert.Equal(6, rows.Length);
+            Assert.Equal("1 YOU 300", rows[0]);
+            Assert.EndsWith(" 90", rows[5]); // Rewards by place
+            Assert.Contains("getRewardButton", Game.Screen());
+            Assert.DoesNotContain("singleResultSlider", Game.Screen());
+
+            var saved = SaveSystem.LoadUserData();
+            Assert.Equal(1, saved.difficultyLevel);
+            Assert.True(saved.firstMatchPlayed && saved.showButtonsInMainMenu);
+            Assert.Equal(1, SaveSystem.LoadMatchCount());
+            Assert.Equal(Scenes.Party, SaveSystem.LoadLastMatchesData().Single().Map);
+            var queued = PlayFab.Statistics.StatisticsForUpdate.ToDictionary(s => s.StatisticName, s => s.Value);
+            Assert.Equal(1, queued["Total_MatchesWins"]);
+            Assert.Equal(Match.SelfMatchResults.Value.Points, queued["PerMatch_Mass"]);
+        }
+
+        [Fact]
+        public void ALostMatchLowersTheDifficultyAndALowPlaceIsOfferedAFixedAdReward()
+        {
+            using var world = AtMainMenu();
+            PlayMatch(world, Lose);
+
+            Assert.Equal(Menus.MatchEnded, Menu);
+            Assert.Equal("6 YOU 90", ResultRows().Last());
+            Assert.Equal(-1, SaveSystem.LoadUserData().difficultyLevel);
+            Assert.DoesNotContain(PlayFab.Statistics.StatisticsForUpdate, s => s.StatisticName == "Total_MatchesWins");
+
+            Tap(world, "getRewardButton"); // below second place the ad offers a fixed reward instead of the triple
+            Assert.Contains("fixedRewardText: 180", Game.Screen());
+        }
+
+        [Fact]
+        public void CollectingPaysTheRewardThroughTheServerSendsTheStatisticsAndLoadsTheMenu()
+        {
+            using var world = AtMainMenu();
+            PlayMatch(world, Win);
+            Tap(world, "getRewardButton");
+            Assert.Equal(Menus.GetReward, Menu);
+            Assert.Contains("rewardText: 300", Game.Screen());
+            world.Run(2);
+
+            var points = Match.SelfMatchResults.Value.Points;
+            Tap(world, "collectButton", 3);
+            Assert.Equal("Menu", Engine.ActiveSceneName);
+            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(200, User.SoftCurrency.Value); // 100 + a third of 300, paid by the server's getMatchReward
+            Assert.Equal(200, SaveSystem.LoadUserData().softCurrency);
+            Assert.Contains(Appodeal.Shown, s => s.adType == Appodeal.INTERSTITIAL);
+            Assert.Equal(points, Stat(StatisticNameEnum.Daily_Points));
+            Assert.Equal(1, Stat(StatisticNameEnum.Total_MatchesWins));
+            Assert.Empty(PlayFab.Statistics.StatisticsForUpdate);
+        }
+
+        [Fact]
+        public void TheAdButtonPlaysARewardedVideoAndTriplesTheReward()
+        {
+            using var world = AtMainMenu();
+            PlayMatch(world, Win);
+            Tap(world, "getRewardButton", 3);
+
+            Tap(world, "getTripleRewardButton", 3);
+            Assert.Contains(Appodeal.Shown, s => s.adType == Appodeal.REWARDED_VIDEO);
+            Assert.Equal(400, User.SoftCurrency.Value);
+            Assert.NotEqual(Menus.GetReward, Menu); // the menu loaded (and may offer a skin the coins now buy)
+            Assert.Equal("Menu", Engine.ActiveSceneName);
+        }
+
+        [Fact]
+        public void LeavingAMatchFromTheSettingsLoadsTheMenuWithoutResults()
+        {
+            using var world = AtMainMenu();
+            World.Resolve<CConfig>().Core.RoundTime = 30;
+            Tap(world, "playButton", 5);
+            Tap(world, "settingsButton");
+            Tap(world, "exitGameButton");
+            Tap(world, "yesButton", 2);
+
+            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal("Menu", Engine.ActiveSceneName);
+            Assert.Equal(0, SaveSystem.LoadMatchCount());
+            Assert.Equal(-1, SaveSystem.LoadUserData().difficultyLevel);
+            world.Run(30); // the stopped clock ends nothing
+            Assert.Equal(Menus.MainMenu, Menu);
+        }
+
+        [Fact]
+        public void AMatchStatisticCompletesAMissionWhichUnlocksItsRewardItem()
+        {
+            using var world = AtMainMenu();
+            PlayFab.Statistics.UpdateStatValue(StatisticNameEnum.Total_MatchesPlayed, 2); // two matches before
+            PlayFab.Statistics.UpdateStatistics.Execute(0);
+            world.Run(1);
+            static Mission Mission() => PlayFab.Missions.MissionsProgress.Value.Single(m => m.Id == "play_3_matches");
+            Assert.Equal("2/3", Mission().StringifyProgress);
+
+            PlayMatch(world, Lose);
+            Tap(world, "getRewardButton", 3);
+            Tap(world, "collectButton", 3);
+
+            Assert.True(Mission().IsCompleted);
+            var skin = new SkinItem();
+            skin.Init(PlayFab.Store.CatalogItems.Value.Single(i => i.ItemId == Mission().RewardId));
+            Assert.Equal(ItemStoreState.Opened, skin.State);
+        }
+
+        static string[] BoardRows(string content) => Object.FindObjectOfType<UILeaderboardMenu>().Get<Transform>(content)
+            .GetComponentsInChildren<UILeaderboardElement>().Select(e => e.Get<Text>("_nameText").enabled ? $"{e.EntryPosition} {e.Get<Text>("_nameText").text}" : "...").ToArray();
+
+        [Fact]
+        public void TheLeaderboardShowsEachPeriodsTopListAndTheBoardAroundAPlayerOutsideIt()
+        {
+            using var world = AtMainMenu();
+            PlayFab.Statistics.UpdateStatistics.Execute(700); // a match's points
+            world.Run(1);
+            Object.FindObjectOfType<LeaderboardController>().Set("_maxResultsCount", 3);
+
+            Tap(world, "leaderboardButton", 2);
+            Assert.Equal(new[] { "1 Marta", "2 BunMaster", "3 Pickle Rick" }, BoardRows("_content"));
+            Assert.Equal(new[] { "...", "4 Nacho", "5 YOU" }, BoardRows("_aroundPlayerContent"));
+
+            Tap(world, "weeklyToggle", 2);
+            Assert.Equal(new[] { "1 BunMaster", "2 Marta", "3 Pickle Rick" }, BoardRows("_content"));
+            Assert.Equal(new[] { "...", "6 Glazed", "7 YOU" }, BoardRows("_aroundPlayerContent"));
+            Tap(world, "monthlyToggle", 2);
+            Assert.Equal("1 BunMaster", BoardRows("_content")[0]);
+        }
+
+        [Fact]
+        public void TheSingleModeShowsTheEatenFoodOnTheSliderAndPaysTheReachedThreshold()
+        {
+            using var world = AtMainMenu(mode: GameModes.Single);
+            PlayMatch(world, () => Match.AllPlayers.Single(p => p.IsSelf.Value).FoodEaten.Value = Match.AllFoods.Count * 3 / 5);
+
+            Assert.Equal(Menus.MatchEnded, Menu);
+            var screen = Game.Screen();
+            Assert.Matches(@"singleResultText: (59|6\d)%", screen);
+            Assert.DoesNotContain("placeText", screen);
+            Assert.InRange(Object.FindObjectOfType<UIMatchEnded>().Get<Slider>("_singleResultSlider").value, 0.5f, 0.75f);
+            Tap(world, "getRewardButton", 3);
+            Assert.Contains("rewardText: 150", Game.Screen()); // the 50 % threshold's
+
+            Tap(world, "collectButton", 3);
+            Assert.Equal(250, User.SoftCurrency.Value);
+        }
+
+        [Fact]
+        public void OfflineTheRewardIsPaidLocallyAndTheStatisticsWait()
+        {
+            using var world = AtMainMenu(online: false);
+            PlayMatch(world, Win);
+            Tap(world, "getRewardButton", 3);
+            Tap(world, "collectButton", 3);
+
+            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(100, SaveSystem.LoadUserData().softCurrency);
+            Assert.Contains(PlayFab.Statistics.StatisticsForUpdate, s => s.StatisticName == "Total_MatchesPlayed" && s.Value == 1);
+        }
+
+        [Fact]
+        public void TheDailyRewardsAdTriplesItOnTheSameScreen()
+        {
+            using var world = new World(boot: false);
+            SaveSystem.SaveUserData(new UserData { comicsViewed = true, informedAboutDailyReward = true, showButtonsInMainMenu = true });
+            Game.Boot();
+            world.Run(5);
+            Tap(world, "collectButton", 3); // the first check-in's reward
+            Assert.Equal(Menus.GetReward, Menu);
+
+            Tap(world, "getTripleRewardButton", 3);
+            Assert.Equal(250, User.SoftCurrency.Value); // 100 + 3 x 50
+            Assert.Equal(Menus.MainMenu, Menu);
+        }
+
+        [Fact]
+        public void TheLeaderboardShowsNoBoardAroundAPlayerInTheTopListOrWithoutPointsAndNothingOffline()
+        {
+            using var world = AtMainMenu();
+            Tap(world, "leaderboardButton", 2);
+            Assert.Contains("7 YOU", BoardRows("_content")); // the first login's zero scores below the seed's six players
+            Assert.Empty(BoardRows("_aroundPlayerContent"));
+            Back(world);
+
+            Object.FindObjectOfType<LeaderboardController>().Set("_maxResultsCount", 3);
+            Tap(world, "leaderboardButton", 2);
+            Assert.Equal(3, BoardRows("_content").Length);
+            Assert.Empty(BoardRows("_aroundPlayerContent"));
+            Back(world);
+
+            Engine.Online = false;
+            Tap(world, "leaderboardButton", 5);
+            Assert.Empty(BoardRows("_content"));
+            Assert.Contains("STR_NO_INTERNET_CONNECTION", Game.Screen());
+        }
+    }
+}
+
