@@ -175,14 +175,17 @@ namespace UniRx
             return StableCompositeDisposable.Create(inner, System.Reactive.Disposables.Disposable.Create(() => { cancelled = true; _queue.Remove(item); }));
         }
 
+        /// <summary>Runs the work due by now that was queued before this frame's run; work queued while running waits
+        /// for the next frame, as UniRx's main-thread scheduler does (so a zero period fires once a frame).</summary>
         public void RunDue()
         {
+            var before = _seq;
             while (true)
             {
                 var now = Now;
                 var best = -1;
                 for (var i = 0; i < _queue.Count; i++)
-                    if (_queue[i].due <= now && (best < 0 || _queue[i].due < _queue[best].due || (_queue[i].due == _queue[best].due && _queue[i].seq < _queue[best].seq)))
+                    if (_queue[i].seq < before && _queue[i].due <= now && (best < 0 || _queue[i].due < _queue[best].due || (_queue[i].due == _queue[best].due && _queue[i].seq < _queue[best].seq)))
                         best = i;
                 if (best < 0) return;
                 var item = _queue[best];
