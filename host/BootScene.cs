@@ -46,6 +46,14 @@ namespace Host
             return asset;
         }
 
+        /// <summary>A config profile; its list of bite sounds gets one blank clip.</summary>
+        static ConfigContainer Config(string name)
+        {
+            var config = Data<ConfigContainer>("Configs/" + name);
+            config.View.Sounds.EatFood.Add(new AudioClip());
+            return config;
+        }
+
         public static void Build()
         {
             Engine.RegisterScene(Scenes.Menu.ToString(), BuildMenuScene);
@@ -80,8 +88,8 @@ namespace Host
             Make<FacebookController>("FacebookController", t);
             Make<AccountController>("AccountController", t);
             Make<InventoryController>("InventoryController", t);
-            Make<ConfigManager>("ConfigManager", t).Set("_defaultConfig", Data<ConfigContainer>("Configs/Default"))
-                .Set("_classicMode", Data<ConfigContainer>("Configs/Classic")).Set("_singleMode", Data<ConfigContainer>("Configs/Single"));
+            Make<ConfigManager>("ConfigManager", t).Set("_defaultConfig", Config("Default"))
+                .Set("_classicMode", Config("Classic")).Set("_singleMode", Config("Single"));
             Make<UserDataManager>("UserDataManager", t);
             Make<UIManager>("UIManager", t).Set("_uiRootPrefab", UIRootPrefab());
             var cameras = Make<CameraManager>("CameraManager", t);
@@ -122,7 +130,8 @@ namespace Host
             var t = go.transform;
 
             var close = Make<UICloseButton>("UICloseButton", t);
-            close.CloseButton = Make<Button>("closeButton", close.transform);
+            close.CloseButton = Make<Button>("closeButton", close.transform, false);
+            close.CloseButton.onClick.AddPersistentListener(close, nameof(UICloseButton.Close));
             var menus = Menus.Select(type => Menu(type, t)).ToList();
             var popup = (UIPopup)Menu(typeof(UIPopup), t);
             foreach (var module in new[] { "_informationModule", "_choiceModule", "_warningModule", "_errorModule", "_loadingModule" })
@@ -141,10 +150,12 @@ namespace Host
             menus.OfType<UILeaderboardMenu>().Single().Set("_leaderboardElementPrefab", Prefab("leaderboardElement", e => e.AddComponent<UILeaderboardElement>()));
             foreach (var menu in menus)
                 Toggles(menu.gameObject, "_dailyToggle", "_weeklyToggle", "_monthlyToggle", "_currencyTabToggle", "_skinsTabToggle");
+            Store(menus.OfType<UIStoreMenu>().Single());
             var settings = menus.OfType<UISettingsMenu>().Single();
             var android = Make<UISettingsAndroid>("uiSettingsAndroid", settings.transform);
             Toggles(android.gameObject, "_lowQualityToggle", "_mediumQualityToggle", "_highQualityToggle");
             settings.Set("_uiSettingsAndroid", android);
+            MenuParts(menus, popup);
 
             var badges = Make<BadgeController>("BadgeController", t);
             badges.Set("_badges", new List<UIBadge>
@@ -157,7 +168,7 @@ namespace Host
                 .Set("_comicsCanvasPrefab", Prefab("ComicsCanvas", c =>
                 {
                     var comics = c.AddComponent<Comics>();
-                    var pages = Enumerable.Range(1, 6).Select(i => (UIBase)Menu(typeof(UIBase), c.transform, "comics" + i)).ToList();
+                    var pages = Enumerable.Range(1, 8).Select(i => (UIBase)Menu(typeof(UIBase), c.transform, "comics" + i)).ToList();
                     comics.Set("_comicsElems", pages);
                 }))
                 .Set("_inGameWindows", new List<GameObject> { gameMain.gameObject })
@@ -170,6 +181,77 @@ namespace Host
                 window.SetActive(false);
         });
 
+        /// <summary>The menu screens' parts a scene groups or wires in the inspector: the menus with the shared close button,
+        /// panels holding their own buttons, the crest grid and its pager, the crest card's info button, the daily reward's
+        /// five day cells and box sprites, the popup's texts and choice buttons in their modules.</summary>
+        static void MenuParts(List<MonoBehaviour> menus, UIPopup popup)
+        {
+            static Sprite[] Sprites(int n) => Enumerable.Range(0, n).Select(_ => new Sprite()).ToArray();
+            GameObject Panel(MonoBehaviour menu, string field, params (string name, string field, Type type)[] parts)
+            {
+                var panel = Object(field.TrimStart('_'), menu.transform);
+                menu.Set(field, panel);
+                foreach (var (name, f, type) in parts)
+                {
+                    var part = Object(name, panel.transform);
+                    if (typeof(Selectable).IsAssignableFrom(type)) part.AddComponent<Image>();
+                    menu.Set(f, part.AddComponent(type));
+                }
+                return panel;
+            }
+
+            foreach (var menu in menus.Where(m => m is UIPlayerEditorMenu || m is UICrestInfo || m is UIMapMenu || m is UIGameModeMenu
+                || m is UISettingsMenu || m is UIQualitySettingsMenu || m is UIFaq || m is UIRateUs || m is UIDailyReward))
+                menu.Set("_withCloseButton", true);
+            var editor = menus.OfType<UIPlayerEditorMenu>().Single();
+            var scroll = Make<ScrollRect>("scrollRect", editor.transform);
+            var grid = Object("grid", scroll.transform).AddComponent<GridLayoutGroup>();
+            scroll.content = (RectTransform)grid.transform;
+            var snap = Make<UIGridHorizontalScrollSnap>("gridSnap", editor.transform).Set("_gridLG", grid).Set("_scrollRect", scroll);
+            var dots = Object("dots", snap.transform).AddComponent<ToggleGroup>();
+            snap.Set("_dotToggles", Enumerable.Range(0, 3).Select(i => { var t = Make<Toggle>("dot" + i, dots.transform); t.group = dots; return t; }).ToArray());
+            editor.Set("_scrollRect", scroll).Set("_gridLayoutGroup", grid).Set("_gridSnap", snap).Set("_uiCrestPrefab", Prefab<UICrestItem>("crestItem", c =>
+            {
+                Make<Button>("infoButton", c.transform).onClick.AddPersistentListener(c, nameof(UICrestItem.OnCrestInfoButtonClick));
+                Panel(c, "_priceElemsHolder", ("priceText", "_priceText", typeof(Text)));
+            }));
+
+            var daily = menus.OfType<UIDailyReward>().Single();
+            var rewardPanel = Panel(daily, "_rewardPanel", ("collectButton", "_collectButton", typeof(Button)), ("collectButtonText", "_collectButtonText", typeof(Text)));
+            Panel(daily, "_infoPanel", ("infoOKButton", "_infoOKButton", typeof(Button))).SetActive(false);
+            daily.Set("_dailyRewards", Enumerable.Range(1, 5).Select(i => Make<UIDailyRewardElement>("day" + i, rewardPanel.transform).Set("_isDay5", i == 5)).ToList())
+                .Set("_fifthDayBoxes", Sprites(5).ToList());
+            var settings = menus.OfType<UISettingsMenu>().Single();
+            Panel(settings, "_defaultSettingsPanel", ("musicToggle", "_musicToggle", typeof(Toggle)), ("soundToggle", "_soundToggle", typeof(Toggle)),
+                ("vibrationToggle", "_vibrationToggle", typeof(Toggle)), ("faqButton", "_faqButton", typeof(Button)),
+                ("privacyPolicyButton", "_privacyPolicyButton", typeof(Button)), ("restorePurchasesButton", "_restorePurchasesButton", typeof(Button)));
+            Panel(settings, "_pauseBlock", ("exitGameButton", "_exitGameButton", typeof(Button)));
+            var android = settings.Get<UISettingsAndroid>("_uiSettingsAndroid");
+            foreach (var preset in new[] { "_lowQualityToggle", "_mediumQualityToggle", "_highQualityToggle" }) // the saved preset turns one on
+                android.Get<Toggle>(preset).Set("m_IsOn", false);
+
+            var choice = popup.Get<GameObject>("_choiceModule").transform;
+            popup.Set("_yesButton", Make<Button>("yesButton", choice)).Set("_noButton", Make<Button>("noButton", choice))
+                .Set("_choiceMessageText", Make<Text>("choiceMessageText", choice))
+                .Set("_infomationText", Make<Text>("infomationText", popup.Get<GameObject>("_informationModule").transform));
+
+            var ended = menus.OfType<UIMatchEnded>().Single(); // the ranked rows and the single mode's slider sit in their mode's panel
+            var classic = Panel(ended, "_classicGMPanel");
+            ended.Set("_content", (RectTransform)Object("content", classic.transform).transform);
+            Panel(ended, "_singleGMPanel", ("singleResultText", "_singleResultText", typeof(Text)), ("singleResultSlider", "_singleResultSlider", typeof(Slider)));
+            // The leaderboard opens on the daily toggle; the top list and the board around the player have contents of their own.
+            var board = menus.OfType<UILeaderboardMenu>().Single();
+            foreach (var toggle in new[] { "_weeklyToggle", "_monthlyToggle" }) board.Get<Toggle>(toggle).Set("m_IsOn", false);
+            var viewport = (RectTransform)Object("viewport", board.transform).transform;
+            board.Set("_viewport", viewport).Set("_content", Object("content", viewport).transform).Set("_aroundPlayerContent", Object("aroundPlayerContent", board.transform).transform)
+                .Set("_contentCanvasGroup", viewport.gameObject.AddComponent<CanvasGroup>());
+
+            var getReward = menus.OfType<UIGetReward>().Single();
+            getReward.Set("_dailyBoxes", Sprites(5).ToList()).Set("_collectButton", Make<Button>("collectButton", getReward.transform, false));
+            var triple = Make<Button>("getTripleRewardButton", getReward.transform); // greyed out alone while no ad is loaded
+            getReward.Set("_getTripleRewardButton", triple).Set("_getTripleRewardCanvasGroup", triple.gameObject.AddComponent<CanvasGroup>());
+        }
+
         /// <summary>A menu object: its UIBase type, the CanvasGroup it requires and its menu type.</summary>
         static MonoBehaviour Menu(Type type, Transform parent, string name = null)
         {
@@ -181,6 +263,27 @@ namespace Host
                 || Enum.TryParse(type.Name.Replace("UI", ""), true, out menuType))
                 menu.Set("_menuType", menuType);
             return menu;
+        }
+
+        /// <summary>The store opens the tab its caller asks for: both tabs start closed and both toggles off. Each tab scrolls
+        /// a content of its own; the currency tab's holds the starter and free-coins holders, each pack card its effect's.</summary>
+        static void Store(UIStoreMenu store)
+        {
+            RectTransform Content(MonoBehaviour tab)
+            {
+                var scroll = Make<ScrollRect>("scrollRect", tab.transform);
+                scroll.content = (RectTransform)Object("content", scroll.transform).transform;
+                tab.Set("_scrollRect", scroll);
+                return scroll.content;
+            }
+            var currency = Make<UICurrencyTab>("currencyTab", store.transform, false);
+            var packs = Content(currency);
+            currency.Set("_starterHolder", Object("starterHolder", packs).transform).Set("_freeCoinsHolder", Object("freeCoinsHolder", packs).transform);
+            foreach (var prefab in new[] { "_currencyPackItemPrefab", "_freeCoinsPackItemPrefab", "_starterPackItemPrefab" })
+                currency.Set(prefab, Prefab<UICurrencyPackItem>(prefab.TrimStart('_'), p => p.Set("_fxHolder", Object("fxHolder", p.transform).transform)));
+            var skins = Make<UISkinsTab>("skinsTab", store.transform, false);
+            foreach (var toggle in new[] { store.CurrencyToggle, store.SkinsToggle }) toggle.Set("m_IsOn", false);
+            store.Set("_currencyTab", currency).Set("_skinsTab", skins.Set("_content", Content(skins)));
         }
 
         /// <summary>Toggles that switch tabs sit in one group, so turning one on turns the others off.</summary>
