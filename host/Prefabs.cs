@@ -15,12 +15,23 @@ namespace Host
 {
     public static class Prefabs
     {
-        /// <summary>The config's PlayersConfig.BaseSize and PlayerUnitsRadius the sizes are made for. A player's root is scaled
-        /// by BaseSize and its skin by BaseSize × SizeCoeff, so a skin-local length l is l × BaseSize² × SizeCoeff in the world.</summary>
-        public const float BaseSize = 1.5f, UnitsRadius = 0.5f;
-
-        /// <summary>Skin-local radius of the body: PlayerUnitsRadius × SizeCoeff in the world, the radius the eating rules use.</summary>
-        const float Body = UnitsRadius / (BaseSize * BaseSize);
+        /// <summary>
+        /// Skin-local radius of the body, so that it is PlayerUnitsRadius × SizeCoeff in the world, the radius the eating
+        /// rules use: a player's root is scaled by BaseSize and its skin by BaseSize × SizeCoeff (PlayerViewComponent), both
+        /// read from the shipped default config.
+        /// </summary>
+        static float Body
+        {
+            get
+            {
+                if (_body > 0) return _body;
+                var core = Resources.Load<ConfigContainer>("Configs/Default")?.Core;
+                float size = core?.PlayersConfig.BaseSize ?? 0, radius = core?.PlayerUnitsRadius ?? 0;
+                if (size <= 0) size = 1;
+                return _body = (radius > 0 ? radius : .5f) / (size * size);
+            }
+        }
+        static float _body;
 
         /// <summary>Unity's "Ignore Raycast": the skin's floor probes (SkinShapePoint) must not hit their own player.</summary>
         const int IgnoreRaycast = 2;
