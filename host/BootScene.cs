@@ -140,7 +140,7 @@ namespace Host
             var main = menus.OfType<UIMainMenu>().Single();
             main.Set("_burgerForMenuPrefab", Prefab("burgerForMenu", b => b.AddComponent<UIBurger>()));
             var gameMain = menus.OfType<UIGameMain>().Single();
-            gameMain.Set("_debuffPrefab", Prefab("debuff", d => d.AddComponent<UIDebuff>()));
+            gameMain.Set("_debuffPrefab", Prefab("debuff", d => d.AddComponent<UIDebuff>().Set("_energyColors", new[] { Color.yellow, Color.white })));
             var respawn = Make<UIRespawn>("uiRespawn", gameMain.transform);
             respawn.Set("_defaultSkinPrefab", Prefab("respawnSkin", b => b.AddComponent<UIBurger>()));
             var emotion = Make<Button>("emotion", respawn.transform).gameObject.AddComponent<UIEmotionElement>();
