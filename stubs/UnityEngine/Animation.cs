@@ -14,7 +14,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => _parameters[name] = value;
         public float GetFloat(string name) => _parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetInteger(string name, int value) => _parameters[name] = value;
-        public int GetInteger(string name) => _parameters.TryGetValue(name, out var v) && v is int i ? i : 0;
         /// <summary>A trigger stays set (GetBool answers true) until ResetTrigger consumes it.</summary>
         public void SetTrigger(string name) => _parameters[name] = true;
         public void ResetTrigger(string name) => _parameters[name] = false;

@@ -54,7 +54,6 @@ namespace UnityEngine
         public Vector2 mainTextureOffset { get; set; }
         public float GetFloat(string name) => _floats.TryGetValue(name, out var v) ? v : 0f;
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public Texture GetTexture(string name) => _textures.TryGetValue(name, out var t) ? t : null;
         public void SetTexture(string name, Texture value) => _textures[name] = value;
     }
 

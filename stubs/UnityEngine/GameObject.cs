@@ -133,7 +133,6 @@ namespace UnityEngine
         }
         public void StopCoroutine(Coroutine routine) => Engine.Coroutines.Stop(routine);
         public void StopCoroutine(string methodName) => Engine.Coroutines.Stop(this, methodName);
-        public void StopAllCoroutines() => Engine.Coroutines.Stop(this, null);
     }
 
     public class ScriptableObject : Object

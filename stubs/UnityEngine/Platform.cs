@@ -11,7 +11,6 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime => deltaTime;
         public static float timeSinceLevelLoad { get; private set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; private set; }
@@ -75,7 +74,6 @@ namespace UnityEngine
         public static bool mouseButton { get; set; }
 
         public static void PressKey(KeyCode key) => Down.Add(key);
-        public static void SetAxis(string name, float value) => Axes[name] = value;
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
         public static float GetAxis(string name) => Axes.TryGetValue(name, out var v) ? v : 0f;
         public static bool GetMouseButton(int button) => button == 0 && mouseButton;

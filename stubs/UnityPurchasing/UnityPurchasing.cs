@@ -83,7 +83,6 @@ namespace UnityEngine.Purchasing
         public ProductMetadata metadata { get; }
         public bool availableToPurchase => true;
         public string receipt { get; internal set; }
-        public bool hasReceipt => receipt != null;
         public string transactionID { get; internal set; }
     }
 
