@@ -140,7 +140,12 @@ namespace Host
             var main = menus.OfType<UIMainMenu>().Single();
             main.Set("_burgerForMenuPrefab", Prefab("burgerForMenu", b => b.AddComponent<UIBurger>()));
             var gameMain = menus.OfType<UIGameMain>().Single();
-            gameMain.Set("_debuffPrefab", Prefab("debuff", d => d.AddComponent<UIDebuff>().Set("_energyColors", new[] { Color.yellow, Color.white })));
+            gameMain.Set("_debuffPrefab", Prefab("debuff", d =>
+            {
+                var glow = Make<Image>("glowEffect", d.transform); // UIGlowFromAlpha pulses its object's Image
+                d.AddComponent<UIDebuff>().Set("_energyColors", new[] { Color.yellow, Color.white })
+                 .Set("_glowEffect", glow.gameObject.AddComponent<UIGlowFromAlpha>()).Set("_glowEffectImage", glow);
+            }));
             var respawn = Make<UIRespawn>("uiRespawn", gameMain.transform);
             respawn.Set("_defaultSkinPrefab", Prefab("respawnSkin", b => b.AddComponent<UIBurger>()));
             var emotion = Make<Button>("emotion", respawn.transform).gameObject.AddComponent<UIEmotionElement>();
@@ -156,6 +161,7 @@ namespace Host
             Toggles(android.gameObject, "_lowQualityToggle", "_mediumQualityToggle", "_highQualityToggle");
             settings.Set("_uiSettingsAndroid", android);
             MenuParts(menus, popup);
+            root.Set("_botInfosHolder", Object("botInfosHolder", gameMain.transform).transform); // the bot markers show and hide with the HUD
 
             var badges = Make<BadgeController>("BadgeController", t);
             badges.Set("_badges", new List<UIBadge>
@@ -215,6 +221,10 @@ namespace Host
                 Make<Button>("infoButton", c.transform).onClick.AddPersistentListener(c, nameof(UICrestItem.OnCrestInfoButtonClick));
                 Panel(c, "_priceElemsHolder", ("priceText", "_priceText", typeof(Text)));
             }));
+
+            var hud = menus.OfType<UIGameMain>().Single(); // points and timer on the top panel, the start countdown on the prepare panel
+            Panel(hud, "_topPanel", ("pointsText", "_pointsText", typeof(Text)), ("timeText", "_timeText", typeof(Text)));
+            Panel(hud, "_preparePanel", ("startCountdownText", "_startCountdownText", typeof(Text)));
 
             var daily = menus.OfType<UIDailyReward>().Single();
             var rewardPanel = Panel(daily, "_rewardPanel", ("collectButton", "_collectButton", typeof(Button)), ("collectButtonText", "_collectButtonText", typeof(Text)));

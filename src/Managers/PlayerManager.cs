@@ -41,13 +41,10 @@ namespace SyvaNix.WelraTro.Managers
             _contract.InitPlayer.Subscribe(InitPlayerWithoutBot).AddTo(_lifetimeDisposables);
             _contract.CreateBotPlayersByType.Subscribe(CreateBots).AddTo(_lifetimeDisposables);
             _contract.CreateBotsByDifficulties.Subscribe(CreateBotsByDifficulties).AddTo(_lifetimeDisposables);
-            _contract.OnMatchEnded.Subscribe(x => { StopAllBots(); }).AddTo(_lifetimeDisposables);
-
-            // Copies, not the config lists themselves, because names and colors are removed as
-            // they are handed out; the config stays intact.
-            _availablesColors = new List<Color>(_config.View.OutlineColors);
-            _availableBotFirstNames = new List<string>(_config.View.BotNames.First);
-            _availableBotSecondNames = new List<string>(_config.View.BotNames.Second);
+            // The pools are refilled for each match: a session's matches together would use up
+            // the names.
+            _contract.OnMatchEnded.Subscribe(x => { StopAllBots(); FillPools(); }).AddTo(_lifetimeDisposables);
+            FillPools();
 
             _contract.LastMatchResults = new ReadOnlyReactiveProperty<PlayerMatchResult>(_lastMatchResults);
             _contract.SetLastMatchResult.Subscribe(res =>
@@ -57,6 +54,17 @@ namespace SyvaNix.WelraTro.Managers
 
             // Registered last, after every subscription and LastMatchResults are in place.
             App.Common.Register(_contract).AddTo(_lifetimeDisposables);
+        }
+
+        /// <summary>
+        /// Copies, not the config lists themselves, because names and colors are removed as they
+        /// are handed out; the config stays intact.
+        /// </summary>
+        private void FillPools()
+        {
+            _availablesColors = new List<Color>(_config.View.OutlineColors);
+            _availableBotFirstNames = new List<string>(_config.View.BotNames.First);
+            _availableBotSecondNames = new List<string>(_config.View.BotNames.Second);
         }
 
         /// <summary>
@@ -122,7 +130,7 @@ namespace SyvaNix.WelraTro.Managers
             {
                 info.IsSelf.Value = false;
                 // Each name part is removed from its pool, so two bots never draw the same part
-                // until OnEnable refills the pools.
+                // until the pools are refilled.
                 playerName = _availableBotFirstNames.GetRandomAndRemove() + _availableBotSecondNames.GetRandomAndRemove();
                 // Names are cut to 12 characters, e.g. a 7-letter plus 8-letter join of 15 keeps
                 // its first 12.

@@ -1,0 +1,322 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using SyvaNix.WelraTro;
+using SyvaNix.WelraTro.Cloud;
+using SyvaNix.WelraTro.Components;
+using SyvaNix.WelraTro.Managers;
+using SyvaNix.WelraTro.Systems;
+using UniRx;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests
+{
+    public class MatchTests
+    {
+        static Menus Menu => World.Resolve<CUIManager>().CurrentMenuType.Value;
+        static CMatchManager Match => App.IngameVisibleOnly.Resolve<CMatchManager>();
+        static CConfig Config => World.Resolve<CConfig>();
+        static PlayerInfoComponent Self => World.Resolve<CPlayerManager>().SelfPlayer.Value;
+        static List<PlayerInfoComponent> Bots => Match.AllPlayers.Where(p => !p.IsSelf.Value).ToList();
+        static string State(PlayerInfoComponent bot) => bot.BotAI.Value.Get<object>("_state").ToString();
+        static BotDifficulty Difficulty(PlayerInfoComponent bot) => bot.BotAI.Value.Get<BotTypeData>("_typeData").Difficulty;
+        static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
+        /// <summary>The distance of a bot's food target when the bot chose it.</summary>
+        static float Gap(object target) => Mathf.Sqrt((float)target.GetType().GetProperty("DistanceSq").GetValue(target));
+
+        /// <summary>A world at the main menu, its player informed about the gameplay (no tutorial) unless told otherwise.</summary>
+        static World AtMainMenu(bool informed = true, int difficulty = 0)
+        {
+            var world = new World(boot: false);
+            SaveSystem.SaveUserData(new UserData { comicsViewed = true, informedAboutGameplay = informed, informedAboutDailyReward = true, showButtonsInMainMenu = true, difficultyLevel = difficulty });
+            Game.Boot();
+            world.Run(5);
+            if (Menu == Menus.DailyReward) Key(world, KeyCode.Escape); // the first check-in's reward
+            return world;
+        }
+
+        static void Key(World world, KeyCode key, float seconds = 1)
+        {
+            Input.PressKey(key);
+            world.Run(seconds);
+        }
+
+        static void Tap(World world, string name, float seconds = 1)
+        {
+            Assert.True(Game.Tap(name), "no " + name);
+            world.Run(seconds);
+        }
+
+        /// <summary>Runs frames until the condition holds, at most the given time.</summary>
+        static void Until(World world, Func<bool> condition, float seconds = 5)
+        {
+            for (var t = 0f; t < seconds && !condition(); t += Engine.FrameTime) world.Run(Engine.FrameTime);
+            Assert.True(condition());
+        }
+
+        /// <summary>Plays with bots of the given types only, which start moving as soon as the game runs.</summary>
+        static void BotTypes(params BotTypeData[] types)
+        {
+            var bots = Config.Core.Bots;
+            bots.SpawnAccordingToUserSkill = false;
+            bots.Types = types.ToList();
+            bots.TotalCount = types.Sum(t => t.BotsCount);
+            bots.MinStartDelay = bots.MaxStartDelay = 0.1f;
+        }
+
+        static BotTypeData Hunter(BotFoodRetargetTypes retarget) => new BotTypeData
+        {
+            BotsCount = 1, MoveSpeedCoeff = 1, InvisMoveSpeedCoeff = 1, ViewZoneRadius = 15, ViewZoneIncreasePeriod = 5,
+            PursuitMaxTime = 1, FoodToPlayerRetarget = retarget,
+        };
+
+        [Fact]
+        public void PlayLoadsTheMapSpawnsThePlayerAndTheBotsOfTheDifficultySchemeAndShowsTheHud()
+        {
+            using var world = AtMainMenu(difficulty: 2);
+            Tap(world, "playButton", 3);
+
+            Assert.Equal(Menus.GameMain, Menu);
+            Assert.Equal(MatchState.StartCountdown, Match.State.Value);
+            Assert.Equal("Party", Engine.ActiveSceneName);
+            var map = World.Resolve<CMapManager>();
+            Assert.Equal(new Vector3(40, 0, 30), map.MapMaxBorder.Value); // the map's centre (10, 0, 0) and the configured 60 x 60
+            Assert.Equal(new Vector3(-20, 0, -30), map.MapMinBorder.Value);
+            Assert.Equal((9, 2, 1, 2), (map.AllTiles.Count, map.AllCarts.Count, map.AllFridges.Count, map.AllCollidableMeshes.Count)); // the fridge is a cart too
+
+            Assert.Equal(6, Match.AllPlayers.Count);
+            Assert.All(Match.AllPlayers, p => Assert.Same(map.Data.Value.GetPlayersParent(), p.transform.parent));
+            Assert.True(Self.IsSelf.Value && Self.Move.Value is PlayerMoveComponent);
+            Assert.Equal(new[] { BotDifficulty.Medium, BotDifficulty.Hard, BotDifficulty.Hard, BotDifficulty.Hard, BotDifficulty.Hard }, Bots.Select(Difficulty));
+            Assert.Equal(5, Bots.Select(b => b.Name.Value).Distinct().Count());
+
+            var camera = Object.FindObjectOfType<GameCamera>().transform.position;
+            Assert.Equal(Self.transform.position.x, camera.x, 3);
+            Assert.True(camera.y > 5 && camera.z < Self.transform.position.z - 5); // above and behind the player
+            var screen = Game.Screen();
+            Assert.Matches("startCountdownText: [123]", screen);
+            Assert.All(Bots, b => Assert.Contains("nameText: " + b.Name.Value, screen));
+            Assert.DoesNotContain("timeText", screen); // the top panel waits for the game
+        }
+
+        [Fact]
+        public void AFirstMatchOpensWithTheTutorialWhoseSkipStartsTheClockButAWinOrThreeMatchesSkipIt()
+        {
+            using (var world = AtMainMenu(informed: false))
+            {
+                Tap(world, "playButton", 4);
+                Assert.Equal(Menus.FAQ, Menu);
+                world.Run(3);
+                Assert.Equal(MatchState.None, Match.State.Value);
+                Tap(world, "skipButton");
+                Assert.Equal(Menus.GameMain, Menu);
+                Assert.Equal(MatchState.StartCountdown, Match.State.Value);
+                Assert.False(SaveSystem.LoadUserData().informedAboutGameplay);
+            }
+            using (var world = AtMainMenu(informed: false))
+            {
+                var stats = World.Resolve<CPlayFabManager>().Statistics;
+                stats.UpdateStatValue(StatisticNameEnum.Total_MatchesPlayed, 3);
+                stats.UpdateStatistics.Execute(0);
+                world.Run(1);
+                Tap(world, "playButton", 4);
+                Assert.Equal(Menus.GameMain, Menu);
+                Assert.Equal(MatchState.StartCountdown, Match.State.Value);
+                Assert.True(SaveSystem.LoadUserData().informedAboutGameplay);
+            }
+        }
+
+        [Fact]
+        public void TheStickMovesThePlayerOnlyOnceTheGameRunsTheCameraFollowsAndEDashes()
+        {
+            using var world = AtMainMenu();
+            Tap(world, "playButton", 3);
+            Game.Joystick(1, 0);
+            var start = Self.transform.position;
+            world.Run(1.5f);
+            Assert.Equal(MatchState.StartCountdown, Match.State.Value);
+            Assert.Equal(start, Self.transform.position);
+
+            world.Run(2); // the game runs, the player turns east
+            Assert.Equal(MatchState.Game, Match.State.Value);
+            var at = Self.transform.position;
+            world.Run(0.5f);
+            var step = Self.transform.position - at;
+            Assert.InRange(Vector3.Distance(new Vector3(6, 0, 0), Self.Rigidbody.Value.velocity), 0, 0.05f); // BaseMoveSpeed, east
+            Assert.InRange(step.x, 1f, 3.1f); // less where it pushes food aside
+            Assert.InRange(step.z, -0.3f, 0.3f);
+            Assert.Equal(Self.transform.position.x, Object.FindObjectOfType<GameCamera>().transform.position.x, 3);
+
+            Game.Joystick(0, 0);
+            world.Run(0.2f);
+            at = Self.transform.position;
+            Key(world, KeyCode.E, 0.5f);
+            step = Self.transform.position - at;
+            Assert.InRange(step.x, 0.2f, 0.5f); // DashForce 300 for one physics step
+            Assert.InRange(step.z, -0.1f, 0.1f);
+        }
+
+        [Fact]
+        public void TheClockCountsThePreparationThenTheRoundThenTheEndAndTheMatchEnds()
+        {
+            using var world = AtMainMenu();
+            Config.Core.PrepareTime = 2;
+            Config.Core.RoundTime = 2;
+            Config.Core.EndCountdownTime = 1;
+            Tap(world, "playButton", 1);
+            var states = new List<MatchState>();
+            Match.State.Subscribe(states.Add);
+            var screens = new List<string>();
+            for (var i = 0; i < 16; i++)
+            {
+                world.Run(0.5f);
+                screens.Add(Game.Screen());
+            }
+
+            Assert.Equal(new[] { MatchState.None, MatchState.StartCountdown, MatchState.Game, MatchState.EndCountdown, MatchState.None }, states);
+            Assert.Equal(Menus.MatchEnded, Menu);
+            Assert.Contains(screens, s => s.Contains("startCountdownText: 1"));
+            Assert.Contains(screens, s => s.Contains("timeText: 00 : 02"));
+            Assert.Contains(screens, s => s.Contains("endCountdownText: 1"));
+            Assert.Contains(screens, s => s.Contains("endCountdownText: Лист1/STR_TIME_IS_OVER"));
+        }
+
+        [Fact]
+        public void BotsWaitForTheGameThenWalkToTheNearestFoodAndEatIt()
+        {
+            using var world = AtMainMenu();
+            Tap(world, "playButton", 3);
+            var bots = Bots;
+            var spawned = bots.Select(b => b.transform.position).ToList();
+            world.Run(2);
+            Assert.Equal(MatchState.StartCountdown, Match.State.Value);
+            Assert.All(bots, b => Assert.InRange((b.transform.position - spawned[bots.IndexOf(b)]).magnitude, 0, 0.5f)); // at most pushed
+
+            world.Run(3.5f); // the game runs and the bots' start delays (0.5 to 2 s) are over
+            var bot = bots.First(b => State(b) == "MoveToFood");
+            var food = bot.BotAI.Value.Get<object>("_actualFoodTarget").Get<FoodInfoComponent>("Food");
+            var gap = Vector3.Distance(Flat(bot.transform.position), Flat(food.transform.position));
+            world.Run(0.2f);
+            Assert.True(!food.IsAlive.Value || Vector3.Distance(Flat(bot.transform.position), Flat(food.transform.position)) < gap - 0.5f);
+            world.Run(2);
+            Assert.True(bot.FoodEaten.Value > 0);
+        }
+
+        [Fact]
+        public void BotsComeByTypeWhenNotByTheUsersSkillAndEachMatchNamesThemFromAllTheNames()
+        {
+            using var world = AtMainMenu();
+            Config.Core.Bots.SpawnAccordingToUserSkill = false;
+            Config.Core.Bots.Types[0].BotsCount = 27; // with 2 medium and 1 hard ones, as many as there are first names
+            Config.Core.Bots.TotalCount = 30;
+            for (var match = 0; match < 2; match++)
+            {
+                Tap(world, "playButton", 4);
+                Assert.Equal(Menus.GameMain, Menu);
+                Assert.Equal(Enumerable.Repeat(BotDifficulty.Easy, 27).Concat(new[] { BotDifficulty.Medium, BotDifficulty.Medium, BotDifficulty.Hard }), Bots.Select(Difficulty));
+                Assert.Equal(30, Bots.Select(b => b.Name.Value).Distinct().Count());
+                Tap(world, "settingsButton");
+                Tap(world, "exitGameButton");
+                Tap(world, "yesButton", 4);
+                Assert.Equal(Menus.MainMenu, Menu);
+            }
+        }
+
+        [Fact]
+        public void TheDifficultySchemeGoesFromAllEasyToMostlyHardOverTheLevelsMinus2To2()
+        {
+            using var world = new World();
+            world.Run(2);
+            Config.Core.Bots.TotalCount = 4;
+            string Scheme(int level) => string.Concat(BotsHelper.GetSchemeByLevel(level).Select(d => d.ToString()[0]));
+            Assert.Equal(new[] { "EEEE", "EEEE", "EEMM", "EMMH", "MMHH", "MHHH", "MHHH" }, new[] { -9, -2, -1, 0, 1, 2, 9 }.Select(Scheme));
+        }
+
+        [Fact]
+        public void ABotFleesABiggerPlayerAndHuntsASmallerOneOnlyAboveThePeaceLevel()
+        {
+            using var world = AtMainMenu();
+            BotTypes(Hunter(BotFoodRetargetTypes.Always));
+            Config.Core.Bots.PeaceLevel = 1;
+            Tap(world, "playButton", 4);
+            world.Run(3.5f);
+            var bot = Bots.Single();
+            void Near() => Self.transform.position = bot.transform.position + new Vector3(3, 0, 0);
+
+            Self.Points.Value = 10; // level 1
+            Near();
+            Until(world, () => State(bot) == "Escape", 0.5f);
+
+            Self.Points.Value = 0;
+            bot.Points.Value = 10; // level 1, the peace level
+            Until(world, () => bot.Level.Value == 1 && Self.Level.Value == 0, 0.5f);
+            for (var i = 0; i < 15; i++)
+            {
+                Near();
+                world.Run(Engine.FrameTime);
+                Assert.NotEqual("Pursuit", State(bot));
+            }
+            Config.Core.Bots.PeaceLevel = 0;
+            Until(world, () => State(bot) == "Pursuit", 1);
+        }
+
+        [Fact]
+        public void AnAlwaysBotLeavesItsFoodForFartherPreyAndAnIfPlayerCloserBotFinishesItsFoodFirst()
+        {
+            using var world = AtMainMenu();
+            BotTypes(Hunter(BotFoodRetargetTypes.IfPlayerCloser), Hunter(BotFoodRetargetTypes.Always));
+            Tap(world, "playButton", 4);
+            world.Run(3.5f);
+            Self.transform.position = new Vector3(10, 0, -40); // out of sight, on the floor south of the playing area
+            foreach (var b in Bots) b.Points.Value = 10; // level 1: the player at level 0 is prey
+            var away = Self.transform.position;
+
+            foreach (var bot in Bots)
+            {
+                // Once the bot goes for a food item at least 2 units away, the player shows up a unit farther away than that.
+                var target = bot.BotAI.Value.Get<object>("_actualFoodTarget");
+                Until(world, () => State(bot) == "MoveToFood" && Gap(target) > 2);
+                var food = target.Get<FoodInfoComponent>("Food").transform.position;
+                Self.transform.position = bot.transform.position + (Flat(bot.transform.position) - Flat(food)).normalized * (Gap(target) + 1);
+                world.Run(0.2f);
+                if (bot.BotAI.Value.Get<BotTypeData>("_typeData").FoodToPlayerRetarget == BotFoodRetargetTypes.Always)
+                    Assert.Equal("Pursuit", State(bot));
+                else
+                {
+                    Assert.Equal("MoveToFood", State(bot));
+                    Until(world, () => State(bot) == "Pursuit", 2);
+                }
+                Self.transform.position = away;
+            }
+        }
+
+        [Fact]
+        public void OccludersBetweenTheCameraAndThePlayerTurnSeeThroughAndWhatNoCameraSeesStopsColliding()
+        {
+            using var world = AtMainMenu();
+            Tap(world, "playButton", 4);
+            var shelf = Object.FindObjectOfType<TransparentableObject>();
+            var view = shelf.GetComponentInChildren<Renderer>();
+            Self.transform.position = shelf.transform.position + new Vector3(0, 0, 1.5f); // just behind it, seen from the camera
+            world.Run(0.5f);
+            Assert.Equal(0.3f, view.material.color.a, 3);
+            Self.transform.position += new Vector3(6, 0, 0);
+            world.Run(0.5f);
+            Assert.Equal(1f, view.material.color.a, 3);
+
+            var food = Match.AllFoods.First(f => f.IsAlive.Value);
+            var bot = Bots[0];
+            food.View.Renderer.isVisible = false;
+            bot.View.Value.Renderers[0].isVisible = false;
+            world.Run(0.2f);
+            Assert.False(food.IsVisible.Value || food.Colliders[0].enabled);
+            Assert.False(bot.IsVisible.Value || bot.Collisions.Value.SkinCollider.enabled || bot.CurrentSkinStage.Value.MouthCollider.enabled);
+            food.View.Renderer.isVisible = true;
+            world.Run(0.2f);
+            Assert.True(food.IsVisible.Value && food.Colliders[0].enabled);
+        }
+    }
+}
