@@ -147,7 +147,19 @@ namespace UniRx
                 return frames.Subscribe(_ => o.OnNext(count++));
             });
 
-        public static IDisposable Subscribe(this IObservable<Unit> source, Action<Unit> onNext) => System.ObservableExtensions.Subscribe(source, onNext);
+        /// <summary>A frame callback: an exception in it is logged and ends that stream, as it ends a coroutine in Unity.</summary>
+        public static IDisposable Subscribe(this IObservable<Unit> source, Action<Unit> onNext)
+        {
+            IDisposable subscription = null;
+            var stopped = false;
+            subscription = System.ObservableExtensions.Subscribe(source, u =>
+            {
+                if (stopped) return;
+                try { onNext(u); }
+                catch (Exception e) { stopped = true; Debug.LogException(e); subscription?.Dispose(); }
+            });
+            return subscription;
+        }
     }
 
     /// <summary>An Rx scheduler on the engine's game time: due work runs in the frame whose Time.time reaches it.</summary>
@@ -190,7 +202,8 @@ namespace UniRx
                 if (best < 0) return;
                 var item = _queue[best];
                 _queue.RemoveAt(best);
-                item.run();
+                try { item.run(); }
+                catch (Exception e) { Debug.LogException(e); }
             }
         }
 

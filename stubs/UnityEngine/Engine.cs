@@ -78,7 +78,7 @@ namespace UnityEngine
             ActiveScene = new EngineScene("Boot");
             Time.Reset();
             QuitRequested = false;
-            Resetting?.Invoke();
+            Raise(Resetting);
         }
 
         public static void Tick(int frames = 1)
@@ -103,18 +103,27 @@ namespace UnityEngine
                 if (!b.started && IsRunning(b)) { b.started = true; Send(b, "Start"); }
             }
             SendAll("FixedUpdate");
-            FixedUpdated?.Invoke();
+            Raise(FixedUpdated);
             SendAll("Update");
-            Updated?.Invoke();
+            Raise(Updated);
             Context.Pump();
             Coroutines.Step();
             SendAll("LateUpdate");
-            LateUpdated?.Invoke();
+            Raise(LateUpdated);
             foreach (var op in Operations.ToList()) if (op.Step()) Operations.Remove(op);
             foreach (var t in TimedDestroys.Where(t => t.at <= Time.time).ToList()) { TimedDestroys.Remove(t); DestroyQueue.Add(t.obj); }
             foreach (var o in DestroyQueue.ToList()) DestroyNow(o);
             DestroyQueue.Clear();
             Input.EndFrame();
+        }
+
+        /// <summary>Calls each hook on its own, logging its exception, so one failing stand-in does not stop the frame.</summary>
+        static void Raise(Action hooks)
+        {
+            if (hooks == null) return;
+            foreach (Action hook in hooks.GetInvocationList())
+                try { hook(); }
+                catch (Exception e) { Debug.LogException(e); }
         }
 
         static bool IsRunning(Behaviour b) => !b.destroyed && b.onEnableCalled && b.gameObject.activeInHierarchy;
