@@ -26,8 +26,13 @@ namespace Host
             ? new Layout { Center = new Vector3(10, 0, 0), Size = new Vector2(56, 36), Food = 180, Seed = 2, Mirror = true }
             : new Layout { Center = Vector3.zero, Size = new Vector2(40, 40), Food = 140, Seed = 1 };
 
+        /// <summary>The project's layers for falling pieces and tile triggers: its collision matrix keeps pieces off the
+        /// tiles' step triggers, which only players may set off (FloorTile reads every body entering as a player).</summary>
+        const int PiecesLayer = 9, TileTriggerLayer = 10;
+
         public static void Register()
         {
+            Physics.IgnoreLayerCollision(PiecesLayer, TileTriggerLayer);
             foreach (Scenes scene in Enum.GetValues(typeof(Scenes)))
                 if (scene != Scenes.Menu)
                 {
@@ -210,6 +215,7 @@ namespace Host
             body.isKinematic = true;
             body.useGravity = false;
             var trigger = Box("CrashTrigger", tile.transform, at + Vector3.up * .3f, new Vector3(Tile - .5f, .5f, Tile - .5f), true);
+            trigger.gameObject.layer = TileTriggerLayer;
             tile.gameObject.AddComponent<FloorTile>().Set("_tiers", tiers).Set("_waitTime", 1f).Set("_crashTrigger", trigger)
                 .Set("_viewTransform", View(tile.transform).transform);
         }
@@ -295,6 +301,7 @@ namespace Host
 
         static void Piece(GameObject go)
         {
+            go.layer = PiecesLayer;
             var body = go.AddComponent<Rigidbody>();
             body.mass = 5;
             body.drag = 1; // stands in for the floor's friction, which the physics stand-in lacks

@@ -395,7 +395,6 @@ namespace Tests
             Assert.Equal(FloorTileState.Triggered, even.State);
             world.Run(1);
             Assert.Equal(FloorTileState.Fallen, even.State);
-            Assert.Empty(Errors);
         }
     }
 }

@@ -75,8 +75,8 @@ namespace SyvaNix.WelraTro.Components
                 return;
             }
 
-            // Only a living player's body shakes the tile; other bodies (falling pieces, food) are ignored.
-            if (playerCollider.attachedRigidbody.GetComponent<PlayerInfoComponent>()?.IsAlive.Value != true)
+            // Assumes every non-trigger body entering the tile carries a PlayerInfoComponent.
+            if (playerCollider.attachedRigidbody.GetComponent<PlayerInfoComponent>().IsAlive.Value == false)
             {
                 return;
             }

@@ -49,9 +49,9 @@ namespace UniRx
     public static class ObservableExtensions
     {
         public static IDisposable Subscribe<T>(this IObservable<T> source) => System.ObservableExtensions.Subscribe(source);
-        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => System.ObservableExtensions.Subscribe(source, onNext);
+        public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext) => System.ObservableExtensions.Subscribe(source, Durable.Guard(onNext));
         public static IDisposable Subscribe<T>(this IObservable<T> source, Action<T> onNext, Action onCompleted) =>
-            System.ObservableExtensions.Subscribe(source, onNext, onCompleted);
+            System.ObservableExtensions.Subscribe(source, Durable.Guard(onNext), onCompleted);
     }
 
     public static class Observable

@@ -4,10 +4,40 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Reactive.Subjects;
+using System.Runtime.ExceptionServices;
 using UnityEngine;
 
 namespace UniRx
 {
+    /// <summary>
+    /// UniRx keeps a subscription whose onNext throws, and the exception reaches whoever raised the value; Rx's
+    /// operators would drop the subscription as the exception passes them. So a subscriber's exception is held
+    /// while the value travels and rethrown by the nearest raiser once its subscribers have been told.
+    /// </summary>
+    static class Durable
+    {
+        [ThreadStatic] static List<ExceptionDispatchInfo> _raisers;
+
+        public static void Raise(Action notify)
+        {
+            var raisers = _raisers ??= new List<ExceptionDispatchInfo>();
+            raisers.Add(null);
+            try { notify(); }
+            catch { raisers.RemoveAt(raisers.Count - 1); throw; }
+            var pending = raisers[raisers.Count - 1];
+            raisers.RemoveAt(raisers.Count - 1);
+            pending?.Throw();
+        }
+
+        public static Action<T> Guard<T>(Action<T> onNext) => value =>
+        {
+            var raisers = _raisers;
+            if (raisers == null || raisers.Count == 0) { onNext(value); return; }
+            try { onNext(value); }
+            catch (Exception e) { raisers[raisers.Count - 1] ??= ExceptionDispatchInfo.Capture(e); }
+        };
+    }
+
     public interface IReadOnlyReactiveProperty<T> : IObservable<T>
     {
         T Value { get; }
@@ -40,13 +70,13 @@ namespace UniRx
         public void SetValueAndForceNotify(T v)
         {
             value = v;
-            _subject.OnNext(v);
+            Durable.Raise(() => _subject.OnNext(v));
         }
 
         public IDisposable Subscribe(IObserver<T> observer)
         {
             var d = _subject.Subscribe(observer);
-            observer.OnNext(value);
+            Durable.Raise(() => observer.OnNext(value));
             return d;
         }
 
@@ -73,7 +103,7 @@ namespace UniRx
                 if (_hasValue && EqualityComparer<T>.Default.Equals(_value, v)) return;
                 _hasValue = true;
                 _value = v;
-                _subject.OnNext(v);
+                Durable.Raise(() => _subject.OnNext(v));
             }, _subject.OnError, _subject.OnCompleted);
         }
 
@@ -82,7 +112,7 @@ namespace UniRx
         public IDisposable Subscribe(IObserver<T> observer)
         {
             var d = _subject.Subscribe(observer);
-            if (_hasValue) observer.OnNext(_value);
+            if (_hasValue) Durable.Raise(() => observer.OnNext(_value));
             return d;
         }
 
@@ -101,7 +131,7 @@ namespace UniRx
 
         public bool Execute(T parameter)
         {
-            _subject.OnNext(parameter);
+            Durable.Raise(() => _subject.OnNext(parameter));
             return true;
         }
 
@@ -128,7 +158,7 @@ namespace UniRx
         protected override void InsertItem(int index, T item)
         {
             base.InsertItem(index, item);
-            _add.OnNext(new CollectionAddEvent<T>(index, item));
+            Durable.Raise(() => _add.OnNext(new CollectionAddEvent<T>(index, item)));
         }
 
         public IObservable<CollectionAddEvent<T>> ObserveAdd() => _add;

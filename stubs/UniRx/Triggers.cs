@@ -23,9 +23,9 @@ namespace UniRx.Triggers
     internal sealed class ObservableTriggerTrigger : MonoBehaviour
     {
         internal readonly Subject<Collider> enter = new Subject<Collider>(), stay = new Subject<Collider>(), exit = new Subject<Collider>();
-        void OnTriggerEnter(Collider other) => enter.OnNext(other);
-        void OnTriggerStay(Collider other) => stay.OnNext(other);
-        void OnTriggerExit(Collider other) => exit.OnNext(other);
+        void OnTriggerEnter(Collider other) => Durable.Raise(() => enter.OnNext(other));
+        void OnTriggerStay(Collider other) => Durable.Raise(() => stay.OnNext(other));
+        void OnTriggerExit(Collider other) => Durable.Raise(() => exit.OnNext(other));
         void OnDestroy() { enter.OnCompleted(); stay.OnCompleted(); exit.OnCompleted(); }
     }
 }

@@ -11,7 +11,7 @@ namespace UniRx
         public static IObservable<Unit> OnClickAsObservable(this Button button) =>
             Rx.Create<Unit>(o =>
             {
-                UnityAction h = () => o.OnNext(Unit.Default);
+                UnityAction h = () => Durable.Raise(() => o.OnNext(Unit.Default));
                 button.onClick.AddListener(h);
                 return () => button.onClick.RemoveListener(h);
             });
@@ -37,7 +37,7 @@ namespace UniRx
         static IObservable<T> Listen<T>(UnityEvent<T> ev) =>
             Rx.Create<T>(o =>
             {
-                UnityAction<T> h = o.OnNext;
+                UnityAction<T> h = v => Durable.Raise(() => o.OnNext(v));
                 ev.AddListener(h);
                 return () => ev.RemoveListener(h);
             });
@@ -45,7 +45,7 @@ namespace UniRx
         static IObservable<T> WithCurrent<T>(Func<T> current, UnityEvent<T> ev) =>
             Rx.Create<T>(o =>
             {
-                o.OnNext(current());
+                Durable.Raise(() => o.OnNext(current()));
                 return Listen(ev).Subscribe(o);
             });
     }

@@ -72,7 +72,8 @@ namespace UnityEngine
     /// both objects and their bodies' objects; a pair that stops overlapping for any reason (moved apart, collider disabled,
     /// object deactivated or destroyed, no longer a trigger) gets OnTriggerExit on the next step, sent to whichever side can
     /// still receive it. Solid pairs with a non-kinematic body are pushed apart along the contact normal by inverse mass, and
-    /// the velocity into the contact is removed; no OnCollision* messages (the game declares none). All layers collide.
+    /// the velocity into the contact is removed; no OnCollision* messages (the game declares none). Layers collide unless the
+    /// project's layer collision matrix (IgnoreLayerCollision) separates them.
     /// Boxes meet other boxes as their world-aligned bounds; box against sphere or capsule uses the rotated box.
     /// </summary>
     public static class Physics
@@ -80,6 +81,7 @@ namespace UnityEngine
         const int AllLayers = -1, DefaultRaycastLayers = ~(1 << 2);
         static readonly Vector3 Gravity = new Vector3(0, -9.81f, 0);
         static readonly HashSet<long> Ignored = new HashSet<long>();
+        static readonly HashSet<int> IgnoredLayers = new HashSet<int>();
         static Dictionary<long, (Collider a, Collider b)> _touching = new Dictionary<long, (Collider, Collider)>();
 
         static readonly List<Component> Parts = new List<Component>();
@@ -87,10 +89,17 @@ namespace UnityEngine
         static Physics()
         {
             Engine.FixedUpdated += Step;
-            Engine.Resetting += () => { Ignored.Clear(); _touching.Clear(); Parts.Clear(); };
+            Engine.Resetting += () => { Ignored.Clear(); IgnoredLayers.Clear(); _touching.Clear(); Parts.Clear(); };
         }
         /// <summary>Every Collider and Rigidbody made registers here; the destroyed ones drop out as the list is read.</summary>
         internal static void Register(Component part) => Parts.Add(part);
+
+        /// <summary>The layer collision matrix of the project's physics settings.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            var key = Math.Min(layer1, layer2) * 32 + Math.Max(layer1, layer2);
+            if (ignore) IgnoredLayers.Add(key); else IgnoredLayers.Remove(key);
+        }
 
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
         {
@@ -188,7 +197,8 @@ namespace UnityEngine
             Rigidbody ra = x.body, rb = y.body;
             if (ra == null && rb == null || ReferenceEquals(ra, rb)) return;
             var key = Key(a, b);
-            if (Ignored.Contains(key)) return;
+            int la = a.gameObject.layer, lb = b.gameObject.layer;
+            if (Ignored.Contains(key) || IgnoredLayers.Contains(Math.Min(la, lb) * 32 + Math.Max(la, lb))) return;
             var trigger = a.isTrigger || b.isTrigger;
             if (!trigger && !Dynamic(ra) && !Dynamic(rb)) return;
             if (!Contact(Fresh(ref x), Fresh(ref y), out var n, out var depth)) return;
