@@ -8,7 +8,6 @@ namespace Tests
 {
     public class BootTests
     {
-        static Menus Menu => World.Resolve<CUIManager>().CurrentMenuType.Value;
         static UIPopup Popup => Object.FindObjectOfType<UIRoot>().Popup;
 
         [Fact]
@@ -22,7 +21,7 @@ namespace Tests
             world.Run(25);
 
             Assert.Null(Object.FindObjectOfType<Comics>());
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             Assert.Equal(100, World.Resolve<CUserDataManager>().SoftCurrency.Value);
         }
 
@@ -33,7 +32,7 @@ namespace Tests
             world.Run(30);
 
             Assert.Equal(PlayFabManager.LoginState.NotReachable, World.Resolve<CPlayFabManager>().LoginState.Value);
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             Assert.Equal(0, World.Resolve<CUserDataManager>().SoftCurrency.Value);
         }
 
@@ -45,7 +44,7 @@ namespace Tests
             Game.Boot();
             world.Run(30);
 
-            Assert.Equal(Menus.Loading, Menu);
+            Assert.Equal(Menus.Loading, World.Menu);
             Assert.Null(Object.FindObjectOfType<Comics>());
             Assert.Equal(VisbilityStates.Shown, Popup.State);
 
@@ -59,7 +58,7 @@ namespace Tests
         {
             using var world = new World();
             world.Run(30);
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
 
             Input.PressKey(KeyCode.Escape);
             world.Run(1);

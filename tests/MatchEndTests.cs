@@ -16,7 +16,6 @@ namespace Tests
 {
     public class MatchEndTests
     {
-        static Menus Menu => World.Resolve<CUIManager>().CurrentMenuType.Value;
         static CUserDataManager User => World.Resolve<CUserDataManager>();
         static CPlayFabManager PlayFab => World.Resolve<CPlayFabManager>();
         static CMatchManager Match => App.IngameVisibleOnly.Resolve<CMatchManager>();
@@ -28,20 +27,8 @@ namespace Tests
             SaveSystem.SaveUserData(new UserData { comicsViewed = true, informedAboutGameplay = true, informedAboutDailyReward = true, showButtonsInMainMenu = true, selectedMode = (int)mode });
             Game.Boot();
             world.Run(5);
-            if (Menu == Menus.DailyReward) Back(world); // the first check-in's reward
+            if (World.Menu == Menus.DailyReward) world.Back(); // the first check-in's reward
             return world;
-        }
-
-        static void Back(World world)
-        {
-            Input.PressKey(KeyCode.Escape);
-            world.Run(1);
-        }
-
-        static void Tap(World world, string name, float seconds = 1)
-        {
-            Assert.True(Game.Tap(name), "no " + name);
-            world.Run(seconds);
         }
 
         /// <summary>Plays a match with a 2-second round (the config is read as the match starts); <paramref name="score"/>
@@ -49,8 +36,8 @@ namespace Tests
         static void PlayMatch(World world, System.Action score)
         {
             World.Resolve<CConfig>().Core.RoundTime = 2;
-            Tap(world, "playButton", 4);
-            Assert.Equal(Menus.GameMain, Menu);
+            world.Tap("playButton", 4);
+            Assert.Equal(Menus.GameMain, World.Menu);
             score();
             world.Run(6);
         }
@@ -72,7 +59,7 @@ namespace Tests
             using var world = AtMainMenu();
             PlayMatch(world, Win);
 
-            Assert.Equal(Menus.MatchEnded, Menu);
+            Assert.Equal(Menus.MatchEnded, World.Menu);
             var rows = ResultRows();
             Assert.Equal(6, rows.Length);
             Assert.Equal("1 YOU 300", rows[0]);
@@ -96,12 +83,12 @@ namespace Tests
             using var world = AtMainMenu();
             PlayMatch(world, Lose);
 
-            Assert.Equal(Menus.MatchEnded, Menu);
+            Assert.Equal(Menus.MatchEnded, World.Menu);
             Assert.Equal("6 YOU 90", ResultRows().Last());
             Assert.Equal(-1, SaveSystem.LoadUserData().difficultyLevel);
             Assert.DoesNotContain(PlayFab.Statistics.StatisticsForUpdate, s => s.StatisticName == "Total_MatchesWins");
 
-            Tap(world, "getRewardButton"); // below second place the ad offers a fixed reward instead of the triple
+            world.Tap("getRewardButton"); // below second place the ad offers a fixed reward instead of the triple
             Assert.Contains("fixedRewardText: 180", Game.Screen());
         }
 
@@ -110,15 +97,15 @@ namespace Tests
         {
             using var world = AtMainMenu();
             PlayMatch(world, Win);
-            Tap(world, "getRewardButton");
-            Assert.Equal(Menus.GetReward, Menu);
+            world.Tap("getRewardButton");
+            Assert.Equal(Menus.GetReward, World.Menu);
             Assert.Contains("rewardText: 300", Game.Screen());
             world.Run(2);
 
             var points = Match.SelfMatchResults.Value.Points;
-            Tap(world, "collectButton", 3);
+            world.Tap("collectButton", 3);
             Assert.Equal("Menu", Engine.ActiveSceneName);
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             Assert.Equal(200, User.SoftCurrency.Value); // 100 + a third of 300, paid by the server's getMatchReward
             Assert.Equal(200, SaveSystem.LoadUserData().softCurrency);
             Assert.Contains(Appodeal.Shown, s => s.adType == Appodeal.INTERSTITIAL);
@@ -132,12 +119,12 @@ namespace Tests
         {
             using var world = AtMainMenu();
             PlayMatch(world, Win);
-            Tap(world, "getRewardButton", 3);
+            world.Tap("getRewardButton", 3);
 
-            Tap(world, "getTripleRewardButton", 3);
+            world.Tap("getTripleRewardButton", 3);
             Assert.Contains(Appodeal.Shown, s => s.adType == Appodeal.REWARDED_VIDEO);
             Assert.Equal(400, User.SoftCurrency.Value);
-            Assert.NotEqual(Menus.GetReward, Menu); // the menu loaded (and may offer a skin the coins now buy)
+            Assert.NotEqual(Menus.GetReward, World.Menu); // the menu loaded (and may offer a skin the coins now buy)
             Assert.Equal("Menu", Engine.ActiveSceneName);
         }
 
@@ -146,17 +133,17 @@ namespace Tests
         {
             using var world = AtMainMenu();
             World.Resolve<CConfig>().Core.RoundTime = 30;
-            Tap(world, "playButton", 5);
-            Tap(world, "settingsButton");
-            Tap(world, "exitGameButton");
-            Tap(world, "yesButton", 2);
+            world.Tap("playButton", 5);
+            world.Tap("settingsButton");
+            world.Tap("exitGameButton");
+            world.Tap("yesButton", 2);
 
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             Assert.Equal("Menu", Engine.ActiveSceneName);
             Assert.Equal(0, SaveSystem.LoadMatchCount());
             Assert.Equal(-1, SaveSystem.LoadUserData().difficultyLevel);
             world.Run(30); // the stopped clock ends nothing
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
         }
 
         [Fact]
@@ -170,8 +157,8 @@ namespace Tests
             Assert.Equal("2/3", Mission().StringifyProgress);
 
             PlayMatch(world, Lose);
-            Tap(world, "getRewardButton", 3);
-            Tap(world, "collectButton", 3);
+            world.Tap("getRewardButton", 3);
+            world.Tap("collectButton", 3);
 
             Assert.True(Mission().IsCompleted);
             var skin = new SkinItem();
@@ -190,14 +177,14 @@ namespace Tests
             world.Run(1);
             Object.FindObjectOfType<LeaderboardController>().Set("_maxResultsCount", 3);
 
-            Tap(world, "leaderboardButton", 2);
+            world.Tap("leaderboardButton", 2);
             Assert.Equal(new[] { "1 Marta", "2 BunMaster", "3 Pickle Rick" }, BoardRows("_content"));
             Assert.Equal(new[] { "...", "4 Nacho", "5 YOU" }, BoardRows("_aroundPlayerContent"));
 
-            Tap(world, "weeklyToggle", 2);
+            world.Tap("weeklyToggle", 2);
             Assert.Equal(new[] { "1 BunMaster", "2 Marta", "3 Pickle Rick" }, BoardRows("_content"));
             Assert.Equal(new[] { "...", "6 Glazed", "7 YOU" }, BoardRows("_aroundPlayerContent"));
-            Tap(world, "monthlyToggle", 2);
+            world.Tap("monthlyToggle", 2);
             Assert.Equal("1 BunMaster", BoardRows("_content")[0]);
         }
 
@@ -207,15 +194,15 @@ namespace Tests
             using var world = AtMainMenu(mode: GameModes.Single);
             PlayMatch(world, () => Match.AllPlayers.Single(p => p.IsSelf.Value).FoodEaten.Value = Match.AllFoods.Count * 3 / 5);
 
-            Assert.Equal(Menus.MatchEnded, Menu);
+            Assert.Equal(Menus.MatchEnded, World.Menu);
             var screen = Game.Screen();
             Assert.Matches(@"singleResultText: (59|6\d)%", screen);
             Assert.DoesNotContain("placeText", screen);
             Assert.InRange(Object.FindObjectOfType<UIMatchEnded>().Get<Slider>("_singleResultSlider").value, 0.5f, 0.75f);
-            Tap(world, "getRewardButton", 3);
+            world.Tap("getRewardButton", 3);
             Assert.Contains("rewardText: 150", Game.Screen()); // the 50 % threshold's
 
-            Tap(world, "collectButton", 3);
+            world.Tap("collectButton", 3);
             Assert.Equal(250, User.SoftCurrency.Value);
         }
 
@@ -224,10 +211,10 @@ namespace Tests
         {
             using var world = AtMainMenu(online: false);
             PlayMatch(world, Win);
-            Tap(world, "getRewardButton", 3);
-            Tap(world, "collectButton", 3);
+            world.Tap("getRewardButton", 3);
+            world.Tap("collectButton", 3);
 
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             Assert.Equal(100, SaveSystem.LoadUserData().softCurrency);
             Assert.Contains(PlayFab.Statistics.StatisticsForUpdate, s => s.StatisticName == "Total_MatchesPlayed" && s.Value == 1);
         }
@@ -239,31 +226,31 @@ namespace Tests
             SaveSystem.SaveUserData(new UserData { comicsViewed = true, informedAboutDailyReward = true, showButtonsInMainMenu = true });
             Game.Boot();
             world.Run(5);
-            Tap(world, "collectButton", 3); // the first check-in's reward
-            Assert.Equal(Menus.GetReward, Menu);
+            world.Tap("collectButton", 3); // the first check-in's reward
+            Assert.Equal(Menus.GetReward, World.Menu);
 
-            Tap(world, "getTripleRewardButton", 3);
+            world.Tap("getTripleRewardButton", 3);
             Assert.Equal(250, User.SoftCurrency.Value); // 100 + 3 x 50
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
         }
 
         [Fact]
         public void TheLeaderboardShowsNoBoardAroundAPlayerInTheTopListOrWithoutPointsAndNothingOffline()
         {
             using var world = AtMainMenu();
-            Tap(world, "leaderboardButton", 2);
+            world.Tap("leaderboardButton", 2);
             Assert.Contains("7 YOU", BoardRows("_content")); // the first login's zero scores below the seed's six players
             Assert.Empty(BoardRows("_aroundPlayerContent"));
-            Back(world);
+            world.Back();
 
             Object.FindObjectOfType<LeaderboardController>().Set("_maxResultsCount", 3);
-            Tap(world, "leaderboardButton", 2);
+            world.Tap("leaderboardButton", 2);
             Assert.Equal(3, BoardRows("_content").Length);
             Assert.Empty(BoardRows("_aroundPlayerContent"));
-            Back(world);
+            world.Back();
 
             Engine.Online = false;
-            Tap(world, "leaderboardButton", 5);
+            world.Tap("leaderboardButton", 5);
             Assert.Empty(BoardRows("_content"));
             Assert.Contains("STR_NO_INTERNET_CONNECTION", Game.Screen());
         }

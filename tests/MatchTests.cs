@@ -16,7 +16,6 @@ namespace Tests
 {
     public class MatchTests
     {
-        static Menus Menu => World.Resolve<CUIManager>().CurrentMenuType.Value;
         static CMatchManager Match => App.IngameVisibleOnly.Resolve<CMatchManager>();
         static CConfig Config => World.Resolve<CConfig>();
         static PlayerInfoComponent Self => World.Resolve<CPlayerManager>().SelfPlayer.Value;
@@ -34,19 +33,13 @@ namespace Tests
             SaveSystem.SaveUserData(new UserData { comicsViewed = true, informedAboutGameplay = informed, informedAboutDailyReward = true, showButtonsInMainMenu = true, difficultyLevel = difficulty });
             Game.Boot();
             world.Run(5);
-            if (Menu == Menus.DailyReward) Key(world, KeyCode.Escape); // the first check-in's reward
+            if (World.Menu == Menus.DailyReward) Key(world, KeyCode.Escape); // the first check-in's reward
             return world;
         }
 
         static void Key(World world, KeyCode key, float seconds = 1)
         {
             Input.PressKey(key);
-            world.Run(seconds);
-        }
-
-        static void Tap(World world, string name, float seconds = 1)
-        {
-            Assert.True(Game.Tap(name), "no " + name);
             world.Run(seconds);
         }
 
@@ -77,9 +70,9 @@ namespace Tests
         public void PlayLoadsTheMapSpawnsThePlayerAndTheBotsOfTheDifficultySchemeAndShowsTheHud()
         {
             using var world = AtMainMenu(difficulty: 2);
-            Tap(world, "playButton", 3);
+            world.Tap("playButton", 3);
 
-            Assert.Equal(Menus.GameMain, Menu);
+            Assert.Equal(Menus.GameMain, World.Menu);
             Assert.Equal(MatchState.StartCountdown, Match.State.Value);
             Assert.Equal("Party", Engine.ActiveSceneName);
             var map = World.Resolve<CMapManager>();
@@ -107,12 +100,12 @@ namespace Tests
         {
             using (var world = AtMainMenu(informed: false))
             {
-                Tap(world, "playButton", 4);
-                Assert.Equal(Menus.FAQ, Menu);
+                world.Tap("playButton", 4);
+                Assert.Equal(Menus.FAQ, World.Menu);
                 world.Run(3);
                 Assert.Equal(MatchState.None, Match.State.Value);
-                Tap(world, "skipButton");
-                Assert.Equal(Menus.GameMain, Menu);
+                world.Tap("skipButton");
+                Assert.Equal(Menus.GameMain, World.Menu);
                 Assert.Equal(MatchState.StartCountdown, Match.State.Value);
                 Assert.False(SaveSystem.LoadUserData().informedAboutGameplay);
             }
@@ -122,8 +115,8 @@ namespace Tests
                 stats.UpdateStatValue(StatisticNameEnum.Total_MatchesPlayed, 3);
                 stats.UpdateStatistics.Execute(0);
                 world.Run(1);
-                Tap(world, "playButton", 4);
-                Assert.Equal(Menus.GameMain, Menu);
+                world.Tap("playButton", 4);
+                Assert.Equal(Menus.GameMain, World.Menu);
                 Assert.Equal(MatchState.StartCountdown, Match.State.Value);
                 Assert.True(SaveSystem.LoadUserData().informedAboutGameplay);
             }
@@ -133,7 +126,7 @@ namespace Tests
         public void TheStickMovesThePlayerOnlyOnceTheGameRunsTheCameraFollowsAndEDashes()
         {
             using var world = AtMainMenu();
-            Tap(world, "playButton", 3);
+            world.Tap("playButton", 3);
             Game.Joystick(1, 0);
             var start = Self.transform.position;
             world.Run(1.5f);
@@ -166,7 +159,7 @@ namespace Tests
             Config.Core.PrepareTime = 2;
             Config.Core.RoundTime = 2;
             Config.Core.EndCountdownTime = 1;
-            Tap(world, "playButton", 1);
+            world.Tap("playButton", 1);
             var states = new List<MatchState>();
             Match.State.Subscribe(states.Add);
             var screens = new List<string>();
@@ -177,7 +170,7 @@ namespace Tests
             }
 
             Assert.Equal(new[] { MatchState.None, MatchState.StartCountdown, MatchState.Game, MatchState.EndCountdown, MatchState.None }, states);
-            Assert.Equal(Menus.MatchEnded, Menu);
+            Assert.Equal(Menus.MatchEnded, World.Menu);
             Assert.Contains(screens, s => s.Contains("startCountdownText: 1"));
             Assert.Contains(screens, s => s.Contains("timeText: 00 : 02"));
             Assert.Contains(screens, s => s.Contains("endCountdownText: 1"));
@@ -188,7 +181,7 @@ namespace Tests
         public void BotsWaitForTheGameThenWalkToTheNearestFoodAndEatIt()
         {
             using var world = AtMainMenu();
-            Tap(world, "playButton", 3);
+            world.Tap("playButton", 3);
             var bots = Bots;
             var spawned = bots.Select(b => b.transform.position).ToList();
             world.Run(2);
@@ -214,14 +207,14 @@ namespace Tests
             Config.Core.Bots.TotalCount = 30;
             for (var match = 0; match < 2; match++)
             {
-                Tap(world, "playButton", 4);
-                Assert.Equal(Menus.GameMain, Menu);
+                world.Tap("playButton", 4);
+                Assert.Equal(Menus.GameMain, World.Menu);
                 Assert.Equal(Enumerable.Repeat(BotDifficulty.Easy, 27).Concat(new[] { BotDifficulty.Medium, BotDifficulty.Medium, BotDifficulty.Hard }), Bots.Select(Difficulty));
                 Assert.Equal(30, Bots.Select(b => b.Name.Value).Distinct().Count());
-                Tap(world, "settingsButton");
-                Tap(world, "exitGameButton");
-                Tap(world, "yesButton", 4);
-                Assert.Equal(Menus.MainMenu, Menu);
+                world.Tap("settingsButton");
+                world.Tap("exitGameButton");
+                world.Tap("yesButton", 4);
+                Assert.Equal(Menus.MainMenu, World.Menu);
             }
         }
 
@@ -241,7 +234,7 @@ namespace Tests
             using var world = AtMainMenu();
             BotTypes(Hunter(BotFoodRetargetTypes.Always));
             Config.Core.Bots.PeaceLevel = 1;
-            Tap(world, "playButton", 4);
+            world.Tap("playButton", 4);
             world.Run(3.5f);
             var bot = Bots.Single();
             void Near() => Self.transform.position = bot.transform.position + new Vector3(3, 0, 0);
@@ -268,7 +261,7 @@ namespace Tests
         {
             using var world = AtMainMenu();
             BotTypes(Hunter(BotFoodRetargetTypes.IfPlayerCloser), Hunter(BotFoodRetargetTypes.Always));
-            Tap(world, "playButton", 4);
+            world.Tap("playButton", 4);
             world.Run(3.5f);
             Self.transform.position = new Vector3(10, 0, -40); // out of sight, on the floor south of the playing area
             foreach (var b in Bots) b.Points.Value = 10; // level 1: the player at level 0 is prey
@@ -297,7 +290,7 @@ namespace Tests
         public void OccludersBetweenTheCameraAndThePlayerTurnSeeThroughAndWhatNoCameraSeesStopsColliding()
         {
             using var world = AtMainMenu();
-            Tap(world, "playButton", 4);
+            world.Tap("playButton", 4);
             var shelf = Object.FindObjectOfType<TransparentableObject>();
             var view = shelf.GetComponentInChildren<Renderer>();
             Self.transform.position = shelf.transform.position + new Vector3(0, 0, 1.5f); // just behind it, seen from the camera

@@ -17,7 +17,6 @@ namespace Tests
 {
     public class MenuTests
     {
-        static Menus Menu => World.Resolve<CUIManager>().CurrentMenuType.Value;
         static CUserDataManager User => World.Resolve<CUserDataManager>();
         static CPlayFabManager PlayFab => World.Resolve<CPlayFabManager>();
 
@@ -33,25 +32,13 @@ namespace Tests
             return world;
         }
 
-        static void Tap(World world, string name)
-        {
-            Assert.True(Game.Tap(name), "no " + name);
-            world.Run(1);
-        }
-
-        static void Back(World world)
-        {
-            Input.PressKey(KeyCode.Escape);
-            world.Run(1);
-        }
-
         static T Item<T>(System.Func<T, bool> which) where T : Component => Object.FindObjectsOfType<T>().Single(which);
 
         [Fact]
         public void TheMainMenuShowsTheProfileAndEachButtonOpensItsScreen()
         {
             using var world = Start(new UserData { showButtonsInMainMenu = true, playerName = "Bob", softCurrency = 300, highscore = 1200 }, online: false);
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             var screen = Game.Screen();
             Assert.Contains("playerNameText: Bob", screen);
             Assert.Contains("softCurrencyText: 300", screen);
@@ -61,13 +48,13 @@ namespace Tests
             foreach (var (button, menu) in new[] { ("playerAreaButton", Menus.PlayerEditor), ("mapMenuButton", Menus.Map), ("gameModeButton", Menus.GameMode),
                 ("leaderboardButton", Menus.Leaderboard), ("settingsButton", Menus.Settings), ("skinEditorButton", Menus.Store), ("addCurrencyButton", Menus.Store) })
             {
-                Tap(world, button);
+                world.Tap(button);
                 world.Run(2);
-                Assert.Equal(menu, Menu);
-                Back(world);
-                Assert.Equal(Menus.MainMenu, Menu);
+                Assert.Equal(menu, World.Menu);
+                world.Back();
+                Assert.Equal(Menus.MainMenu, World.Menu);
             }
-            Tap(world, "comicsButton");
+            world.Tap("comicsButton");
             Assert.NotNull(Object.FindObjectOfType<Comics>());
         }
 
@@ -88,12 +75,12 @@ namespace Tests
             using var world = Start(new UserData());
             foreach (var (typed, shown, sent) in new[] { ("Bob", "Bob", "Bob"), ("Al", "Al", "Al_"), ("Bartholomew2000", "Bartholomew2", "Bartholomew2"), ("", "Bartholomew2", "Bartholomew2") })
             {
-                Tap(world, "playerAreaButton");
-                Assert.Equal(Menus.PlayerEditor, Menu);
+                world.Tap("playerAreaButton");
+                Assert.Equal(Menus.PlayerEditor, World.Menu);
                 Assert.True(Game.Type("playerNameInputField", typed));
-                Tap(world, "closeButton");
+                world.Tap("closeButton");
 
-                Assert.Equal(Menus.MainMenu, Menu);
+                Assert.Equal(Menus.MainMenu, World.Menu);
                 Assert.Contains("playerNameText: " + shown, Game.Screen());
                 Assert.Equal(shown, SaveSystem.LoadUserData().playerName);
                 Assert.Equal(sent, PlayFab.Account.DisplayName.Value);
@@ -104,29 +91,29 @@ namespace Tests
         {
             Assert.True(Item<UICrestItem>(c => c.CrestItem.Id == id).GetComponentsInChildren<Button>().Single(b => b.name == "infoButton").Press());
             world.Run(1);
-            Assert.Equal(Menus.CrestInfo, Menu);
+            Assert.Equal(Menus.CrestInfo, World.Menu);
         }
 
         [Fact]
         public void CrestInfoBuysAnAffordableCrestSelectsAnOwnedOneAndLocksAMissionsOne()
         {
             using var world = Start(new UserData());
-            Tap(world, "playerAreaButton");
+            world.Tap("playerAreaButton");
             Assert.Equal(new[] { "C01", "C02", "C03", "C04", "C05" }, Object.FindObjectsOfType<UICrestItem>().Select(c => c.CrestItem.Id).OrderBy(i => i));
 
             CrestInfo(world, "C05");
             Assert.False(Object.FindObjectOfType<UICrestInfo>().Get<Button>("_actionButton").IsInteractable());
-            Back(world);
+            world.Back();
 
             CrestInfo(world, "C02");
-            Tap(world, "actionButton");
-            Assert.Equal(Menus.PlayerEditor, Menu);
+            world.Tap("actionButton");
+            Assert.Equal(Menus.PlayerEditor, World.Menu);
             Assert.Equal("C02", User.CrestID.Value);
             Assert.Equal(0, PlayFab.UserInventory.SoftCurrency.Value);
 
             CrestInfo(world, "C01");
-            Tap(world, "actionButton");
-            Assert.Equal(Menus.PlayerEditor, Menu);
+            world.Tap("actionButton");
+            Assert.Equal(Menus.PlayerEditor, World.Menu);
             Assert.Equal("C01", User.CrestID.Value);
             Assert.Equal("C01", SaveSystem.LoadUserData().crestId);
             Assert.Equal("C01", PlayFab.Account.CrestID.Value);
@@ -142,9 +129,9 @@ namespace Tests
         public void TheMapMenuBuysAndSelectsMapsAndTheNextMatchLoadsTheSelectedOne()
         {
             using var world = Start(new UserData { showButtonsInMainMenu = true, softCurrency = 2000 });
-            Assert.Equal(Menus.DailyReward, Menu); // the first check-in's reward
-            Back(world);
-            Tap(world, "mapMenuButton");
+            Assert.Equal(Menus.DailyReward, World.Menu); // the first check-in's reward
+            world.Back();
+            world.Tap("mapMenuButton");
             static ItemStoreState State(string id) => Item<UIMapItem>(m => m.Get<MapItem>("_mapItem").Id == id).Get<MapItem>("_mapItem").State;
             Assert.Equal(ItemStoreState.Selected, State("M01"));
             Assert.Equal(ItemStoreState.Unlocked, State("M02"));
@@ -154,10 +141,10 @@ namespace Tests
             Assert.Equal(ItemStoreState.Opened, State("M01"));
 
             Press<UIMapItem>(world, m => m.Get<MapItem>("_mapItem").Id == "M01");
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             Assert.Equal((int)Scenes.Party, SaveSystem.LoadUserData().selectedMap);
 
-            Tap(world, "playButton");
+            world.Tap("playButton");
             world.Run(5);
             Assert.Equal("Party", Engine.ActiveSceneName);
         }
@@ -166,10 +153,10 @@ namespace Tests
         public void SelectingTheSoloModeSavesItAndSwitchesTheConfigProfile()
         {
             using var world = Start(new UserData { showButtonsInMainMenu = true }, online: false);
-            Tap(world, "gameModeButton");
+            world.Tap("gameModeButton");
             Press<UIGameModeItem>(world, m => m.Get<Button>("_actionButton").interactable);
 
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             Assert.Equal(GameModes.Single, User.SelectedMode.Value);
             Assert.Equal((int)GameModes.Single, SaveSystem.LoadUserData().selectedMode);
             Assert.Same(Object.FindObjectOfType<ConfigManager>().Get<ConfigContainer>("_singleMode").Core, World.Resolve<CConfig>().Core);
@@ -181,18 +168,18 @@ namespace Tests
         {
             using var world = Start(new UserData { showButtonsInMainMenu = true }, online: false);
             Assert.Equal(2, User.QualitySetting.Value); // chosen on the first run from the device's memory
-            Tap(world, "settingsButton");
+            world.Tap("settingsButton");
             foreach (var control in new[] { "musicToggle", "soundToggle", "vibrationToggle", "lowQualityToggle", "privacyPolicyButton", "faqButton" })
-                Tap(world, control);
-            Assert.Equal(Menus.FAQ, Menu);
+                world.Tap(control);
+            Assert.Equal(Menus.FAQ, World.Menu);
             Assert.Equal(new[] { "https://example.com/privacy" }, Application.OpenedUrls);
             Assert.Equal(0, QualitySettings.level);
             Assert.Equal(0.04f, Time.fixedDeltaTime);
 
-            Tap(world, "closeButton");
-            Assert.Equal(Menus.Settings, Menu);
-            Tap(world, "closeButton");
-            Assert.Equal(Menus.MainMenu, Menu);
+            world.Tap("closeButton");
+            Assert.Equal(Menus.Settings, World.Menu);
+            world.Tap("closeButton");
+            Assert.Equal(Menus.MainMenu, World.Menu);
             var saved = SaveSystem.LoadSettings();
             Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { saved.music, saved.sound, saved.vibration, saved.quality });
         }
@@ -220,13 +207,13 @@ namespace Tests
             Assert.Contains("exitGameButton", screen);
             Assert.DoesNotContain("lowQualityToggle", screen);
 
-            Tap(world, "musicToggle");
+            world.Tap("musicToggle");
             Assert.Equal(0, User.MusicSetting.Value);
-            Tap(world, "exitGameButton");
+            world.Tap("exitGameButton");
             Assert.Equal(VisbilityStates.Shown, Object.FindObjectOfType<UIRoot>().Popup.State);
-            Tap(world, "noButton");
+            world.Tap("noButton");
             Assert.Equal(VisbilityStates.Hidden, Object.FindObjectOfType<UIRoot>().Popup.State);
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
         }
 
         static DailyRewardState[] Days()
@@ -240,17 +227,17 @@ namespace Tests
         public void TheFirstCheckInOffersTheDailyRewardAndCollectingItAddsItsCoins()
         {
             using var world = Start(new UserData { showButtonsInMainMenu = true });
-            Assert.Equal(Menus.DailyReward, Menu);
-            Tap(world, "infoOKButton"); // the one-time explanation
+            Assert.Equal(Menus.DailyReward, World.Menu);
+            world.Tap("infoOKButton"); // the one-time explanation
             Assert.Equal(new[] { DailyRewardState.ReadyToCollect, DailyRewardState.Blocked, DailyRewardState.Blocked, DailyRewardState.Blocked, DailyRewardState.Blocked }, Days());
 
-            Tap(world, "collectButton");
-            Assert.Equal(Menus.GetReward, Menu);
+            world.Tap("collectButton");
+            Assert.Equal(Menus.GetReward, World.Menu);
             Assert.Contains("rewardText: 50", Game.Screen());
             world.Run(3);
-            Tap(world, "collectButton");
+            world.Tap("collectButton");
 
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             Assert.Contains("softCurrencyText: 150", Game.Screen());
             Assert.True(SaveSystem.LoadUserData().informedAboutDailyReward);
         }
@@ -259,32 +246,32 @@ namespace Tests
         public void TheDailyRewardCountsDownUntilItIsDueAndTheNextDayContinuesTheStreak()
         {
             using var world = Start(new UserData { showButtonsInMainMenu = true, informedAboutDailyReward = true });
-            Tap(world, "collectButton");
+            world.Tap("collectButton");
             world.Run(3);
-            Tap(world, "collectButton");
+            world.Tap("collectButton");
             void ShowMainMenuAgain()
             {
                 world.Run(30); // the main menu checks in again when shown 30 s after the last check-in
-                Tap(world, "settingsButton");
-                Back(world);
+                world.Tap("settingsButton");
+                world.Back();
             }
 
             ShowMainMenuAgain();
-            Assert.Equal(Menus.MainMenu, Menu);
-            Tap(world, "dailyAwardButton");
-            Assert.Equal(Menus.DailyReward, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
+            world.Tap("dailyAwardButton");
+            Assert.Equal(Menus.DailyReward, World.Menu);
             Assert.False(Object.FindObjectOfType<UIDailyReward>().Get<Button>("_collectButton").IsInteractable());
             Assert.Matches(@"collectButtonText: 23:59:\d\d", Game.Screen());
             Assert.Equal(DailyRewardState.Collected, Days()[0]);
-            Tap(world, "closeButton");
+            world.Tap("closeButton");
 
             try
             {
                 PlayFabServer.UtcNow = () => System.DateTime.UtcNow.AddHours(25);
                 ShowMainMenuAgain();
-                Assert.Equal(Menus.DailyReward, Menu);
+                Assert.Equal(Menus.DailyReward, World.Menu);
                 Assert.Equal(new[] { DailyRewardState.Collected, DailyRewardState.ReadyToCollect }, Days().Take(2));
-                Tap(world, "collectButton");
+                world.Tap("collectButton");
                 Assert.Contains("rewardText: 100", Game.Screen());
             }
             finally { PlayFabServer.UtcNow = () => System.DateTime.UtcNow; }
@@ -303,15 +290,15 @@ namespace Tests
         public void RateUsAppearsAfterAWinFromTheSecondMatchOnAndOpensTheStorePage()
         {
             using var world = Start(new UserData { showButtonsInMainMenu = true });
-            Back(world);
+            world.Back();
             Played(world, won: true);
-            Assert.Equal(Menus.MainMenu, Menu); // one match is not enough
+            Assert.Equal(Menus.MainMenu, World.Menu); // one match is not enough
 
             Played(world, won: false);
-            Assert.Equal(Menus.RateUs, Menu);
-            Tap(world, "actionButton");
+            Assert.Equal(Menus.RateUs, World.Menu);
+            world.Tap("actionButton");
 
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             Assert.Contains(Application.OpenedUrls, url => url.StartsWith("https://play.google.com/"));
             var saved = SaveSystem.LoadUserData();
             Assert.True(saved.gaveRating);
@@ -326,7 +313,7 @@ namespace Tests
                 new ItemInstanceData("B01", "SkinItem") { WasViewedByPlayer = true }, new ItemInstanceData("B05", "SkinItem"),
                 new ItemInstanceData("C01", "CrestItem") { WasViewedByPlayer = true }, new ItemInstanceData("M01", "MapItem"),
             }));
-            Back(world);
+            world.Back();
 
             bool Badge(string button) => Item<Button>(b => b.name == button).GetComponentInChildren<UIBadge>(true).gameObject.activeSelf;
             Assert.True(Badge("skinEditorButton")); // B05 not viewed
@@ -339,23 +326,23 @@ namespace Tests
         public void TheComicsFromTheMenuPageOnAndSkipBackToTheMainMenu()
         {
             using var world = Start(new UserData(), online: false);
-            Tap(world, "comicsButton");
+            world.Tap("comicsButton");
             var pages = Object.FindObjectOfType<Comics>().Get<List<UIBase>>("_comicsElems");
             int Shown() => pages.Count(p => p.State == VisbilityStates.Shown);
             Assert.Equal(1, Shown());
-            Tap(world, "nextComicsButton");
+            world.Tap("nextComicsButton");
             Assert.Equal(2, Shown());
 
-            Tap(world, "skipButton"); // the rest of the first page
+            world.Tap("skipButton"); // the rest of the first page
             world.Run(2);
             Assert.Equal(6, Shown());
-            Tap(world, "skipButton");
-            Tap(world, "skipButton"); // the rest of the second page
+            world.Tap("skipButton");
+            world.Tap("skipButton"); // the rest of the second page
             Assert.Equal(8, Shown());
             world.Run(3);
 
             Assert.Null(Object.FindObjectOfType<Comics>());
-            Assert.Equal(Menus.MainMenu, Menu);
+            Assert.Equal(Menus.MainMenu, World.Menu);
             Assert.Contains("comicsButton", Game.Screen());
         }
 
@@ -370,9 +357,9 @@ namespace Tests
             ui.ShowChoicePopup.Execute(new PopupData { choiceMessage = "Sure?", yesButtonAction = () => ran.Add("yes"), noButtonAction = () => ran.Add("no") });
             world.Run(1);
             Assert.Contains("choiceMessageText: Sure?", Game.Screen());
-            Tap(world, "okButton");
+            world.Tap("okButton");
             Assert.Empty(ran);
-            Tap(world, "yesButton");
+            world.Tap("yesButton");
             Assert.Equal(new[] { "yes" }, ran);
             Assert.Equal(VisbilityStates.Hidden, popup.State);
 
@@ -381,7 +368,7 @@ namespace Tests
             var screen = Game.Screen();
             Assert.Contains("infomationText: Saved", screen);
             Assert.DoesNotContain("yesButton", screen);
-            Tap(world, "okButton");
+            world.Tap("okButton");
             Assert.Equal(new[] { "yes", "ok" }, ran);
 
             foreach (var (type, module) in new[] { (PopupType.Warning, "_warningModule"), (PopupType.Error, "_errorModule"), (PopupType.LoadingProcess, "_loadingModule") })

@@ -19,7 +19,6 @@ namespace Tests
 {
     public class StoreTests
     {
-        static Menus Menu => World.Resolve<CUIManager>().CurrentMenuType.Value;
         static CPlayFabManager PlayFab => World.Resolve<CPlayFabManager>();
         static CUserDataManager User => World.Resolve<CUserDataManager>();
         static int Coins => User.SoftCurrency.Value;
@@ -39,7 +38,7 @@ namespace Tests
         {
             Assert.True(Game.Tap("skinAreaButton"));
             world.Run(3);
-            Assert.Equal(Menus.Store, Menu);
+            Assert.Equal(Menus.Store, World.Menu);
         }
 
         static void OpenCurrency(World world)
@@ -113,7 +112,7 @@ namespace Tests
 
             Assert.Equal(600, Coins);
             Assert.False(Owns("coins_small"));
-            Assert.Equal(Menus.GetReward, Menu);
+            Assert.Equal(Menus.GetReward, World.Menu);
             Assert.Single(Adjust.Tracked);
             Assert.Equal(500, SaveSystem.LoadIncome());
         }
@@ -128,7 +127,7 @@ namespace Tests
 
             Assert.Contains(Appodeal.Shown, s => s.adType == Appodeal.REWARDED_VIDEO);
             Assert.Equal(150, Coins);
-            Assert.Equal(Menus.GetReward, Menu);
+            Assert.Equal(Menus.GetReward, World.Menu);
         }
 
         [Theory]
@@ -148,11 +147,11 @@ namespace Tests
             if (offered == null)
             {
                 Assert.Empty(offers);
-                Assert.Equal(Menus.MainMenu, Menu);
+                Assert.Equal(Menus.MainMenu, World.Menu);
                 return;
             }
             Assert.Contains(Assert.Single(offers), offered.Split(' '));
-            Assert.Equal(Menus.Store, Menu);
+            Assert.Equal(Menus.Store, World.Menu);
             // The details view shows the offered skin, or for the starter pack's skin the pack's hint.
             Assert.Contains(Object.FindObjectOfType<UISkinsTab>().Get<Text>("_skinNameText").text,
                 new[] { PlayFab.Store.CatalogItems.Value.Find(i => i.ItemId == offers[0]).DisplayName, "Лист1/STR_STARTER_PACK_HINT" });
@@ -168,7 +167,7 @@ namespace Tests
 
             Assert.False(Owns("B02"));
             Assert.Equal(100, Coins);
-            Assert.Equal(Menus.Store, Menu);
+            Assert.Equal(Menus.Store, World.Menu);
             Assert.True(Object.FindObjectOfType<UIStoreMenu>().CurrencyToggle.isOn);
             Assert.NotEmpty(Object.FindObjectsOfType<UICurrencyPackItem>());
         }

@@ -41,6 +41,22 @@ namespace Tests
 
         public void Run(float seconds) => Engine.Advance(seconds);
 
+        public static SyvaNix.WelraTro.Managers.Menus Menu => Resolve<SyvaNix.WelraTro.Managers.CUIManager>().CurrentMenuType.Value;
+
+        /// <summary>Taps a button or toggle as the host's tap command does, then lets game time pass.</summary>
+        public void Tap(string name, float seconds = 1)
+        {
+            Assert.True(Game.Tap(name), "no " + name);
+            Run(seconds);
+        }
+
+        /// <summary>Presses the back key.</summary>
+        public void Back()
+        {
+            Input.PressKey(KeyCode.Escape);
+            Run(1);
+        }
+
         public void Dispose()
         {
             Engine.Reset();
