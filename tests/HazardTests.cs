@@ -27,11 +27,7 @@ namespace Tests
         /// <summary>A match past its countdown, the config changed first (the match reads it as it starts), its bots stopped.</summary>
         public static World Start(Action<CoreData> core = null)
         {
-            var world = new World(boot: false);
-            SaveSystem.SaveUserData(new UserData { comicsViewed = true, informedAboutGameplay = true, informedAboutDailyReward = true, showButtonsInMainMenu = true });
-            Game.Boot();
-            world.Run(5);
-            if (World.Resolve<CUIManager>().CurrentMenuType.Value == Menus.DailyReward) { Input.PressKey(KeyCode.Escape); world.Run(1); }
+            var world = World.Returning();
             core?.Invoke(World.Resolve<CConfig>().Core);
             Assert.True(Game.Tap("playButton"));
             world.Run(8);

@@ -21,15 +21,8 @@ namespace Tests
         static CMatchManager Match => App.IngameVisibleOnly.Resolve<CMatchManager>();
 
         /// <summary>A world whose player has seen the intro and the gameplay tips, at the main menu.</summary>
-        static World AtMainMenu(bool online = true, GameModes mode = GameModes.Classic)
-        {
-            var world = new World(online, boot: false);
-            SaveSystem.SaveUserData(new UserData { comicsViewed = true, informedAboutGameplay = true, informedAboutDailyReward = true, showButtonsInMainMenu = true, selectedMode = (int)mode });
-            Game.Boot();
-            world.Run(5);
-            if (World.Menu == Menus.DailyReward) world.Back(); // the first check-in's reward
-            return world;
-        }
+        static World AtMainMenu(bool online = true, GameModes mode = GameModes.Classic) =>
+            World.Returning(d => d.selectedMode = (int)mode, online);
 
         /// <summary>Plays a match with a 2-second round (the config is read as the match starts); <paramref name="score"/>
         /// runs in the middle of it.</summary>

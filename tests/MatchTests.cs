@@ -27,15 +27,8 @@ namespace Tests
         static float Gap(object target) => Mathf.Sqrt((float)target.GetType().GetProperty("DistanceSq").GetValue(target));
 
         /// <summary>A world at the main menu, its player informed about the gameplay (no tutorial) unless told otherwise.</summary>
-        static World AtMainMenu(bool informed = true, int difficulty = 0)
-        {
-            var world = new World(boot: false);
-            SaveSystem.SaveUserData(new UserData { comicsViewed = true, informedAboutGameplay = informed, informedAboutDailyReward = true, showButtonsInMainMenu = true, difficultyLevel = difficulty });
-            Game.Boot();
-            world.Run(5);
-            if (World.Menu == Menus.DailyReward) Key(world, KeyCode.Escape); // the first check-in's reward
-            return world;
-        }
+        static World AtMainMenu(bool informed = true, int difficulty = 0) =>
+            World.Returning(d => { d.informedAboutGameplay = informed; d.difficultyLevel = difficulty; });
 
         static void Key(World world, KeyCode key, float seconds = 1)
         {

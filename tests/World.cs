@@ -15,6 +15,21 @@ namespace Tests
 
         public World(bool online = true, bool boot = true) => Start(online, boot);
 
+        /// <summary>A returning player's game at the main menu: the intro, tips and daily-reward notice seen, the main
+        /// menu's buttons shown; <paramref name="change"/> adjusts the saved user data first. The first check-in's reward
+        /// window is closed.</summary>
+        public static World Returning(Action<SyvaNix.WelraTro.Managers.UserData> change = null, bool online = true)
+        {
+            var world = new World(online, boot: false);
+            var data = new SyvaNix.WelraTro.Managers.UserData { comicsViewed = true, informedAboutGameplay = true, informedAboutDailyReward = true, showButtonsInMainMenu = true };
+            change?.Invoke(data);
+            SyvaNix.WelraTro.Systems.SaveSystem.SaveUserData(data);
+            Game.Boot();
+            world.Run(5);
+            if (Menu == SyvaNix.WelraTro.Managers.Menus.DailyReward) world.Back();
+            return world;
+        }
+
         /// <summary>Quits the game and starts it again on the same data folder.</summary>
         public void Restart(bool online = true) => Start(online, true);
 
