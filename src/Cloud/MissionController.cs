@@ -4,6 +4,7 @@ using SyvaNix.WelraTro;
 using SyvaNix.WelraTro.Data;
 using SyvaNix.WelraTro.Managers;
 using Common;
+using PlayFab;
 using PlayFab.ClientModels;
 using UnityEngine;
 using UniRx;

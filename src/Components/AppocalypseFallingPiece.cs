@@ -1,5 +1,6 @@
 using System;
 using SyvaNix.WelraTro.Managers;
+using UniRx;
 using UnityEngine;
 
 namespace SyvaNix.WelraTro.Components

@@ -1,4 +1,5 @@
 using SyvaNix.WelraTro.Managers;
+using DG.Tweening;
 using UniRx;
 using UnityEngine;
 

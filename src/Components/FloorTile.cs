@@ -6,6 +6,7 @@ using DG.Tweening;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
+using UnityEngine.Serialization;
 using Common;
 
 namespace SyvaNix.WelraTro.Components

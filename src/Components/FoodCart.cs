@@ -5,6 +5,7 @@ using Common;
 using UniRx;
 using UniRx.Triggers;
 using UnityEngine;
+using UnityEngine.Serialization;
 
 namespace SyvaNix.WelraTro.Components
 {

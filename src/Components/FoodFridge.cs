@@ -2,6 +2,7 @@ using System;
 using SyvaNix.WelraTro.Managers;
 using Common;
 using UniRx;
+using UnityEngine;
 
 namespace SyvaNix.WelraTro.Components
 {

@@ -1,5 +1,6 @@
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Data;
+using PlayFab.ClientModels;
 using UnityEngine;
 
 namespace SyvaNix.WelraTro.Items

@@ -1,6 +1,7 @@
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Data;
 using SyvaNix.WelraTro.Managers;
+using PlayFab.ClientModels;
 using UnityEngine;
 
 namespace SyvaNix.WelraTro.Items

@@ -1,5 +1,7 @@
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Data;
+using Facebook.Unity;
+using PlayFab.ClientModels;
 using UnityEngine;
 
 namespace SyvaNix.WelraTro.Items

@@ -1,5 +1,6 @@
 using Common;
 using UniRx;
+using UnityEngine;
 
 namespace SyvaNix.WelraTro.Managers
 {

@@ -1,5 +1,6 @@
 using SyvaNix.WelraTro.Components;
 using UniRx;
+using UnityEngine;
 
 namespace SyvaNix.WelraTro.Managers
 {

@@ -1,10 +1,12 @@
 using Common;
 using UnityEngine;
+using UnityEngine.UI;
 using UniRx;
 using SyvaNix.WelraTro.UI;
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Components;
 using SyvaNix.WelraTro.Items;
+using DG.Tweening;
 
 namespace SyvaNix.WelraTro.Managers {
 	/// <summary>

@@ -1,3 +1,4 @@
+using UnityEngine;
 using UniRx;
 using SyvaNix.WelraTro.Cloud;
 using Common;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using App;
 using SyvaNix.WelraTro.Systems;
 using DevToDev;
+using UniRx;
 using UnityEngine;
 
 namespace SyvaNix.WelraTro.Managers

@@ -2,6 +2,7 @@ using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Systems;
 using System;
 using System.Linq;
+using Newtonsoft.Json.Utilities;
 using UniRx;
 using UnityEngine;
 using Common;

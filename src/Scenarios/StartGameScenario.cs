@@ -4,6 +4,7 @@ using Common;
 using SyvaNix.WelraTro.Components;
 using SyvaNix.WelraTro.Managers;
 using DevToDev;
+using PlayFab.ClientModels;
 using UniRx;
 using UnityEngine;
 

@@ -6,6 +6,7 @@ using SyvaNix.WelraTro.Managers;
 using Common;
 using UniRx;
 using UnityEngine;
+using UnityEngine.Serialization;
 
 
 namespace SyvaNix.WelraTro.Systems

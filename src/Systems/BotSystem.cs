@@ -5,6 +5,7 @@ using SyvaNix.WelraTro.Managers;
 using Common;
 using UnityEngine;
 using UniRx;
+using UnityEngine.Serialization;
 
 namespace SyvaNix.WelraTro.Systems
 {

@@ -5,6 +5,7 @@ using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Items;
 using SyvaNix.WelraTro.Managers;
 using SyvaNix.WelraTro.Systems;
+using PlayFab;
 using UniRx;
 using UnityEngine;
 

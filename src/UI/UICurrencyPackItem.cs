@@ -2,6 +2,7 @@ using System;
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Items;
 using SyvaNix.WelraTro.Managers;
+using DevToDev;
 using Lean.Pool;
 using UniRx;
 using UnityEngine;

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using PlayFab.ClientModels;
 using UniRx;
 using Lean.Pool;
 using SyvaNix.WelraTro.Items;

@@ -5,6 +5,7 @@ using SyvaNix.WelraTro.Data;
 using SyvaNix.WelraTro.Managers;
 using DG.Tweening;
 using I2.Loc;
+using Lean.Pool;
 using System;
 using System.Collections.Generic;
 using UniRx;

@@ -8,6 +8,7 @@ using SyvaNix.WelraTro.Items;
 using SyvaNix.WelraTro.Localization;
 using SyvaNix.WelraTro.Managers;
 using Lean.Pool;
+using PlayFab.ClientModels;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -9,6 +9,7 @@ using SyvaNix.WelraTro.Managers;
 using SyvaNix.WelraTro.Systems;
 using I2.Loc;
 using Lean.Pool;
+using PlayFab.ClientModels;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,6 @@
 using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.Managers;
+using PlayFab.ClientModels;
 using System;
 using System.Threading.Tasks;
 using UniRx;

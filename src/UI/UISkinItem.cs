@@ -7,6 +7,7 @@ using DevToDev;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
 using Unit = UniRx.Unit;
 using Gradient = UnityEngine.UI.Extensions.Gradient;
 

@@ -8,6 +8,8 @@ using SyvaNix.WelraTro.Items;
 using SyvaNix.WelraTro.Managers;
 using Lean.Pool;
 using I2.Loc;
+using Newtonsoft.Json.Utilities;
+using PlayFab.ClientModels;
 using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
