@@ -15,6 +15,7 @@ namespace Tests
         {
             using var world = new World();
             world.Run(5);
+            Assert.Equal("Menu", Engine.ActiveSceneName);
             Assert.NotNull(Object.FindObjectOfType<Comics>());
             Assert.Equal(PlayFabManager.LoginState.Logged, World.Resolve<CPlayFabManager>().LoginState.Value);
 
@@ -60,8 +61,7 @@ namespace Tests
             world.Run(30);
             Assert.Equal(Menus.MainMenu, World.Menu);
 
-            Input.PressKey(KeyCode.Escape);
-            world.Run(1);
+            world.Back();
             Assert.Equal(VisbilityStates.Shown, Popup.State);
             Assert.False(Engine.QuitRequested);
 

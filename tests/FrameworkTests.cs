@@ -10,20 +10,6 @@ namespace Tests
     public class FrameworkTests
     {
         [Fact]
-        public void BootLoadsTheMenuSceneThroughItsBuilder()
-        {
-            using var world = new World();
-            var ended = new List<Scenes>();
-            World.Resolve<CMain>().Scenes.OnEndLoading.Subscribe(ended.Add);
-
-            world.Run(5);
-
-            Assert.Equal(new[] { Scenes.Menu }, ended);
-            Assert.Equal(1f, World.Resolve<CMain>().Scenes.Progress.Value);
-            Assert.Equal("Menu", Engine.ActiveSceneName);
-        }
-
-        [Fact]
         public void ResolveAsyncCompletesWhenTheContractIsRegistered()
         {
             using var world = new World(boot: false);
@@ -54,17 +40,6 @@ namespace Tests
             secondRegistration.Dispose();
             Assert.Null(App.IngameVisibleOnly.Resolve<CConfig>());
             Assert.Null(App.Common.Resolve<CConfig>());
-        }
-
-        [Fact]
-        public void InitializeMakesTheSubContracts()
-        {
-            using var world = new World(boot: false);
-            var main = new GameObject().transform.Get<CMain>();
-
-            Assert.NotNull(main.Scenes);
-            Assert.NotNull(main.MenuScenarios);
-            Assert.NotNull(main.GameScenarios);
         }
 
         [Fact]

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Host;
@@ -10,16 +9,14 @@ using SyvaNix.WelraTro.Systems;
 using UniRx;
 using UnityEngine;
 using Xunit;
+using static Tests.Arena;
 using Object = UnityEngine.Object;
 
 namespace Tests
 {
     public class MatchTests
     {
-        static CMatchManager Match => App.IngameVisibleOnly.Resolve<CMatchManager>();
         static CConfig Config => World.Resolve<CConfig>();
-        static PlayerInfoComponent Self => World.Resolve<CPlayerManager>().SelfPlayer.Value;
-        static List<PlayerInfoComponent> Bots => Match.AllPlayers.Where(p => !p.IsSelf.Value).ToList();
         static string State(PlayerInfoComponent bot) => bot.BotAI.Value.Get<object>("_state").ToString();
         static BotDifficulty Difficulty(PlayerInfoComponent bot) => bot.BotAI.Value.Get<BotTypeData>("_typeData").Difficulty;
         static Vector3 Flat(Vector3 v) => new Vector3(v.x, 0, v.z);
@@ -34,13 +31,6 @@ namespace Tests
         {
             Input.PressKey(key);
             world.Run(seconds);
-        }
-
-        /// <summary>Runs frames until the condition holds, at most the given time.</summary>
-        static void Until(World world, Func<bool> condition, float seconds = 5)
-        {
-            for (var t = 0f; t < seconds && !condition(); t += Engine.FrameTime) world.Run(Engine.FrameTime);
-            Assert.True(condition());
         }
 
         /// <summary>Plays with bots of the given types only, which start moving as soon as the game runs.</summary>

@@ -20,24 +20,12 @@ namespace Tests
         static CUserDataManager User => World.Resolve<CUserDataManager>();
         static CPlayFabManager PlayFab => World.Resolve<CPlayFabManager>();
 
-        /// <summary>A world started from user data saved by an earlier run (the intro seen), run to the main menu.</summary>
-        static World Start(UserData data, bool online = true, System.Action saved = null)
-        {
-            var world = new World(online, boot: false);
-            saved?.Invoke();
-            data.comicsViewed = true;
-            SaveSystem.SaveUserData(data);
-            Game.Boot();
-            world.Run(5);
-            return world;
-        }
-
         static T Item<T>(System.Func<T, bool> which) where T : Component => Object.FindObjectsOfType<T>().Single(which);
 
         [Fact]
         public void TheMainMenuShowsTheProfileAndEachButtonOpensItsScreen()
         {
-            using var world = Start(new UserData { showButtonsInMainMenu = true, playerName = "Bob", softCurrency = 300, highscore = 1200 }, online: false);
+            using var world = World.Returning(d => { d.playerName = "Bob"; d.softCurrency = 300; d.highscore = 1200; }, online: false);
             Assert.Equal(Menus.MainMenu, World.Menu);
             var screen = Game.Screen();
             Assert.Contains("playerNameText: Bob", screen);
@@ -61,7 +49,7 @@ namespace Tests
         [Fact]
         public void ANewPlayersMainMenuHidesTheButtonsThatComeAfterTheFirstMatch()
         {
-            using var world = Start(new UserData(), online: false);
+            using var world = World.Returning(d => d.showButtonsInMainMenu = false, online: false);
             var screen = Game.Screen();
             Assert.Contains("playerAreaButton", screen);
             Assert.Contains("settingsButton", screen);
@@ -72,7 +60,7 @@ namespace Tests
         [Fact]
         public void ThePlayerEditorSavesATypedNameToTheAccountFittedToThreeToTwelveCharacters()
         {
-            using var world = Start(new UserData());
+            using var world = World.Returning(d => d.showButtonsInMainMenu = false);
             foreach (var (typed, shown, sent) in new[] { ("Bob", "Bob", "Bob"), ("Al", "Al", "Al_"), ("Bartholomew2000", "Bartholomew2", "Bartholomew2"), ("", "Bartholomew2", "Bartholomew2") })
             {
                 world.Tap("playerAreaButton");
@@ -97,7 +85,7 @@ namespace Tests
         [Fact]
         public void CrestInfoBuysAnAffordableCrestSelectsAnOwnedOneAndLocksAMissionsOne()
         {
-            using var world = Start(new UserData());
+            using var world = World.Returning(d => d.showButtonsInMainMenu = false);
             world.Tap("playerAreaButton");
             Assert.Equal(new[] { "C01", "C02", "C03", "C04", "C05" }, Object.FindObjectsOfType<UICrestItem>().Select(c => c.CrestItem.Id).OrderBy(i => i));
 
@@ -128,9 +116,7 @@ namespace Tests
         [Fact]
         public void TheMapMenuBuysAndSelectsMapsAndTheNextMatchLoadsTheSelectedOne()
         {
-            using var world = Start(new UserData { showButtonsInMainMenu = true, softCurrency = 2000 });
-            Assert.Equal(Menus.DailyReward, World.Menu); // the first check-in's reward
-            world.Back();
+            using var world = World.Returning(d => d.softCurrency = 2000);
             world.Tap("mapMenuButton");
             static ItemStoreState State(string id) => Item<UIMapItem>(m => m.Get<MapItem>("_mapItem").Id == id).Get<MapItem>("_mapItem").State;
             Assert.Equal(ItemStoreState.Selected, State("M01"));
@@ -152,7 +138,7 @@ namespace Tests
         [Fact]
         public void SelectingTheSoloModeSavesItAndSwitchesTheConfigProfile()
         {
-            using var world = Start(new UserData { showButtonsInMainMenu = true }, online: false);
+            using var world = World.Returning(online: false);
             world.Tap("gameModeButton");
             Press<UIGameModeItem>(world, m => m.Get<Button>("_actionButton").interactable);
 
@@ -166,7 +152,7 @@ namespace Tests
         [Fact]
         public void SettingsSaveTheSoundTogglesAndQualityAndOpenTheFaqAndPrivacyPolicy()
         {
-            using var world = Start(new UserData { showButtonsInMainMenu = true }, online: false);
+            using var world = World.Returning(online: false);
             Assert.Equal(2, User.QualitySetting.Value); // chosen on the first run from the device's memory
             world.Tap("settingsButton");
             foreach (var control in new[] { "musicToggle", "soundToggle", "vibrationToggle", "lowQualityToggle", "privacyPolicyButton", "faqButton" })
@@ -190,7 +176,7 @@ namespace Tests
             try
             {
                 SystemInfo.systemMemorySize = 1024;
-                using var world = Start(new UserData(), online: false);
+                using var world = World.Returning(online: false);
                 Assert.Equal(0, SaveSystem.LoadSettings().quality);
                 Assert.Equal(0, QualitySettings.level);
             }
@@ -200,7 +186,7 @@ namespace Tests
         [Fact]
         public void InAMatchSettingsShowThePauseBlockWhoseExitAsksFirst()
         {
-            using var world = Start(new UserData(), online: false);
+            using var world = World.Returning(online: false);
             World.Resolve<CUIManager>().ShowSettings.Execute(true);
             world.Run(1);
             var screen = Game.Screen();
@@ -226,7 +212,7 @@ namespace Tests
         [Fact]
         public void TheFirstCheckInOffersTheDailyRewardAndCollectingItAddsItsCoins()
         {
-            using var world = Start(new UserData { showButtonsInMainMenu = true });
+            using var world = World.Returning(d => d.informedAboutDailyReward = false, keepReward: true);
             Assert.Equal(Menus.DailyReward, World.Menu);
             world.Tap("infoOKButton"); // the one-time explanation
             Assert.Equal(new[] { DailyRewardState.ReadyToCollect, DailyRewardState.Blocked, DailyRewardState.Blocked, DailyRewardState.Blocked, DailyRewardState.Blocked }, Days());
@@ -245,7 +231,7 @@ namespace Tests
         [Fact]
         public void TheDailyRewardCountsDownUntilItIsDueAndTheNextDayContinuesTheStreak()
         {
-            using var world = Start(new UserData { showButtonsInMainMenu = true, informedAboutDailyReward = true });
+            using var world = World.Returning(keepReward: true);
             world.Tap("collectButton");
             world.Run(3);
             world.Tap("collectButton");
@@ -289,8 +275,7 @@ namespace Tests
         [Fact]
         public void RateUsAppearsAfterAWinFromTheSecondMatchOnAndOpensTheStorePage()
         {
-            using var world = Start(new UserData { showButtonsInMainMenu = true });
-            world.Back();
+            using var world = World.Returning();
             Played(world, won: true);
             Assert.Equal(Menus.MainMenu, World.Menu); // one match is not enough
 
@@ -308,12 +293,11 @@ namespace Tests
         [Fact]
         public void MainMenuBadgesMarkUnviewedAndAffordableItems()
         {
-            using var world = Start(new UserData { showButtonsInMainMenu = true }, saved: () => SaveSystem.SaveItemInstances(new List<ItemInstanceData>
+            using var world = World.Returning(_ => SaveSystem.SaveItemInstances(new List<ItemInstanceData>
             {
                 new ItemInstanceData("B01", "SkinItem") { WasViewedByPlayer = true }, new ItemInstanceData("B05", "SkinItem"),
                 new ItemInstanceData("C01", "CrestItem") { WasViewedByPlayer = true }, new ItemInstanceData("M01", "MapItem"),
             }));
-            world.Back();
 
             bool Badge(string button) => Item<Button>(b => b.name == button).GetComponentInChildren<UIBadge>(true).gameObject.activeSelf;
             Assert.True(Badge("skinEditorButton")); // B05 not viewed
@@ -325,7 +309,7 @@ namespace Tests
         [Fact]
         public void TheComicsFromTheMenuPageOnAndSkipBackToTheMainMenu()
         {
-            using var world = Start(new UserData(), online: false);
+            using var world = World.Returning(online: false);
             world.Tap("comicsButton");
             var pages = Object.FindObjectOfType<Comics>().Get<List<UIBase>>("_comicsElems");
             int Shown() => pages.Count(p => p.State == VisbilityStates.Shown);
@@ -349,7 +333,7 @@ namespace Tests
         [Fact]
         public void APopupShowsOnlyItsOwnModuleAndRunsOnlyItsOwnActions()
         {
-            using var world = Start(new UserData(), online: false);
+            using var world = World.Returning(online: false);
             var ui = World.Resolve<CUIManager>();
             var popup = Object.FindObjectOfType<UIRoot>().Popup;
             var ran = new List<string>();

@@ -37,16 +37,13 @@ namespace Tests
             Assert.Equal(Menus.FAQ, ui.CurrentMenuType.Value);
 
             ui.ShowPopup.Execute(PopupType.Warning);
-            Input.PressKey(KeyCode.Escape);
-            world.Run(1);
+            world.Back();
             Assert.Equal(VisbilityStates.Hidden, Object.FindObjectOfType<UIRoot>().Popup.State);
             Assert.Equal(Menus.FAQ, ui.CurrentMenuType.Value);
 
-            Input.PressKey(KeyCode.Escape);
-            world.Run(1);
+            world.Back();
             Assert.Equal(Menus.Settings, ui.CurrentMenuType.Value);
-            Input.PressKey(KeyCode.Escape);
-            world.Run(1);
+            world.Back();
             Assert.Equal(Menus.MainMenu, ui.CurrentMenuType.Value);
         }
     }

@@ -4,12 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using AppodealAds.Unity.Api;
-using com.adjust.sdk;
 using Facebook.Unity;
 using Host;
 using MoreMountains.NiceVibrations;
 using SyvaNix.WelraTro;
-using SyvaNix.WelraTro.Cloud;
 using SyvaNix.WelraTro.DebugHelpers;
 using SyvaNix.WelraTro.Items;
 using SyvaNix.WelraTro.Managers;
@@ -19,7 +17,6 @@ using Unity.Notifications.Android;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -44,8 +41,7 @@ namespace Tests
             Assert.True(Game.Tap("settingsButton"));
             world.Run(1);
             foreach (var toggle in toggles) Assert.True(Game.Tap(toggle));
-            Input.PressKey(KeyCode.Escape);
-            world.Run(1);
+            world.Back();
         }
 
         [Fact]
@@ -212,24 +208,6 @@ namespace Tests
             SynchronizationContext.Current.Post(_ => throw new InvalidOperationException("crash"), null);
             world.Run(0.1f);
             Assert.True(image.activeSelf);
-        }
-
-        [Fact]
-        public void MenuTapsGoToDevToDevAndAPaidBundleAlsoToAdjust()
-        {
-            using var world = new World();
-            world.Run(30);
-            Assert.True(Game.Tap("settingsButton"));
-            Assert.Contains(DevToDev.Analytics.Events, e => e.name == DevToDevEvents.PLAYER_PRESS_SETTINGS);
-
-            UnityPurchasingStandIn.PayNextPurchase();
-            var store = World.Resolve<CPlayFabManager>().Store;
-            store.PurchaseItem.Execute(new PurchaseData { ItemPreview = store.CatalogItems.Value.Find(i => i.ItemId == "coins_small") });
-            world.Run(5);
-            var tracked = Adjust.Tracked.Single();
-            Assert.Equal(("inapp", "USD"), (tracked.eventToken, tracked.currency));
-            Assert.Equal(0.99, tracked.revenue.Value, 3);
-            Assert.Contains(DevToDev.Analytics.Events, e => e.name == "RealPayment");
         }
 
         [Fact]

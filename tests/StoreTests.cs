@@ -113,7 +113,10 @@ namespace Tests
             Assert.Equal(600, Coins);
             Assert.False(Owns("coins_small"));
             Assert.Equal(Menus.GetReward, World.Menu);
-            Assert.Single(Adjust.Tracked);
+            var tracked = Assert.Single(Adjust.Tracked);
+            Assert.Equal(("inapp", "USD"), (tracked.eventToken, tracked.currency));
+            Assert.Equal(0.99, tracked.revenue.Value, 3);
+            Assert.Contains(DevToDev.Analytics.Events, e => e.name == "RealPayment");
             Assert.Equal(500, SaveSystem.LoadIncome());
         }
 
@@ -234,6 +237,7 @@ namespace Tests
         {
             using var world = AtMainMenu();
             Assert.True(Game.Tap("settingsButton"));
+            Assert.Contains(DevToDev.Analytics.Events, e => e.name == DevToDevEvents.PLAYER_PRESS_SETTINGS);
             world.Run(1);
             var popup = Object.FindObjectOfType<UIRoot>().Popup;
 

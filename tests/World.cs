@@ -17,8 +17,8 @@ namespace Tests
 
         /// <summary>A returning player's game at the main menu: the intro, tips and daily-reward notice seen, the main
         /// menu's buttons shown; <paramref name="change"/> adjusts the saved user data first. The first check-in's reward
-        /// window is closed.</summary>
-        public static World Returning(Action<SyvaNix.WelraTro.Managers.UserData> change = null, bool online = true)
+        /// window is closed unless <paramref name="keepReward"/>.</summary>
+        public static World Returning(Action<SyvaNix.WelraTro.Managers.UserData> change = null, bool online = true, bool keepReward = false)
         {
             var world = new World(online, boot: false);
             var data = new SyvaNix.WelraTro.Managers.UserData { comicsViewed = true, informedAboutGameplay = true, informedAboutDailyReward = true, showButtonsInMainMenu = true };
@@ -26,7 +26,7 @@ namespace Tests
             SyvaNix.WelraTro.Systems.SaveSystem.SaveUserData(data);
             Game.Boot();
             world.Run(5);
-            if (Menu == SyvaNix.WelraTro.Managers.Menus.DailyReward) world.Back();
+            if (!keepReward && Menu == SyvaNix.WelraTro.Managers.Menus.DailyReward) world.Back();
             return world;
         }
 
