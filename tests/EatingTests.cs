@@ -56,6 +56,42 @@ namespace Tests
         }
 
         [Fact]
+        public void TheStatisticsAndMatchStatsCountWhatTheSelfPlayerEatsAndNotWhatTheBotsEat()
+        {
+            using var world = Start();
+            var self = Self;
+            var (eater, victim) = (Bots[0], Bots[1]);
+            var poisons = Match.AllFoods.Where(f => f.IsPoisoned && f.gameObject.activeSelf).Take(2).ToArray();
+            var boosts = Match.AllFoods.Where(f => f.IsSpeedBoost && f.gameObject.activeSelf).Take(2).ToArray();
+            var food = Food(0);
+            NoFood(poisons.Concat(boosts).Append(food).ToArray());
+            var names = new[] { StatisticNameEnum.Total_EatenFood, StatisticNameEnum.Total_BePoisoned, StatisticNameEnum.Total_EatenEnergy };
+            var stats = names.Select(Queued).ToArray();
+            var match = (Match.MatchStats.EatenEnemies, Match.MatchStats.HitPoison, Match.MatchStats.EatEnergy);
+            SetPoints(world, eater, 25);
+            Put(eater, self.transform.position + Vector3.right * 5);
+            Put(victim, eater.transform.position);
+            Put(food, eater.transform.position);
+            Put(poisons[0], Ahead(eater, .5f));
+            Put(boosts[0], Ahead(eater, .5f));
+            world.Run(1);
+
+            Assert.False(victim.IsAlive.Value);
+            Assert.False(food.gameObject.activeSelf);
+            Assert.True(eater.IsPoisoned.Value);
+            Assert.True(eater.IsSpeedBoosted.Value);
+            Assert.Equal(stats, names.Select(Queued));
+            Assert.Equal(match, (Match.MatchStats.EatenEnemies, Match.MatchStats.HitPoison, Match.MatchStats.EatEnergy));
+
+            Put(poisons[1], Ahead(self, .5f));
+            Put(boosts[1], Ahead(self, .5f));
+            world.Run(1);
+            Assert.True(self.IsPoisoned.Value);
+            Assert.Equal(new[] { stats[0] + 2, stats[1] + 1, stats[2] + 1 }, names.Select(Queued));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void AnEatenPlayerSeesItsKillerAndSendsEmotionsUntilItComesBack()
         {
             using var world = Start();

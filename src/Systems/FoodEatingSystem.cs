@@ -190,8 +190,6 @@ namespace SyvaNix.WelraTro.Systems
             food.gameObject.SetActive(false);
             player.Points.Value += food.Points;
             player.FoodEaten.Value++;
-            // Counted for every eater, including bots, in the cloud statistic.
-            App.Common.Resolve<CPlayFabManager>().Statistics.UpdateStatValue(StatisticNameEnum.Total_EatenFood, 1);
             if (food.IsPoisoned)
             {
                 PoisonSystem.TrySetPoisoned(player);
@@ -202,7 +200,8 @@ namespace SyvaNix.WelraTro.Systems
             }
             if (player.IsSelf.Value)
             {
-                // Feedback and match stats apply only to the local player.
+                // Feedback, statistics and match stats apply only to the local player.
+                App.Common.Resolve<CPlayFabManager>().Statistics.UpdateStatValue(StatisticNameEnum.Total_EatenFood, 1);
                 VibrationManager.Vibrate(food.VibrationType);
                 if(food.DoesMakeSound)
                 _audio.OnEatFood.Execute();

@@ -103,7 +103,7 @@ namespace SyvaNix.WelraTro.Systems
                 _uiManager.Respawn.Show.Execute(by);
                 _matchManager.MatchStats.EatenByEnemy++;
             }
-            else
+            else if (by.IsSelf.Value)
             {
                 _matchManager.MatchStats.EatenEnemies++;
             }

@@ -59,11 +59,12 @@ namespace SyvaNix.WelraTro.Systems
                 }
 
                 // Poisoned while within EffectTime of the last TrySetPoisoned call; the stat
-                // counts each off-to-on change.
+                // counts each off-to-on change of the self player.
                 if (player.IsPoisoned.Value == false
                     && Time.timeSinceLevelLoad - player.PoisonedTimestamp.Value < _effectTime)
                 {
                     player.IsPoisoned.Value = true;
+                    if (player.IsSelf.Value)
                     App.Common.Resolve<CPlayFabManager>().Statistics
                         .UpdateStatValue(StatisticNameEnum.Total_BePoisoned, 1);
                     return;

@@ -71,7 +71,9 @@ namespace SyvaNix.WelraTro.Systems
                 player.SpeedMultiplier.Value *= _config.Core.SpeedBoost.BoostRatio;
                 player.IsSpeedBoosted.Value = true;
 
-                // The statistic counts only pickups that start a boost, not those that extend one.
+                // The statistic counts only the self player's pickups that start a boost, not those
+                // that extend one.
+                if (player.IsSelf.Value)
                 App.Common.Resolve<CPlayFabManager>().Statistics.UpdateStatValue(StatisticNameEnum.Total_EatenEnergy, 1);
             }
         }
