@@ -51,10 +51,12 @@ namespace SyvaNix.WelraTro.Systems
         {
             _matchManager.AllPlayers.ForEach(player =>
             {
-                // Dead players lose poison at once and skip the timestamp checks this frame.
+                // Dead players lose poison at once, and its timestamp, so it stays off while dead
+                // and after the revival.
                 if (!player.IsAlive.Value && player.IsPoisoned.Value)
                 {
                     player.IsPoisoned.Value = false;
+                    player.PoisonedTimestamp.Value = float.MinValue;
                     return;
                 }
 
