@@ -59,7 +59,7 @@ namespace SyvaNix.WelraTro.Components
         {
             _lastDir = dir;
             var target = Vector2.SignedAngle(Vector2.up, dir);
-            if (Mathf.Approximately(_desiredRotation, target))
+            if (Mathf.Approximately(_desiredRotation, -target))
                 return;
             _moveStarted = true;
             // SignedAngle is counterclockwise-positive while Unity yaw turns clockwise seen from
