@@ -106,6 +106,7 @@ namespace SyvaNix.WelraTro.Components
                 _lvlupEffect.Play(true);
             }
 
+            var oldLevel = _level;
             _level = newLevel;
 
             var skinSwitchIndex = 0;
@@ -114,18 +115,16 @@ namespace SyvaNix.WelraTro.Components
             
             if (newLevel != 0)
             {
-                // Level 0 always maps to stage 0. Any other level maps to its position in Switches
-                // plus one: with Switches [3, 7], level 7 gives index 1, so stage 2.
-                skinSwitchIndex = _skinData.Switches.IndexOf(newLevel);
-                // A level that is not a switch point keeps the current stage and renderers. The
+                // Level 0 always maps to stage 0. Any other level maps to the number of switch
+                // levels at or below it: with Switches [3, 7], levels 3 to 6 give stage 1.
+                skinSwitchIndex = _skinData.Switches.Count(s => s <= newLevel);
+                // A level on the previous level's stage keeps the current stage and renderers. The
                 // size has already been applied above.
-                if (skinSwitchIndex == -1)
+                if (skinSwitchIndex == _skinData.Switches.Count(s => s <= oldLevel))
                 {
                     isSkinStageChanged = false;
                     return;
                 }
-
-                skinSwitchIndex++;
             }
 
             isSkinStageChanged = true;
