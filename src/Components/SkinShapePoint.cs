@@ -16,11 +16,12 @@ namespace SyvaNix.WelraTro.Components
         public bool CanFall { get; private set; }
 
         /// <summary>
-        /// Casts down from just above the point; returns CanFall.
+        /// Casts down from just above the point, past falling floor tiles; returns CanFall.
         /// </summary>
         public bool DoRaycast()
         {
-            CanFall = !Physics.Raycast(transform.position + Vector3.up, Vector3.down, out _, _rayLength);
+            CanFall = !Physics.Raycast(transform.position + Vector3.up, Vector3.down, out _, _rayLength,
+                ~(1 << LayerMask.NameToLayer("Ignore Raycast") | 1 << LayerMask.NameToLayer("FallingFloor")));
             return CanFall;
         }
     }
