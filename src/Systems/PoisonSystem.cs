@@ -51,19 +51,22 @@ namespace SyvaNix.WelraTro.Systems
         {
             _matchManager.AllPlayers.ForEach(player =>
             {
-                // Dead players lose poison at once and skip the timestamp checks this frame.
+                // Dead players lose poison at once, and its timestamp, so it stays off while dead
+                // and after the revival.
                 if (!player.IsAlive.Value && player.IsPoisoned.Value)
                 {
                     player.IsPoisoned.Value = false;
+                    player.PoisonedTimestamp.Value = float.MinValue;
                     return;
                 }
 
                 // Poisoned while within EffectTime of the last TrySetPoisoned call; the stat
-                // counts each off-to-on change.
+                // counts each off-to-on change of the self player.
                 if (player.IsPoisoned.Value == false
                     && Time.timeSinceLevelLoad - player.PoisonedTimestamp.Value < _effectTime)
                 {
                     player.IsPoisoned.Value = true;
+                    if (player.IsSelf.Value)
                     App.Common.Resolve<CPlayFabManager>().Statistics
                         .UpdateStatValue(StatisticNameEnum.Total_BePoisoned, 1);
                     return;
