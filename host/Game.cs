@@ -28,13 +28,14 @@ namespace Host
             return root.AvialiableMenus.FirstOrDefault(m => m.MenuType == UI.CurrentMenuType.Value && m.State == VisbilityStates.Shown)?.transform;
         }
 
-        /// <summary>Clicks the active, interactable button or toggle of that name, the shown menu's first.</summary>
-        public static bool Tap(string name)
+        /// <summary>Clicks the <paramref name="n"/>th active, interactable button or toggle of that name, the shown menu's in
+        /// the order <see cref="Screen"/> lists them, then the others.</summary>
+        public static bool Tap(string name, int n = 1)
         {
-            var shown = Shown();
-            return Object.FindObjectsOfType<Selectable>().Where(s => s.name == name)
-                .OrderBy(s => shown != null && s.transform.IsChildOf(shown) ? 0 : 1)
-                .Any(s => s.Press());
+            var listed = Shown()?.GetComponentsInChildren<Selectable>().ToList();
+            return Object.FindObjectsOfType<Selectable>().Where(s => s.name == name && s.IsInteractable())
+                .OrderBy(s => listed != null && listed.Contains(s) ? listed.IndexOf(s) : int.MaxValue)
+                .Skip(n - 1).Any(s => s.Press());
         }
 
         public static bool Type(string name, string text) =>

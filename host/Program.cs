@@ -15,6 +15,7 @@ namespace Host
                 if (args[i] == "--data") data = args[i + 1];
             Directory.CreateDirectory(data);
             Application.persistentDataPath = Path.GetFullPath(data);
+            Engine.Online = Array.IndexOf(args, "--offline") < 0;
 
             Game.Boot();
             Game.Run(2f);
@@ -37,7 +38,7 @@ namespace Host
             switch (parts[0])
             {
                 case "tap":
-                    if (!Game.Tap(line.Substring(4).Trim())) Console.WriteLine("no active button or toggle named " + line.Substring(4).Trim());
+                    if (!Game.Tap(Arg(1), parts.Length > 2 ? int.Parse(Arg(2)) : 1)) Console.WriteLine("no active button or toggle named " + line.Substring(4).Trim());
                     break;
                 case "type":
                     if (!Game.Type(Arg(1), Arg(2))) Console.WriteLine("no active input field named " + Arg(1));
