@@ -20,8 +20,6 @@ namespace AppodealAds.Unity.Api
 
         /// <summary>Every successful show, in order: ad type and placement (null without one).</summary>
         public static readonly List<(int adType, string placement)> Shown = new List<(int, string)>();
-        /// <summary>Every hide, in order: ad type.</summary>
-        public static readonly List<int> Hidden = new List<int>();
         public static bool BannerVisible { get; private set; }
 
         static Appodeal()
@@ -29,7 +27,7 @@ namespace AppodealAds.Unity.Api
             Engine.Resetting += () =>
             {
                 _initialized = 0; _interstitial = null; _banner = null; _rewarded = null;
-                Shown.Clear(); Hidden.Clear(); BannerVisible = false;
+                Shown.Clear(); BannerVisible = false;
             };
         }
 
@@ -88,7 +86,6 @@ namespace AppodealAds.Unity.Api
 
         public static void hide(int adTypes)
         {
-            Hidden.Add(adTypes);
             if ((adTypes & AnyBanner) != 0) BannerVisible = false;
         }
 

@@ -146,10 +146,6 @@ namespace PlayFab
         public static void AddUserVirtualCurrency(AddUserVirtualCurrencyRequest request, Action<ModifyUserVirtualCurrencyResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null) =>
             Call("AddUserVirtualCurrency", id => new ModifyUserVirtualCurrencyResult { VirtualCurrency = request.VirtualCurrency, Balance = PlayFabServer.AddVirtualCurrency(id, request.VirtualCurrency, request.Amount) }, resultCallback, errorCallback);
 
-        /// <summary>FunctionResult is the function's JSON (a Newtonsoft JToken).</summary>
-        public static void ExecuteCloudScript(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null) =>
-            ExecuteCloudScript<JToken>(request, resultCallback, errorCallback);
-
         /// <summary>FunctionResult is the function's JSON converted to TOut.</summary>
         public static void ExecuteCloudScript<TOut>(ExecuteCloudScriptRequest request, Action<ExecuteCloudScriptResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null, Dictionary<string, string> extraHeaders = null) =>
             Call("ExecuteCloudScript", id => new ExecuteCloudScriptResult

@@ -19,7 +19,6 @@ namespace PlayFab.ClientModels
     public class GetPlayerCombinedInfoResultPayload
     {
         public PlayerProfileModel PlayerProfile;
-        public List<StatisticValue> PlayerStatistics;
         public Dictionary<string, int> UserVirtualCurrency;
         public List<ItemInstance> UserInventory;
         public Dictionary<string, UserDataRecord> UserData;
@@ -28,24 +27,22 @@ namespace PlayFab.ClientModels
 
     public class PlayerProfileModel
     {
-        public string PlayerId, DisplayName;
+        public string DisplayName;
         public List<StatisticModel> Statistics;
         public List<TagModel> Tags;
     }
 
     public class StatisticModel { public string Name; public int Value, Version; }
-    public class StatisticValue { public string StatisticName; public int Value, Version; }
     public class StatisticUpdate { public string StatisticName; public int Value; }
     public class TagModel { public string TagValue; }
-    public class UserDataRecord { public string Value; public DateTime LastUpdated; }
+    public class UserDataRecord { public string Value; }
 
     public class AddUserVirtualCurrencyRequest { public string VirtualCurrency; public int Amount; }
     public class ModifyUserVirtualCurrencyResult { public string VirtualCurrency; public int Balance; }
 
     public class ItemInstance
     {
-        public string ItemId, ItemInstanceId, ItemClass, DisplayName;
-        public DateTime? PurchaseDate;
+        public string ItemId, ItemClass, DisplayName;
     }
 
     public class CatalogItem
@@ -87,8 +84,7 @@ namespace PlayFab.ClientModels
 
     public class LoginResult
     {
-        public string PlayFabId, SessionTicket;
-        public bool NewlyCreated;
+        public string PlayFabId;
         public GetPlayerCombinedInfoResultPayload InfoResultPayload;
     }
 

@@ -103,7 +103,7 @@ namespace PlayFab
                 foreach (var id in _seed.StartingItems) Grant(p, Item(id), new List<ItemInstance>());
                 Save();
             }
-            return new LoginResult { PlayFabId = p.PlayFabId, SessionTicket = p.PlayFabId + "-" + Unix(UtcNow()), NewlyCreated = created, InfoResultPayload = Payload(p.PlayFabId, info) };
+            return new LoginResult { PlayFabId = p.PlayFabId, InfoResultPayload = Payload(p.PlayFabId, info) };
         }
 
         internal static GetPlayerCombinedInfoResultPayload Payload(string id, GetPlayerCombinedInfoRequestParams q)
@@ -112,7 +112,6 @@ namespace PlayFab
             return q == null ? null : Copy(new GetPlayerCombinedInfoResultPayload
             {
                 PlayerProfile = q.GetPlayerProfile ? Profile(p, q.ProfileConstraints) : null,
-                PlayerStatistics = q.GetPlayerStatistics ? p.Stats.Keys.Where(n => Stat(p, n) != null).Select(n => new StatisticValue { StatisticName = n, Value = p.Stats[n], Version = Version(Def(n)) }).ToList() : null,
                 UserVirtualCurrency = q.GetUserVirtualCurrency ? p.Currency : null,
                 UserInventory = q.GetUserInventory ? p.Inventory : null,
                 UserData = q.GetUserData ? p.Data : null,
@@ -122,7 +121,6 @@ namespace PlayFab
 
         static PlayerProfileModel Profile(Player p, PlayerProfileViewConstraints c) => new PlayerProfileModel
         {
-            PlayerId = p.PlayFabId,
             DisplayName = c == null || c.ShowDisplayName ? p.DisplayName : null,
             Statistics = c?.ShowStatistics == true ? p.Stats.Keys.Where(n => Stat(p, n) != null).Select(n => new StatisticModel { Name = n, Value = p.Stats[n], Version = Version(Def(n)) }).ToList() : null,
             Tags = c?.ShowTags == true ? p.Tags.Select(t => new TagModel { TagValue = TagPrefix + t }).ToList() : null,
@@ -135,7 +133,7 @@ namespace PlayFab
             foreach (var c in item.Bundle?.BundledVirtualCurrencies ?? new Dictionary<string, uint>()) AddCurrency(p, c.Key, (int)c.Value);
             foreach (var id in item.Bundle?.BundledItems ?? new List<string>()) Grant(p, Item(id), added);
             if (item.Bundle != null && item.Tags.Contains("consumable")) return;
-            var instance = new ItemInstance { ItemId = item.ItemId, ItemClass = item.ItemClass, DisplayName = item.DisplayName, ItemInstanceId = (++_state.LastId).ToString("X16"), PurchaseDate = UtcNow() };
+            var instance = new ItemInstance { ItemId = item.ItemId, ItemClass = item.ItemClass, DisplayName = item.DisplayName };
             p.Inventory.Add(instance);
             added.Add(instance);
         }
@@ -247,7 +245,7 @@ namespace PlayFab
         internal static uint UpdateData(string id, Dictionary<string, string> data, List<string> remove)
         {
             var p = P(id);
-            foreach (var kv in data ?? new Dictionary<string, string>()) p.Data[kv.Key] = new UserDataRecord { Value = kv.Value, LastUpdated = UtcNow() };
+            foreach (var kv in data ?? new Dictionary<string, string>()) p.Data[kv.Key] = new UserDataRecord { Value = kv.Value };
             foreach (var key in remove ?? new List<string>()) p.Data.Remove(key);
             if (p.Data.TryGetValue("CrestID", out var crest)) p.Tags = new List<string> { crest.Value };
             p.DataVersion++;

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Physics, RaycastHit and LayerMask: each fixed step moves the bodies, pushes solid shapes apart and
-// sends OnTriggerEnter/Stay/Exit; Raycast and OverlapSphere test the same shapes.
+// sends OnTriggerEnter/Stay/Exit; Raycast tests the same shapes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -78,7 +78,7 @@ namespace UnityEngine
     /// </summary>
     public static class Physics
     {
-        const int AllLayers = -1, DefaultRaycastLayers = ~(1 << 2);
+        const int DefaultRaycastLayers = ~(1 << 2);
         static readonly Vector3 Gravity = new Vector3(0, -9.81f, 0);
         static readonly HashSet<long> Ignored = new HashSet<long>();
         static readonly HashSet<int> IgnoredLayers = new HashSet<int>();
@@ -121,12 +121,6 @@ namespace UnityEngine
             var n = Math.Min(hits.Count, results.Length);
             hits.CopyTo(0, results, 0, n);
             return n;
-        }
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers)
-        {
-            var probe = Shape.Capsule(position, position, radius);
-            return Colliders(null).Where(c => InMask(c, layerMask) && Contact(c.World(), probe, out _, out _)).ToArray();
         }
 
         static bool InMask(Collider c, int mask) => (mask & 1 << c.gameObject.layer) != 0;

@@ -65,18 +65,17 @@ namespace UnityEngine
 
     public enum KeyCode { None, E, Escape, Space }
 
-    /// <summary>Keys, axes and the mouse as the host or a test sets them; a key press lasts one frame.</summary>
+    /// <summary>Keys and axes as the host or a test sets them (no mouse button is ever held); a key press lasts one frame.</summary>
     public static class Input
     {
         static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
         static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
         public static Vector3 mousePosition { get; set; }
-        public static bool mouseButton { get; set; }
 
         public static void PressKey(KeyCode key) => Down.Add(key);
         public static bool GetKeyDown(KeyCode key) => Down.Contains(key);
         public static float GetAxis(string name) => Axes.TryGetValue(name, out var v) ? v : 0f;
-        public static bool GetMouseButton(int button) => button == 0 && mouseButton;
+        public static bool GetMouseButton(int button) => false;
         internal static void EndFrame() => Down.Clear();
     }
 

@@ -16,14 +16,10 @@ namespace UnityEngine.Purchasing
     {
         internal static bool PayNext;
         internal static int Transactions;
-        /// <summary>Store prices by product id (USD); a product not listed costs 0.99.</summary>
-        public static readonly Dictionary<string, decimal> Prices = new Dictionary<string, decimal>();
-        /// <summary>Ids of paid purchases not yet confirmed with ConfirmPendingPurchase.</summary>
-        public static readonly List<string> Pending = new List<string>();
         /// <summary>Ids of purchases the game confirmed, in order.</summary>
         public static readonly List<string> Confirmed = new List<string>();
 
-        static UnityPurchasingStandIn() { Engine.Resetting += () => { PayNext = false; Transactions = 0; Prices.Clear(); Pending.Clear(); Confirmed.Clear(); }; }
+        static UnityPurchasingStandIn() { Engine.Resetting += () => { PayNext = false; Transactions = 0; Confirmed.Clear(); }; }
 
         /// <summary>Only tests call this: the next purchase is paid instead of declined.</summary>
         public static void PayNextPurchase() => PayNext = true;
@@ -122,8 +118,7 @@ namespace UnityEngine.Purchasing
     {
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
-            var products = builder.products.Select(d => new Product(d,
-                UnityPurchasingStandIn.Prices.TryGetValue(d.id, out var price) ? price : 0.99m)).ToArray();
+            var products = builder.products.Select(d => new Product(d, 0.99m)).ToArray(); // every product costs 0.99 USD
             LaterFrame.Run(() =>
             {
                 if (products.Length == 0) listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
@@ -159,19 +154,10 @@ namespace UnityEngine.Purchasing
                 var payload = JsonConvert.SerializeObject(new Dictionary<string, string> { ["json"] = json, ["signature"] = signature });
                 product.receipt = JsonConvert.SerializeObject(new Dictionary<string, string>
                     { ["Store"] = "GooglePlay", ["TransactionID"] = product.transactionID, ["Payload"] = payload });
-                LaterFrame.Run(() =>
-                {
-                    UnityPurchasingStandIn.Pending.Add(id);
-                    if (_listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
-                        UnityPurchasingStandIn.Pending.Remove(id);
-                });
+                LaterFrame.Run(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
             }
 
-            public void ConfirmPendingPurchase(Product product)
-            {
-                UnityPurchasingStandIn.Pending.Remove(product.definition.id);
-                UnityPurchasingStandIn.Confirmed.Add(product.definition.id);
-            }
+            public void ConfirmPendingPurchase(Product product) => UnityPurchasingStandIn.Confirmed.Add(product.definition.id);
         }
     }
 }
