@@ -95,8 +95,10 @@ namespace Host
             var cameras = Make<CameraManager>("CameraManager", t);
             var gameCamera = Make<GameCamera>("GameCamera", cameras.transform, false);
             gameCamera.Set("_unityCamera", gameCamera.gameObject.AddComponent<Camera>());
+            var uiCamera = Make<Camera>("UICamera", cameras.transform);
+            uiCamera.cullingMask = 1 << 5; // the UI layer: it sees none of the map
             cameras.Set("_gameCamera", gameCamera).Set("_menuCamera", Make<MenuCamera>("MenuCamera", cameras.transform, false))
-                .Set("_uiCamera", Make<Camera>("UICamera", cameras.transform));
+                .Set("_uiCamera", uiCamera);
             var audio = Make<AudioManager>("AudioManager", t);
             foreach (var source in new[] { "_musicSource", "_uiSource", "_eatingSource", "_explosionSource", "_tickSource", "_effectSource", "_apocalypseSource", "_apocalypseTickSource" })
                 audio.Set(source, audio.gameObject.AddComponent<AudioSource>());

@@ -255,7 +255,8 @@ namespace Tests
             using var world = Start();
             var route = Object.FindObjectOfType<FoodConveyor>().GetComponentsInChildren<FoodConveyorWaypoint>().Select(w => w.transform.position).ToArray();
             var food = Match.AllFoods.Where(f => f.IsConveyable).ToArray();
-            Put(Self, route[0] + Vector3.forward * 10);
+            World.Resolve<CCameraManager>().GameCamera.Value.Cam.fieldOfView = 150; // the whole belt in view: food out of view has its colliders off and never gets onto it
+            Put(Self, (route[0] + route[3]) / 2 + Vector3.forward * 10);
             var start = food.Select(f => f.transform.position).ToArray();
             world.Run(1);
             var toEnd = (route[3] - route[0]).normalized;
@@ -286,7 +287,7 @@ namespace Tests
             world.Run(6.5f); // its pieces lie for their lifespan, then the cart goes
             Assert.False(cart.gameObject.activeSelf);
 
-            fridge.FilterRenderer.isVisible = false;
+            Assert.False(fridge.IsVisible.Value); // 40 east of the player: out of the camera's view
             Put(Bots[0], fridge.transform.position + Vector3.right * 1.8f);
             world.Run(1);
             Assert.Equal(CrashState.Crashed, fridge.Get<CrashState>("_state"));

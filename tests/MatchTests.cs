@@ -293,16 +293,18 @@ namespace Tests
             world.Run(0.5f);
             Assert.Equal(1f, view.material.color.a, 3);
 
-            var food = Match.AllFoods.First(f => f.IsAlive.Value);
+            // The camera looks north and down at the player: on the floor 20 south of it is behind it, 15 north in view.
+            var camera = World.Resolve<CCameraManager>().GameCamera.Value.transform;
+            var food = Match.AllFoods.First(f => f.IsAlive.Value && f.IsVisible.Value && !f.Rigidbody.isKinematic);
             var bot = Bots[0];
-            food.View.Renderer.isVisible = false;
-            bot.View.Value.Renderers[0].isVisible = false;
+            Arena.Put(food, camera.position - Vector3.forward * 20);
+            Arena.Put(bot, camera.position - Vector3.forward * 20 + Vector3.right * 3);
             world.Run(0.2f);
-            Assert.False(food.IsVisible.Value || food.Colliders[0].enabled);
+            Assert.False(food.IsVisible.Value || food.Colliders[0].enabled || !food.Rigidbody.isKinematic);
             Assert.False(bot.IsVisible.Value || bot.Collisions.Value.SkinCollider.enabled || bot.CurrentSkinStage.Value.MouthCollider.enabled);
-            food.View.Renderer.isVisible = true;
+            Arena.Put(food, camera.position + Vector3.forward * 15);
             world.Run(0.2f);
-            Assert.True(food.IsVisible.Value && food.Colliders[0].enabled);
+            Assert.True(food.IsVisible.Value && food.Colliders[0].enabled && !food.Rigidbody.isKinematic);
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's rendering components (Renderer and its kinds, Light, ParticleSystem, Camera, Graphics, GL):
-// nothing is drawn; they hold the state the game reads back (visibility, per-renderer material copies, play state).
+// nothing is drawn; they hold the state the game reads back (visibility to the cameras, per-renderer material copies,
+// play state).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,12 +10,11 @@ namespace UnityEngine
         [SerializeField] bool m_Enabled = true;
         [SerializeField] Material[] m_Materials = { new Material() };
         readonly HashSet<Material> _instances = new HashSet<Material>();
-        bool _visible = true;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
 
-        /// <summary>Whether a camera sees it: the value the host or a test set (default true), and never while disabled or inactive.</summary>
-        public bool isVisible { get => _visible && m_Enabled && gameObject.activeInHierarchy; set => _visible = value; }
+        /// <summary>Whether a camera sees it: enabled and active, its position in an enabled camera's view (see Camera.Sees).</summary>
+        public bool isVisible => m_Enabled && gameObject.activeInHierarchy && Camera.Sees(transform.position, gameObject.layer);
 
         public Material sharedMaterial
         {
@@ -54,15 +54,14 @@ namespace UnityEngine
 
     public class Light : Behaviour { }
 
-    /// <summary>Records whether it plays and how often it was started.</summary>
+    /// <summary>Records whether it plays.</summary>
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public int playCount { get; private set; }
         public float startLifetime { get; set; } = 5f;
 
         public void Play() => Play(true);
-        public void Play(bool withChildren) { foreach (var p in Affected(withChildren)) { p.isPlaying = true; p.playCount++; } }
+        public void Play(bool withChildren) { foreach (var p in Affected(withChildren)) p.isPlaying = true; }
         public void Stop() => Stop(true);
         public void Stop(bool withChildren) { foreach (var p in Affected(withChildren)) p.isPlaying = false; }
         IEnumerable<ParticleSystem> Affected(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
@@ -70,10 +69,32 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
+        static readonly List<Camera> All = new List<Camera>();
+        public Camera() => All.Add(this);
+
         public RenderTexture targetTexture { get; set; }
-        public int renderCount { get; private set; }
+        /// <summary>The vertical view angle in degrees and the far plane's distance, Unity's defaults unless the host sets others.</summary>
+        public float fieldOfView { get; set; } = 60f;
+        public float farClipPlane { get; set; } = 1000f;
+        /// <summary>The layers it shows; all unless the host sets others.</summary>
+        public int cullingMask { get; set; } = -1;
         public float aspect => targetTexture != null ? (float)targetTexture.width / targetTexture.height : (float)Screen.width / Screen.height;
-        public void Render() => renderCount++;
+        public void Render() { }
+
+        /// <summary>Whether a point on the layer lies in front of an enabled camera showing that layer, within its field of view
+        /// (at its aspect) and its far plane.</summary>
+        internal static bool Sees(Vector3 point, int layer)
+        {
+            All.RemoveAll(c => c.destroyed);
+            foreach (var c in All)
+            {
+                if (c.gameObject.isAsset || !c.isActiveAndEnabled || (c.cullingMask & 1 << layer) == 0) continue;
+                var p = Quaternion.Inverse(c.transform.rotation) * (point - c.transform.position);
+                var half = (float)System.Math.Tan(c.fieldOfView * 0.5f * Mathf.Deg2Rad) * p.z;
+                if (p.z > 0f && p.z <= c.farClipPlane && Mathf.Abs(p.y) <= half && Mathf.Abs(p.x) <= half * c.aspect) return true;
+            }
+            return false;
+        }
     }
 
     public static class Graphics
