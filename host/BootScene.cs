@@ -89,7 +89,7 @@ namespace Host
             Make<AccountController>("AccountController", t);
             Make<InventoryController>("InventoryController", t);
             Make<ConfigManager>("ConfigManager", t).Set("_defaultConfig", Config("Default"))
-                .Set("_classicMode", Config("Classic")).Set("_singleMode", Config("Single"));
+                .Set("_classicMode", Config("Default")).Set("_singleMode", Config("Single"));
             Make<UserDataManager>("UserDataManager", t);
             Make<UIManager>("UIManager", t).Set("_uiRootPrefab", UIRootPrefab());
             var cameras = Make<CameraManager>("CameraManager", t);
