@@ -189,7 +189,7 @@ namespace Host
 
         /// <summary>The menu screens' parts a scene groups or wires in the inspector: the menus with the shared close button,
         /// panels holding their own buttons, the crest grid and its pager, the crest card's info button, the daily reward's
-        /// five day cells and box sprites, the popup's texts and choice buttons in their modules.</summary>
+        /// five day cells and box sprites, the popup's texts and buttons in their modules.</summary>
         static void MenuParts(List<MonoBehaviour> menus, UIPopup popup)
         {
             static Sprite[] Sprites(int n) => Enumerable.Range(0, n).Select(_ => new Sprite()).ToArray();
@@ -207,7 +207,8 @@ namespace Host
             }
 
             foreach (var menu in menus.Where(m => m is UIPlayerEditorMenu || m is UICrestInfo || m is UIMapMenu || m is UIGameModeMenu
-                || m is UISettingsMenu || m is UIQualitySettingsMenu || m is UIFaq || m is UIRateUs || m is UIDailyReward))
+                || m is UISettingsMenu || m is UIQualitySettingsMenu || m is UIFaq || m is UIRateUs || m is UIDailyReward
+                || m is UILeaderboardMenu || m is UIStoreMenu))
                 menu.Set("_withCloseButton", true);
             var editor = menus.OfType<UIPlayerEditorMenu>().Single();
             var scroll = Make<ScrollRect>("scrollRect", editor.transform);
@@ -241,9 +242,10 @@ namespace Host
                 android.Get<Toggle>(preset).Set("m_IsOn", false);
 
             var choice = popup.Get<GameObject>("_choiceModule").transform;
+            var information = popup.Get<GameObject>("_informationModule").transform;
             popup.Set("_yesButton", Make<Button>("yesButton", choice)).Set("_noButton", Make<Button>("noButton", choice))
                 .Set("_choiceMessageText", Make<Text>("choiceMessageText", choice))
-                .Set("_infomationText", Make<Text>("infomationText", popup.Get<GameObject>("_informationModule").transform));
+                .Set("_infomationText", Make<Text>("infomationText", information)).Set("_okButton", Make<Button>("okButton", information));
 
             var ended = menus.OfType<UIMatchEnded>().Single(); // the ranked rows and the single mode's slider sit in their mode's panel
             var classic = Panel(ended, "_classicGMPanel");
@@ -276,7 +278,9 @@ namespace Host
         }
 
         /// <summary>The store opens the tab its caller asks for: both tabs start closed and both toggles off. Each tab scrolls
-        /// a content of its own; the currency tab's holds the starter and free-coins holders, each pack card its effect's.</summary>
+        /// a content of its own; the currency tab's holds the starter and free-coins holders, each pack card its effect's. A skin
+        /// card's price and mission texts sit under the parts the card turns on and off; the offline text holds the no-internet
+        /// term.</summary>
         static void Store(UIStoreMenu store)
         {
             RectTransform Content(MonoBehaviour tab)
@@ -292,6 +296,16 @@ namespace Host
             foreach (var prefab in new[] { "_currencyPackItemPrefab", "_freeCoinsPackItemPrefab", "_starterPackItemPrefab" })
                 currency.Set(prefab, Prefab<UICurrencyPackItem>(prefab.TrimStart('_'), p => p.Set("_fxHolder", Object("fxHolder", p.transform).transform)));
             var skins = Make<UISkinsTab>("skinsTab", store.transform, false);
+            skins.Set("_uiSkinItemPrefab", Prefab<UISkinItem>("uiSkinItemPrefab", s =>
+            {
+                var status = Object("statusInfoGo", s.transform);
+                var price = Object("priceInfoGo", s.transform);
+                s.Set("_statusInfoGo", status).Set("_missionProgressText", Make<Text>("missionProgressText", status.transform))
+                 .Set("_priceInfoGo", price).Set("_priceText", Make<Text>("priceText", price.transform));
+            }));
+            var offline = Make<Text>("internetStatusText", store.transform);
+            offline.text = I2.Loc.LocalizationManager.GetTranslation("Лист1/STR_NO_INTERNET_CONNECTION");
+            store.Set("_internetStatusText", offline);
             foreach (var toggle in new[] { store.CurrencyToggle, store.SkinsToggle }) toggle.Set("m_IsOn", false);
             store.Set("_currencyTab", currency).Set("_skinsTab", skins.Set("_content", Content(skins)));
         }

@@ -357,7 +357,7 @@ namespace Tests
             ui.ShowChoicePopup.Execute(new PopupData { choiceMessage = "Sure?", yesButtonAction = () => ran.Add("yes"), noButtonAction = () => ran.Add("no") });
             world.Run(1);
             Assert.Contains("choiceMessageText: Sure?", Game.Screen());
-            world.Tap("okButton");
+            Assert.False(Game.Tap("okButton")); // the OK button sits in the information module
             Assert.Empty(ran);
             world.Tap("yesButton");
             Assert.Equal(new[] { "yes" }, ran);
