@@ -26,13 +26,15 @@ namespace Host
             ? new Layout { Center = new Vector3(10, 0, 0), Size = new Vector2(56, 36), Food = 180, Seed = 2, Mirror = true }
             : new Layout { Center = Vector3.zero, Size = new Vector2(40, 40), Food = 140, Seed = 1 };
 
-        /// <summary>The project's layers for falling pieces and tile triggers: its collision matrix keeps pieces off the
-        /// tiles' step triggers, which only players may set off (FloorTile reads every body entering as a player).</summary>
-        const int PiecesLayer = 9, TileTriggerLayer = 10;
+        /// <summary>The project's layers for falling pieces, tile triggers and food: its collision matrix keeps pieces and
+        /// food (NPCs too) off the tiles' step triggers, which only players may set off (FloorTile reads every body entering
+        /// as a player).</summary>
+        const int PiecesLayer = 9, TileTriggerLayer = 10, FoodLayer = 11;
 
         public static void Register()
         {
             Physics.IgnoreLayerCollision(PiecesLayer, TileTriggerLayer);
+            Physics.IgnoreLayerCollision(FoodLayer, TileTriggerLayer);
             foreach (Scenes scene in Enum.GetValues(typeof(Scenes)))
                 if (scene != Scenes.Menu)
                 {
@@ -72,8 +74,8 @@ namespace Host
                 FallingTile(map, new Vector3(tx0 + (i % 3 + .5f) * Tile, 0, tz0 + (i / 3 + .5f) * Tile),
                     i % 2 == 0 ? new List<int> { 1, 2, 3, 4, 5 } : new List<int> { 2, 3 });
 
-            Bomb(map, Take(.35f, .3f, 2));
-            Bomb(map, Take(-.4f, -.15f, 2));
+            Bomb(map, Take(.3f, .6f, 2)); // outside the spawn regions, so no one spawns within a bomb's trigger
+            Bomb(map, Take(-.3f, -.6f, 2));
             Fire(map, Take(-.3f, .45f, 2), false, 3f, 3f);
             Fire(map, Take(.45f, -.4f, 2), true, 2f, 4f);
             Node<FogTrap>("FogTrap", map, Take(.05f, -.45f, 3.5f)).Set("_coverageRadius", 3f);
@@ -175,6 +177,7 @@ namespace Host
         static FoodInfoComponent AsFood(GameObject go, int level, int points, Rigidbody body, Collider collider)
         {
             View(go.transform);
+            go.layer = FoodLayer;
             var food = go.AddComponent<FoodInfoComponent>();
             food.Level = level;
             food.Points = points;

@@ -21,9 +21,10 @@ namespace Tests
         {
             using var world = Start();
             var self = Self;
+            var food = Food(1); // food above level 0 is eaten only from the mouth trigger's list
+            NoFood(food);
             SetPoints(world, self, 10);
             int eaten = self.FoodEaten.Value, stat = Queued(StatisticNameEnum.Total_EatenFood);
-            var food = Food(1); // food above level 0 is eaten only from the mouth trigger's list
             Put(food, Ahead(self, .6f));
             world.Run(1);
 
@@ -40,6 +41,7 @@ namespace Tests
             using var world = Start();
             var self = Self;
             var bot = Bots[0];
+            NoFood();
             SetPoints(world, self, 25);
             Put(bot, self.transform.position);
             world.Run(.2f);
