@@ -33,7 +33,7 @@ namespace SyvaNix.WelraTro.Managers
             if (!_useLocalData)
             {
                 _playFab.Account.CrestID.Subscribe(val => _contract.CrestID.Value = val).AddTo(_lifeTimeDisposables);
-                _playFab.Account.DisplayName.Subscribe(val => _contract.PlayerName.Value = val).AddTo(_lifeTimeDisposables);
+                _playFab.Account.DisplayName.Where(val => !string.IsNullOrEmpty(val)).Subscribe(val => _contract.PlayerName.Value = App.Miscellaneous.CorrectPlayerName(val)).AddTo(_lifeTimeDisposables);
                 _playFab.Account.Highscore.Subscribe(val =>
                 {
                     _contract.Highscore.Value = val;
