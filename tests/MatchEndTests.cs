@@ -98,9 +98,9 @@ namespace Tests
             var points = Match.SelfMatchResults.Value.Points;
             world.Tap("collectButton", 3);
             Assert.Equal("Menu", Engine.ActiveSceneName);
-            Assert.Equal(Menus.MainMenu, World.Menu);
-            Assert.Equal(200, User.SoftCurrency.Value); // 100 + a third of 300, paid by the server's getMatchReward
-            Assert.Equal(200, SaveSystem.LoadUserData().softCurrency);
+            Assert.Equal(Menus.Store, World.Menu); // the menu offers a skin the coins now buy
+            Assert.Equal(400, User.SoftCurrency.Value); // 100 + first place's 300, paid by the server's getMatchReward
+            Assert.Equal(400, SaveSystem.LoadUserData().softCurrency);
             Assert.Contains(Appodeal.Shown, s => s.adType == Appodeal.INTERSTITIAL);
             Assert.Equal(points, Stat(StatisticNameEnum.Daily_Points));
             Assert.Equal(1, Stat(StatisticNameEnum.Total_MatchesWins));
@@ -116,7 +116,7 @@ namespace Tests
 
             world.Tap("getTripleRewardButton", 3);
             Assert.Contains(Appodeal.Shown, s => s.adType == Appodeal.REWARDED_VIDEO);
-            Assert.Equal(400, User.SoftCurrency.Value);
+            Assert.Equal(1000, User.SoftCurrency.Value); // 100 + 3 x 300
             Assert.NotEqual(Menus.GetReward, World.Menu); // the menu loaded (and may offer a skin the coins now buy)
             Assert.Equal("Menu", Engine.ActiveSceneName);
         }
@@ -208,8 +208,28 @@ namespace Tests
             world.Tap("collectButton", 3);
 
             Assert.Equal(Menus.MainMenu, World.Menu);
-            Assert.Equal(100, SaveSystem.LoadUserData().softCurrency);
+            Assert.Equal(300, SaveSystem.LoadUserData().softCurrency);
             Assert.Contains(PlayFab.Statistics.StatisticsForUpdate, s => s.StatisticName == "Total_MatchesPlayed" && s.Value == 1);
+        }
+
+        [Fact]
+        public void CollectPaysTheRewardAndTheAdTriplesItForPlacesOneAndTwoAndSingleAndPaysTheFixedRewardBelow()
+        {
+            using var world = AtMainMenu();
+            foreach (var (mode, place, reward, percent, collect, ad) in new[] { (GameModes.Classic, 2, 240, 0f, 240, 720),
+                (GameModes.Classic, 3, 180, 0f, 180, 180), (GameModes.Classic, 6, 90, 0f, 90, 180), (GameModes.Single, 1, 0, 60f, 150, 450) })
+            {
+                User.SelectMode.Execute(mode);
+                World.Resolve<CPlayerManager>().SetLastMatchResult.Execute(new PlayerMatchResult { Place = place, Reward = reward, FoodEatenPercentage = percent });
+                foreach (var (pay, amount) in new[] { (User.GetBattleReward, collect), (User.GetAdIncreasedBattleReward, ad) })
+                {
+                    var before = User.SoftCurrency.Value;
+                    pay.Execute();
+                    Assert.Equal(before + amount, User.SoftCurrency.Value); // paid by the client
+                    world.Run(2);
+                    Assert.Equal(before + amount, User.SoftCurrency.Value); // and by the server's getMatchReward
+                }
+            }
         }
 
         [Fact]

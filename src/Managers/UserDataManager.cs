@@ -189,8 +189,8 @@ namespace SyvaNix.WelraTro.Managers
             if (_contract.SelectedMode.Value == GameModes.Classic)
             {
                 int place = result.Place;
-                int rewardWithoutAds = (place > 2) ? _config.Core.Rewards[_config.Core.PlaceForFixedAdsVideoReward - 1] : (int)(result.Reward * _config.Core.AdRewardMultiplier);
-                reward = (adsWatched) ? result.Reward : rewardWithoutAds;
+                int rewardWithAds = (place > 2) ? _config.Core.Rewards[_config.Core.PlaceForFixedAdsVideoReward - 1] : (int)(result.Reward * _config.Core.AdRewardMultiplier);
+                reward = (adsWatched) ? rewardWithAds : result.Reward;
                 
                 if (_playFab.IsLogged) SendMatchResult(place, adsWatched, result.Points, GameModes.Classic.ToString());
             }
@@ -207,7 +207,7 @@ namespace SyvaNix.WelraTro.Managers
                     place = targets.IndexOf(v => Mathf.Abs(v - closestTarget) < 0.001f);
                 }
 
-                reward = _config.Core.SingleRewards[place].count;
+                reward = (int)(_config.Core.SingleRewards[place].count * (adsWatched ? _config.Core.AdRewardMultiplier : 1));
 
                 if (_playFab.IsLogged) SendMatchResult(place, adsWatched, 0, GameModes.Single.ToString());
             }

@@ -303,12 +303,12 @@ namespace PlayFab
                 case "getMatchReward":
                 {
                     int place = (int)Arg("Place"), reward;
-                    if ((string)Arg("GameMode") == "Single") reward = (int)JArray.Parse(_title["SingleRewards"])[place]["count"];
+                    var multiplier = float.Parse(_title["AdRewardMultiplier"], CultureInfo.InvariantCulture);
+                    if ((string)Arg("GameMode") == "Single") reward = (int)((int)JArray.Parse(_title["SingleRewards"])[place]["count"] * ((bool?)Arg("Rewarded") == true ? multiplier : 1));
                     else
                     {
                         var rewards = Ints("Rewards");
-                        var multiplier = float.Parse(_title["AdRewardMultiplier"], CultureInfo.InvariantCulture);
-                        reward = (bool?)Arg("Rewarded") == true ? rewards[place - 1]
+                        reward = (bool?)Arg("Rewarded") != true ? rewards[place - 1]
                             : place > 2 ? rewards[((int?)Arg("PlaceForFixedReward") ?? 1) - 1] : (int)(rewards[place - 1] * multiplier);
                     }
                     AddCurrency(p, "CO", reward);
