@@ -185,7 +185,12 @@ namespace SyvaNix.WelraTro.UI
 
         private void ClearResults()
         {
-            // Single-mode screens create no result rows, so there is nothing to despawn here.
+            foreach (UISingleGMRewardElement rewardElement in _singleResultSlider.GetComponentsInChildren<UISingleGMRewardElement>())
+            {
+                LeanPool.Despawn(rewardElement);
+            }
+
+            // Single-mode screens create no result rows, so there are no rows to despawn here.
             if (_resultElements == null || _resultElements.Count == 0)
             {
                 return;
