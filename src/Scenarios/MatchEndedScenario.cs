@@ -27,7 +27,7 @@ namespace SyvaNix.WelraTro.Scenarios
             uiManager.CloseCurrentMenu.Execute(false);
 
             // Only first place counts as a victory.
-            if (matchManager.SelfMatchResults.Value.Place == 1)
+            if (showResults && matchManager.SelfMatchResults.Value.Place == 1)
                 userData.AddVictory.Execute();
             else 
                 userData.AddDefeat.Execute();
