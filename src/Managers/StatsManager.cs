@@ -129,7 +129,7 @@ namespace SyvaNix.WelraTro.Managers
             Analytics.CustomEvent(DevToDevEvents.PLAYER_HIT_BOMB, parameters4);
 
             var parameters5 = new CustomEventParams();
-            parameters5.AddParam("int", matchStats.HitFire);
+            parameters5.AddParam("int", matchStats.HitPoison);
             parameters5.AddParam("string", map);
             parameters5.AddParam("string", mode);
             Analytics.CustomEvent(DevToDevEvents.PLAYER_HIT_POISON, parameters5);
