@@ -158,6 +158,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AStoreVisitedEarlierInTheSessionStillOffersTheSkinAfterAFinishedMatch()
+        {
+            using var world = AtMainMenu(extraCoins: 200);
+            OpenSkins(world);
+            world.Back();
+            var offers = new List<string>();
+            World.Resolve<CUIManager>().Store.ShowSkinsAndSelect.Subscribe(offers.Add);
+
+            World.Resolve<CUIManager>().LoadInGameWindows.Execute(); // as a match starts: the menus' windows go off
+            World.Resolve<CMain>().MenuScenarios.Load.Execute(LoadMenuReferrer.MatchFinish);
+            world.Run(10);
+
+            Assert.Equal("B02", Assert.Single(offers));
+            Assert.Equal(Menus.Store, World.Menu);
+            Assert.Equal(PlayFab.Store.CatalogItems.Value.Find(i => i.ItemId == "B02").DisplayName, Object.FindObjectOfType<UISkinsTab>().Get<Text>("_skinNameText").text);
+        }
+
+        [Fact]
         public void TooFewCoinsSendsThePlayerToTheCurrencyTabAndBuysNothing()
         {
             using var world = AtMainMenu();

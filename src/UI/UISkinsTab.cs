@@ -175,6 +175,8 @@ namespace SyvaNix.WelraTro.UI
             // shown above is closed either way.
             await _playFab.Store.CatalogIsInitialized.Where(i => i).First();
             _uiManager.ClosePopup.Execute();
+            // A tab hidden while waiting spawns nothing; its next Show fills it again.
+            if (!gameObject.activeInHierarchy) return;
 
             var items = _playFab.Store.CatalogItems.Value.FindAll(ip => ip.ItemClass == nameof(SkinItem));
             var skins = new List<SkinItem>();

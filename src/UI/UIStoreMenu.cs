@@ -46,12 +46,13 @@ namespace SyvaNix.WelraTro.UI
 
         /// <summary>
         /// Subscriptions are made on enable and cleared on disable, so re-enabling the menu never
-        /// stacks duplicate handlers.
+        /// stacks duplicate handlers. The tab toggles' current values, handed on at subscription,
+        /// are skipped, so re-enabling the hidden menu after a match opens no tab behind it.
         /// </summary>
         private async void OnEnable()
         {
-            _currencyTabToggle.OnValueChangedAsObservable().Subscribe(OnCurrencyToggleClick).AddTo(_lifeTimeDisposables);
-            _skinsTabToggle.OnValueChangedAsObservable().Subscribe(OnSkinsToggleClick).AddTo(_lifeTimeDisposables);
+            _currencyTabToggle.OnValueChangedAsObservable().Skip(1).Subscribe(OnCurrencyToggleClick).AddTo(_lifeTimeDisposables);
+            _skinsTabToggle.OnValueChangedAsObservable().Skip(1).Subscribe(OnSkinsToggleClick).AddTo(_lifeTimeDisposables);
             UIManager.UICurrencyPanel.Value.AddCurrencyButton.OnClickAsObservable().Subscribe(_ => { _currencyTabToggle.isOn = true; }).AddTo(_lifeTimeDisposables); ;
             // The badge subscription waits for the ads manager; if the menu is disabled before
             // this resolves, it is added after the Clear in OnDisable.
