@@ -62,7 +62,8 @@ namespace Tests
         {
             using var world = Start();
             var self = Self;
-            var (eater, victim) = (Bots[0], Bots[1]);
+            var eater = Bots.First(b => !b.IsSpeedBoosted.Value && !b.IsPoisoned.Value);
+            var victim = Bots.First(b => b != eater);
             var poisons = Match.AllFoods.Where(f => f.IsPoisoned && f.gameObject.activeSelf).Take(2).ToArray();
             var boosts = Match.AllFoods.Where(f => f.IsSpeedBoost && f.gameObject.activeSelf).Take(2).ToArray();
             var food = Food(0);
@@ -71,7 +72,7 @@ namespace Tests
             var stats = names.Select(Queued).ToArray();
             var match = (Match.MatchStats.EatenEnemies, Match.MatchStats.HitPoison, Match.MatchStats.EatEnergy);
             SetPoints(world, eater, 25);
-            Put(eater, self.transform.position + Vector3.right * 5);
+            Put(eater, self.transform.position + Vector3.forward * 5);
             Put(victim, eater.transform.position);
             Put(food, eater.transform.position);
             Put(poisons[0], Ahead(eater, .5f));
