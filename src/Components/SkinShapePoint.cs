@@ -16,12 +16,13 @@ namespace SyvaNix.WelraTro.Components
         public bool CanFall { get; private set; }
 
         /// <summary>
-        /// Casts down from just above the point, past falling floor tiles; returns CanFall.
+        /// Casts down from just above the point, past falling floor tiles and triggers; returns CanFall.
         /// </summary>
         public bool DoRaycast()
         {
             CanFall = !Physics.Raycast(transform.position + Vector3.up, Vector3.down, out _, _rayLength,
-                ~(1 << LayerMask.NameToLayer("Ignore Raycast") | 1 << LayerMask.NameToLayer("FallingFloor")));
+                ~(1 << LayerMask.NameToLayer("Ignore Raycast") | 1 << LayerMask.NameToLayer("FallingFloor")),
+                QueryTriggerInteraction.Ignore);
             return CanFall;
         }
     }

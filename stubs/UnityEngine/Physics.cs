@@ -55,6 +55,9 @@ namespace UnityEngine
         public float distance { get; internal set; }
     }
 
+    /// <summary>Whether a query hits triggers: UseGlobal does, as Unity's default Queries Hit Triggers setting.</summary>
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
     [Serializable]
     public struct LayerMask
     {
@@ -107,9 +110,10 @@ namespace UnityEngine
             if (ignore) Ignored.Add(Key(collider1, collider2)); else Ignored.Remove(Key(collider1, collider2));
         }
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers,
+            QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            var hits = Cast(origin, direction, maxDistance, layerMask);
+            var hits = Cast(origin, direction, maxDistance, layerMask, queryTriggerInteraction != QueryTriggerInteraction.Ignore);
             hitInfo = hits.FirstOrDefault();
             return hits.Count > 0;
         }
@@ -138,14 +142,14 @@ namespace UnityEngine
             return list;
         }
 
-        static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
+        static List<RaycastHit> Cast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask, bool hitTriggers = true)
         {
             var hits = new List<RaycastHit>();
             var d = direction.normalized;
             if (d == Vector3.zero) return hits;
             foreach (var c in Colliders(null))
             {
-                if (!InMask(c, layerMask)) continue;
+                if (!InMask(c, layerMask) || c.isTrigger && !hitTriggers) continue;
                 var t = Ray(c.World(), origin, d);
                 if (t >= 0f && t <= maxDistance) hits.Add(new RaycastHit { collider = c, point = origin + d * t, distance = t });
             }
