@@ -256,9 +256,9 @@ namespace SyvaNix.WelraTro.Managers
 				_currentStackUI.Push(menu);
 			var storeMenu = (UI.UIStoreMenu)menu;
 			storeMenu.SkinsToggle.isOn = true;
-			// Selecting before Show makes the store open with this item already highlighted.
-			storeMenu.UiSkinsTab.SelectItem(showItemId);
 			await menu.Show();
+			// Selecting after Show, once the skins tab is open: its routine waits for the tab's cards.
+			storeMenu.UiSkinsTab.SelectItem(showItemId);
 			_contract.CurrentMenuType.Value = Menus.Store;
 		}
 

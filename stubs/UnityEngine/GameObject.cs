@@ -125,11 +125,19 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public Coroutine StartCoroutine(IEnumerator routine) => Engine.Coroutines.Start(this, routine, null);
+        public Coroutine StartCoroutine(IEnumerator routine) => CanStartCoroutine() ? Engine.Coroutines.Start(this, routine, null) : null;
         public Coroutine StartCoroutine(string methodName)
         {
+            if (!CanStartCoroutine()) return null;
             var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
             return Engine.Coroutines.Start(this, (IEnumerator)m.Invoke(this, null), methodName);
+        }
+        // As in Unity: a behaviour whose game object is inactive starts no coroutine and logs an error.
+        bool CanStartCoroutine()
+        {
+            if (gameObject.activeInHierarchy) return true;
+            Debug.LogError($"Coroutine couldn't be started because the game object '{name}' is inactive!");
+            return false;
         }
         public void StopCoroutine(Coroutine routine) => Engine.Coroutines.Stop(routine);
         public void StopCoroutine(string methodName) => Engine.Coroutines.Stop(this, methodName);
