@@ -68,10 +68,10 @@ namespace Tests
             var boosts = Match.AllFoods.Where(f => f.IsSpeedBoost && f.gameObject.activeSelf).Take(2).ToArray();
             var food = Food(0);
             NoFood(poisons.Concat(boosts).Append(food).ToArray());
-            var names = new[] { StatisticNameEnum.Total_EatenFood, StatisticNameEnum.Total_BePoisoned, StatisticNameEnum.Total_EatenEnergy };
+            var names = new[] { StatisticNameEnum.Total_EatenFood, StatisticNameEnum.Total_BePoisoned, StatisticNameEnum.Total_EatenEnergy, StatisticNameEnum.Total_ReachMaxLevel };
             var stats = names.Select(Queued).ToArray();
             var match = (Match.MatchStats.EatenEnemies, Match.MatchStats.HitPoison, Match.MatchStats.EatEnergy);
-            SetPoints(world, eater, 25);
+            SetPoints(world, eater, 320); // the last level
             Put(eater, self.transform.position + Vector3.forward * 5);
             Put(victim, eater.transform.position);
             Put(food, eater.transform.position);
@@ -86,11 +86,12 @@ namespace Tests
             Assert.Equal(stats, names.Select(Queued));
             Assert.Equal(match, (Match.MatchStats.EatenEnemies, Match.MatchStats.HitPoison, Match.MatchStats.EatEnergy));
 
+            SetPoints(world, self, 320);
             Put(poisons[1], Ahead(self, .5f));
             Put(boosts[1], Ahead(self, .5f));
             world.Run(1);
             Assert.True(self.IsPoisoned.Value);
-            Assert.Equal(new[] { stats[0] + 2, stats[1] + 1, stats[2] + 1 }, names.Select(Queued));
+            Assert.Equal(new[] { stats[0] + 2, stats[1] + 1, stats[2] + 1, stats[3] + 1 }, names.Select(Queued));
             Assert.Empty(Errors);
         }
 

@@ -89,8 +89,8 @@ namespace SyvaNix.WelraTro.Components
             _level = level;
             _levelText.text = ( level + 1 ).ToString();
 
-            // The last level has no next entry, so the bar is hidden and a max-level statistic is
-            // sent instead.
+            // The last level has no next entry, so the bar is hidden and, for the self player, a
+            // max-level statistic is sent instead.
             if( level < _config.Core.PlayersConfig.Levels.Length - 1 ) {
                 SetPointsToNextLevel( _config.Core.PlayersConfig.Levels[level].Points,
                     _config.Core.PlayersConfig.Levels[level + 1].Points );
@@ -100,7 +100,8 @@ namespace SyvaNix.WelraTro.Components
                 SetPointsToNextLevel( 0, 0, true );
                 
                 var playFabManager = App.Common.Resolve<CPlayFabManager>();
-                playFabManager.Statistics.UpdateStatValue( StatisticNameEnum.Total_ReachMaxLevel, 1 );
+                if( IsSelf )
+                    playFabManager.Statistics.UpdateStatValue( StatisticNameEnum.Total_ReachMaxLevel, 1 );
             }
 
             SetSize( newSize );
