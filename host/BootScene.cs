@@ -218,7 +218,7 @@ namespace Host
             scroll.content = (RectTransform)grid.transform;
             var snap = Make<UIGridHorizontalScrollSnap>("gridSnap", editor.transform).Set("_gridLG", grid).Set("_scrollRect", scroll);
             var dots = Object("dots", snap.transform).AddComponent<ToggleGroup>();
-            snap.Set("_dotToggles", Enumerable.Range(0, 3).Select(i => { var t = Make<Toggle>("dot" + i, dots.transform); t.group = dots; return t; }).ToArray());
+            snap.Set("_dotToggles", Enumerable.Range(0, 3).Select(i => { var t = Make<Toggle>("dot" + i, dots.transform); t.isOn = i == 0; t.group = dots; return t; }).ToArray());
             editor.Set("_scrollRect", scroll).Set("_gridLayoutGroup", grid).Set("_gridSnap", snap).Set("_uiCrestPrefab", Prefab<UICrestItem>("crestItem", c =>
             {
                 Make<Button>("infoButton", c.transform).onClick.AddPersistentListener(c, nameof(UICrestItem.OnCrestInfoButtonClick));
