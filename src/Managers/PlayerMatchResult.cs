@@ -2,7 +2,7 @@ namespace SyvaNix.WelraTro.Managers
 {
     /// <summary>
     /// One player's result of a match. Place is 1-based; FoodEatenPercentage is the player's share
-    /// of the match's food, in percent. A value: a match left before its end reads the default, place 0.
+    /// of the match's food, in percent.
     /// </summary>
     public struct PlayerMatchResult
     {

@@ -43,7 +43,6 @@ namespace PlayFab
         {
             public Dictionary<string, JToken> TitleData;
             public Dictionary<string, int> Currencies;
-            public List<string> StartingItems;
             public List<StatDef> Statistics;
             public List<CatalogItem> Catalog;
             public List<Player> Players;
@@ -100,7 +99,6 @@ namespace PlayFab
                 if (!create) throw Error(PlayFabErrorCode.AccountNotFound, "User not found");
                 p = new Player { PlayFabId = (0x5EED0000 + ++_state.LastId).ToString("X16"), Logins = { key }, Currency = new Dictionary<string, int>(_seed.Currencies) };
                 _state.Players.Add(p);
-                foreach (var id in _seed.StartingItems) Grant(p, Item(id), new List<ItemInstance>());
                 Save();
             }
             return new LoginResult { PlayFabId = p.PlayFabId, InfoResultPayload = Payload(p.PlayFabId, info) };
