@@ -182,6 +182,19 @@ namespace Tests
         }
 
         [Fact]
+        public void TheStatisticControllerStillSendsThePointsAfterItIsDisabledAndEnabledAgain()
+        {
+            using var world = AtMainMenu();
+            var controller = Object.FindObjectOfType<StatisticController>();
+            controller.enabled = false;
+            controller.enabled = true;
+            world.Run(1);
+            PlayFab.Statistics.UpdateStatistics.Execute(700);
+            world.Run(1);
+            Assert.Equal(700, Stat(StatisticNameEnum.Daily_Points));
+        }
+
+        [Fact]
         public void TheSingleModeShowsTheEatenFoodOnTheSliderAndPaysTheReachedThreshold()
         {
             using var world = AtMainMenu(mode: GameModes.Single);

@@ -27,7 +27,7 @@ namespace SyvaNix.WelraTro.Cloud
 
         private void OnDisable()
         {
-            _lifeTimeDisposables.Dispose();
+            _lifeTimeDisposables.Clear();
         }
 
         private void OnPlayFabLoginHandler()
