@@ -21,7 +21,7 @@ namespace Tests
         {
             using var world = Start();
             var self = Self;
-            var food = Food(1); // food above level 0 is eaten only from the mouth trigger's list
+            var food = Food(1); // food above level 0
             NoFood(food);
             SetPoints(world, self, 10);
             int eaten = self.FoodEaten.Value, stat = Queued(StatisticNameEnum.Total_EatenFood);
@@ -33,6 +33,22 @@ namespace Tests
             Assert.Equal(eaten + 1, self.FoodEaten.Value);
             Assert.Equal(stat + 1, Queued(StatisticNameEnum.Total_EatenFood));
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void FoodOfTheEatersLevelUnderItsBodyIsEatenOutsideTheMouth()
+        {
+            using var world = Start();
+            var self = Self;
+            var food = Food(1);
+            NoFood(food);
+            SetPoints(world, self, 10); // level 1
+            self.CurrentSkinStage.Value.MouthCollider.enabled = false; // only the food storage's scan can find it
+            Put(food, Ahead(self, -.5f));
+            world.Run(1);
+
+            Assert.False(food.gameObject.activeSelf);
+            Assert.Equal(10 + food.Points, self.Points.Value);
         }
 
         [Fact]

@@ -87,8 +87,8 @@ namespace SyvaNix.WelraTro.Systems
             // bot's chosen target.
             if (player.IsVisible.Value)
             {
-                // This loop runs exactly once, for level 0.
-                for (int level = 0; level >= 0; level--)
+                // Scans every food level the player can eat, from its own down to 0.
+                for (int level = player.Level.Value; level >= 0; level--)
                 {
                     if (_matchManager.FoodStorage.TryGetValue(level, out var list))
                     {
