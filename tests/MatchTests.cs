@@ -295,6 +295,11 @@ namespace Tests
             Arena.Put(food, camera.position + Vector3.forward * 15);
             world.Run(0.2f);
             Assert.True(food.IsVisible.Value && food.Colliders[0].enabled && !food.Rigidbody.isKinematic);
+
+            Self.transform.position = shelf.transform.position + new Vector3(0, 0, 1.5f);
+            world.Run(0.5f);
+            World.Resolve<CMain>().SetIngameSystemsActive.Execute(false); // as the match ends
+            Assert.Equal(1f, view.material.color.a, 3);
         }
     }
 }

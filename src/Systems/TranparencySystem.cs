@@ -41,6 +41,7 @@ namespace SyvaNix.WelraTro.Systems
         void OnDisable()
         {
             _lifetimeDisposables.Clear();
+            _affectedObjects.ForEach(o => o.MakeNormal());
             _affectedObjects.Clear();
         }
 
