@@ -198,13 +198,19 @@ namespace Tests
         }
 
         [Fact]
-        public void AnUnhandledExceptionShowsTheCrashImage()
+        public void AnUnhandledExceptionShowsTheCrashImageWhileTheCatcherIsOn()
         {
             using var world = new World();
             world.Run(1);
-            var image = Object.FindObjectOfType<CrashCatcher>().Get<Image>("_signalImage").gameObject;
+            var catcher = Object.FindObjectOfType<CrashCatcher>();
+            var image = catcher.Get<Image>("_signalImage").gameObject;
             Assert.False(image.activeSelf);
+            catcher.enabled = false; // a disabled catcher has no handler left behind
 
+            SynchronizationContext.Current.Post(_ => throw new InvalidOperationException("crash"), null);
+            world.Run(0.1f);
+            Assert.False(image.activeSelf);
+            catcher.enabled = true;
             SynchronizationContext.Current.Post(_ => throw new InvalidOperationException("crash"), null);
             world.Run(0.1f);
             Assert.True(image.activeSelf);

@@ -16,15 +16,21 @@ namespace SyvaNix.WelraTro.DebugHelpers
         {
             // Hidden at start so only exceptions after enabling switch it on.
             _signalImage.gameObject.SetActive(false);
-            // The handler is a new lambda each time and is never removed, so it builds up with
-            // every enable.
-            Application.logMessageReceived += (condition, trace, type) =>
+            // Removed again in OnDisable, so the handlers do not build up with every enable.
+            Application.logMessageReceived += OnLogMessageReceived;
+        }
+
+        private void OnDisable()
+        {
+            Application.logMessageReceived -= OnLogMessageReceived;
+        }
+
+        private void OnLogMessageReceived(string condition, string trace, LogType type)
+        {
+            if (type == LogType.Exception)
             {
-                if (type == LogType.Exception)
-                {
-                    _signalImage.gameObject.SetActive(true);
-                }
-            };
+                _signalImage.gameObject.SetActive(true);
+            }
         }
     }
 }
