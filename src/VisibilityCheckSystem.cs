@@ -21,17 +21,20 @@ namespace SyvaNix.WelraTro
             private CMapManager _map;
 
             readonly CompositeDisposable _lifetimeDisposables = new CompositeDisposable();
+            private int _disableCount;
        
 
         async void OnEnable()
         {
+            var disableCount = _disableCount;
             _match = App.IngameVisibleOnly.Resolve<CMatchManager>();
             _food = _match.AllFoodsCached;
             _map = App.Common.Resolve<CMapManager>();
 
             // Waits two frames before polling starts. If the component is disabled during this
-            // wait, the subscription is still added afterwards.
+            // wait, no subscription is added afterwards.
             await Observable.IntervalFrame(2).First();
+            if (disableCount != _disableCount) return;
 
             Observable
                 .EveryUpdate()
@@ -49,6 +52,7 @@ namespace SyvaNix.WelraTro
 
         void OnDisable()
         {
+            _disableCount++;
             // Clear disposes the per-frame subscription but keeps the container usable, so
             // re-enabling subscribes again.
             _lifetimeDisposables.Clear();
