@@ -179,7 +179,7 @@ namespace SyvaNix.WelraTro.Systems
                 Observable.EveryUpdate()
                           .TakeWhile(_ => !player.transform.position.ApproxEq(food.transform.position, 1))
                           .DoOnCompleted(() => OnEaten(player, food))
-                          .Subscribe(__ => food.transform.position = Vector3.Lerp(food.transform.position, player.transform.position, _config.Core.FoodMagneticSpeed / Vector2.Distance(food.transform.position, player.transform.position) * Time.deltaTime))
+                          .Subscribe(__ => food.transform.position = Vector3.Lerp(food.transform.position, player.transform.position, _config.Core.FoodMagneticSpeed / Vector3.Distance(food.transform.position, player.transform.position) * Time.deltaTime))
                           .AddTo(_foodDisappearAnim);
             }
         }
