@@ -185,6 +185,29 @@ namespace Tests
         }
 
         [Fact]
+        public void TheOverheadBarFillsTowardTheNextLevelAfterASkinIsSetAndItsCanvasScaleHoldsOverAReEnable()
+        {
+            using var world = Start();
+            NoFood();
+            var self = Self;
+            var display = self.InfoDisplay.Value;
+            display.OnSetSkin(self.Skin.Value); // at the first level, whose threshold is 0
+            SetPoints(world, self, 5);
+            Assert.Equal(.5f, self.GetComponentsInChildren<Image>(true).Single(i => i.name == "ProgressFill").fillAmount, 2); // 5 of the next level's 10
+
+            var canvas = self.GetComponentsInChildren<Canvas>(true).Single(c => c.name == "InfoCanvas").transform;
+            SetPoints(world, self, 25);
+            world.Run(3);
+            Assert.Equal(1.2f, canvas.localScale.x, 2); // level 2's camera distance coefficient
+            display.enabled = false;
+            display.enabled = true;
+            SetPoints(world, self, 10);
+            world.Run(3);
+            Assert.Equal(1.1f, canvas.localScale.x, 2);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void OnlyALevelAboveTheVictimsAndNotBelowTheEatStartLevelEatsAndALevelFollowsThePointsOneStepAFrame()
         {
             using var world = Start();

@@ -48,8 +48,8 @@ namespace SyvaNix.WelraTro.Components
         bool IsSelf { get; set; }
 
         private void OnEnable() {
-            // Base scale is captured on each enable and later multiplied by the level's camera
-            // distance coefficient.
+            // Base scale is captured on each enable (OnDisable puts the canvas back to it) and later
+            // multiplied by the level's camera distance coefficient.
             _baseCanvasScale = _playerInfoCanvas.transform.localScale;
 
             _config         = App.Common.Resolve<CConfig>();
@@ -62,6 +62,7 @@ namespace SyvaNix.WelraTro.Components
 
         private void OnDisable() {
             _lifetimeDisposables.Clear();
+            _playerInfoCanvas.transform.localScale = _baseCanvasScale;
         }
 
         public void InitAsSelf() {
@@ -79,9 +80,8 @@ namespace SyvaNix.WelraTro.Components
 
         void SetPointsForFirstLvlUp() {
             _pointsStarted    = 0;
-            // Before the first level-up the bar runs from 0 to the points of the current level
-            // entry.
-            _pointsForNextLvl = _config.Core.PlayersConfig.Levels[_level].Points;
+            // Before the first level-up the bar runs from 0 to the points of the next level entry.
+            _pointsForNextLvl = _config.Core.PlayersConfig.Levels[_level + 1].Points;
             _pointsDelta      = _pointsForNextLvl;
         }
 
