@@ -286,6 +286,9 @@ namespace Tests
             Assert.True(cart.Get<GameObject>("_breakableAnchor").activeSelf);
             world.Run(6.5f); // its pieces lie for their lifespan, then the cart goes
             Assert.False(cart.gameObject.activeSelf);
+            cart.gameObject.SetActive(true); // reused: whole again
+            Assert.True(cart.Get<GameObject>("_solidAnchor").activeSelf);
+            Assert.False(cart.Get<GameObject>("_breakableAnchor").activeSelf);
 
             Assert.False(fridge.IsVisible.Value); // 40 east of the player: out of the camera's view
             Put(Bots[0], fridge.transform.position + Vector3.right * 1.8f);

@@ -38,6 +38,8 @@ namespace SyvaNix.WelraTro.Components
         protected virtual void OnEnable()
         {
             _state = CrashState.Solid;
+            _solidAnchor.SetActive(true);
+            _breakableAnchor.SetActive(false);
             
             CacheColliders();
             _crashTrigger.enabled = true;
