@@ -10,12 +10,15 @@ namespace SyvaNix.WelraTro.Components
 	{
 		private IDisposable _checkBotsDisposable;
 		private CMatchManager _match;
+		private int _disableCount;
 
 		protected override async void OnEnable()
 		{
+			var disableCount = _disableCount;
 			// Waits two frames before setting up, presumably so the containers and base state are
-			// ready; a disable within that wait still runs this afterwards.
+			// ready; a disable within that wait cancels the setup.
 			await Observable.IntervalFrame(2).First();
+			if (disableCount != _disableCount) return;
 			base.OnEnable();
 
 			_match = App.IngameVisibleOnly.Resolve<CMatchManager>();
@@ -28,6 +31,7 @@ namespace SyvaNix.WelraTro.Components
 		
 		protected override void OnDisable()
 		{
+			_disableCount++;
 			base.OnDisable();
 			_checkBotsDisposable?.Dispose();
 		}
