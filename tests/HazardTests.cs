@@ -272,6 +272,33 @@ namespace Tests
         }
 
         [Fact]
+        public void AConveyorLetsGoOfFoodWhoseChildColliderLeavesItAndCarriesFoodOverARaisedWaypoint()
+        {
+            using var world = Start();
+            var route = Object.FindObjectOfType<FoodConveyor>().GetComponentsInChildren<FoodConveyorWaypoint>().Select(w => w.transform).ToArray();
+            var food = Match.AllFoods.Where(f => f.IsConveyable).ToArray();
+            World.Resolve<CCameraManager>().GameCamera.Value.Cam.fieldOfView = 150; // the whole belt in view
+            Put(Self, (route[0].position + route[3].position) / 2 + Vector3.forward * 10);
+            var child = food[0];
+            var box = new GameObject("Body").AddComponent<BoxCollider>(); // its collider on a child of its body
+            box.transform.SetParent(child.transform, false);
+            box.size = ((BoxCollider)child.Colliders[0]).size;
+            box.gameObject.layer = child.gameObject.layer;
+            child.Colliders[0].enabled = false;
+            child.Colliders = new Collider[] { box };
+            route[3].position += Vector3.up * 3; // the last waypoint a step above the others
+            world.Run(.5f);
+            Put(child, child.transform.position + Vector3.forward * 2); // off the belt
+            world.Run(.2f);
+            var left = child.transform.position.x;
+            world.Run(1);
+            Assert.Equal(left, child.transform.position.x, 2);
+
+            Until(world, () => food.Skip(1).Any(f => Common.Utils.PlaneDistSquared(f.transform.position, route[0].position) < .1f)); // over the step and back at the start
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void ACartAPlayerRunsIntoAndAFridgeABotPassesOffScreenCrashIntoPieces()
         {
             using var world = Start();

@@ -146,9 +146,8 @@ namespace SyvaNix.WelraTro.Components
 
 		private void OnTriggerExit(Collider other)
 		{
-			// Unlike enter, this looks on the collider itself, so it only counts when the
-			// FoodInfoComponent sits on the same object as the collider.
-			var food = other.GetComponent<FoodInfoComponent>();
+			// Like enter, this looks on the collider's attached rigidbody.
+			var food = other.attachedRigidbody != null ? other.attachedRigidbody.GetComponent<FoodInfoComponent>() : null;
 			if (food == null)
 			{
 				return;
@@ -181,10 +180,10 @@ namespace SyvaNix.WelraTro.Components
 				var posVector = f.transform.position - prevWp.transform.position;
 				var actWpVector = actualWp.transform.position - prevWp.transform.position;
 				var dot = Vector2.Dot(posVector.GetXZ(), actWpVector.GetXZ());
-				// Arrival compares |segment|² minus the XZ projection of progress with the
-				// waypoint's coefficient; e.g. a segment of length 3 gives 9, so the food arrives
+				// Arrival compares the XZ |segment|² minus the XZ projection of progress with the
+				// waypoint's coefficient; e.g. a segment of XZ length 3 gives 9, so the food arrives
 				// once its dot reaches 9 - ReachDistanceCoeff.
-				if (actWpVector.sqrMagnitude - dot <= actualWp.ReachDistanceCoeff)
+				if (actWpVector.GetXZ().sqrMagnitude - dot <= actualWp.ReachDistanceCoeff)
 				{
 					// arrived
 					if (actualWp.Index >= _waypoints.Count - 1)
