@@ -103,7 +103,7 @@ namespace SyvaNix.WelraTro.Components
 				else
 				{
 					food.ConveyorInfo.WaypointIndex = _cyclePointIndex+1;
-					food.ConveyorInfo.PrevWaypointIndex = Mathf.Max(_cyclePointIndex-1, 0);
+					food.ConveyorInfo.PrevWaypointIndex = _cyclePointIndex;
 				}
 			}
 			else if (closestWpIndex == 0)
