@@ -187,7 +187,7 @@ namespace SyvaNix.WelraTro.Components
             // scale.
             if (_scaleTweener != null && _scaleTweener.active)
             {
-                DOTween.Kill(_scaleTweener.id);
+                _scaleTweener.Kill();
             }
             
             if (tweening)
