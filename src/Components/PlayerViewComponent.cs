@@ -284,10 +284,9 @@ namespace SyvaNix.WelraTro.Components
                     _onFireEffect.Stop(true);
                     return;
                 }
-                _onFireEffect.gameObject.SetActive(false);
                 var inlineVal = _renderers.First().material.GetFloat("_InLine");
-                // Fades _InLine to 1.8 over 1 s. The particles stop and the line flags clear only
-                // when the fade completes.
+                // Fades _InLine to 1.8 over 1 s. The particles stop, their object turns off and the
+                // line flags clear only when the fade completes.
                 _fireOutTween = DOTween.To(() => inlineVal, newValue =>
                 {
                     inlineVal = newValue;
@@ -295,6 +294,7 @@ namespace SyvaNix.WelraTro.Components
                 }, 1.8f, 1f).SetEase(Ease.Linear).OnComplete(() =>
                 {
                     _onFireEffect.Stop(true);
+                    _onFireEffect.gameObject.SetActive(false);
                     _renderers.ForEach(r => r.material.SetFloat("_InLineFlag", 0));
                     _renderers.ForEach(r => r.material.SetFloat("_FolowLineFlag", 0));
                 });
