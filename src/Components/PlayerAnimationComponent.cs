@@ -72,10 +72,10 @@ namespace SyvaNix.WelraTro.Components
 			// The int overload of Random.Range excludes the maximum, so the wait is a whole 3 to
 			// 19 seconds.
 			_timeToStartPlayingRareIdle = UnityEngine.Random.Range(3, 20);
+			_rareIdleAwaiter?.Dispose();
 			_rareIdleAwaiter = Observable.Interval(TimeSpan.FromSeconds(_timeToStartPlayingRareIdle))
 				.First()
-				.Subscribe(_ => PlayRareIdle())
-				.AddTo(_lifetimeDisposables);
+				.Subscribe(_ => PlayRareIdle());
 		}
 		
 		public void PlayAttackAnimation()
