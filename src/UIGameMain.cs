@@ -42,6 +42,7 @@ namespace SyvaNix.WelraTro
 
         private readonly CompositeDisposable _lifetimeDisposables = new CompositeDisposable();
         private readonly CompositeDisposable _showtimeDisposables = new CompositeDisposable();
+        private readonly CompositeDisposable _debuffDisposables = new CompositeDisposable();
 
         private async void OnEnable()
         {
@@ -78,26 +79,24 @@ namespace SyvaNix.WelraTro
             else if (_userData.SelectedMode.Value == GameModes.Single)
             {
                 // Percentage of the match's food eaten, e.g. 30 of 200 gives "15.0%". The cast
-                // makes the division floating-point. Unlike the points binding, this lives in
-                // _lifetimeDisposables, so it survives hide and is only dropped on disable.
+                // makes the division floating-point. Like the points binding, it is per show.
                 player.FoodEaten
                     .Subscribe(val =>
                         _pointsText.text =
                             string.Format("{0:F1}%", (float) val / _match.AllFoods.Count * 100f))
-                    .AddTo(_lifetimeDisposables);
+                    .AddTo(_showtimeDisposables);
             }
 
-            // StartCountdown has three separate subscriptions; the first two are in
-            // _lifetimeDisposables and the third is per show.
+            // StartCountdown has three separate subscriptions, all per show.
             _match.State
                 .Where(s => s == MatchState.StartCountdown)
                 .Subscribe(_ => BindingBotInfos(player))
-                .AddTo(_lifetimeDisposables);
+                .AddTo(_showtimeDisposables);
 
             _match.State
                 .Where(state => state == MatchState.StartCountdown)
                 .Subscribe(_ => PlayerDebuffsSubscribe(player))
-                .AddTo(_lifetimeDisposables);
+                .AddTo(_showtimeDisposables);
 
             _match.State
                 .Where(state => state == MatchState.StartCountdown)
@@ -203,6 +202,7 @@ namespace SyvaNix.WelraTro
         private void OnDisable()
         {
             _lifetimeDisposables.Clear();
+            _debuffDisposables.Clear();
         }
 
         private void OnSettingsButtonClick()
@@ -284,12 +284,13 @@ namespace SyvaNix.WelraTro
 
         private void PlayerDebuffsSubscribe(Components.PlayerInfoComponent player)
         {
-            // These go to _lifetimeDisposables, not the per-show set, so they outlive hiding the
-            // screen and run again on every StartCountdown.
-            player.IsPoisoned.Subscribe(val => { Debuff(val, DebuffEnum.Poison); }).AddTo(_lifetimeDisposables);
-            player.IsSpeedBoosted.Subscribe(val => { Debuff(val, DebuffEnum.Energy); }).AddTo(_lifetimeDisposables);
-            player.IsOnFire.Subscribe(val => { Debuff(val, DebuffEnum.Fire); }).AddTo(_lifetimeDisposables);
-            player.IsSlowedByFog.Subscribe(val => { Debuff(val, DebuffEnum.Snow); }).AddTo(_lifetimeDisposables);
+            // These are not in the per-show set, so they outlive hiding the screen; each
+            // StartCountdown replaces the ones before.
+            _debuffDisposables.Clear();
+            player.IsPoisoned.Subscribe(val => { Debuff(val, DebuffEnum.Poison); }).AddTo(_debuffDisposables);
+            player.IsSpeedBoosted.Subscribe(val => { Debuff(val, DebuffEnum.Energy); }).AddTo(_debuffDisposables);
+            player.IsOnFire.Subscribe(val => { Debuff(val, DebuffEnum.Fire); }).AddTo(_debuffDisposables);
+            player.IsSlowedByFog.Subscribe(val => { Debuff(val, DebuffEnum.Snow); }).AddTo(_debuffDisposables);
         }
 
         private void Debuff(bool val, DebuffEnum debuffType)

@@ -79,6 +79,31 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSettingsOpenedInTheCountdownAndInTheGameAddNoHudSubscriptionsAndTheDebuffIconsStillFollow()
+        {
+            using var world = World.Returning(d => d.selectedMode = (int)GameModes.Single);
+            world.Tap("playButton", 3);
+            var hud = Object.FindObjectOfType<UIGameMain>();
+            int Subscriptions(string set) => hud.Get<CompositeDisposable>(set).Count;
+            var lifetime = Subscriptions("_lifetimeDisposables");
+            foreach (var state in new[] { MatchState.StartCountdown, MatchState.Game })
+            {
+                world.Run(state == MatchState.Game ? 4 : 0);
+                Assert.Equal(state, Match.State.Value);
+                world.Tap("settingsButton");
+                world.Back();
+            }
+            Assert.Equal(lifetime, Subscriptions("_lifetimeDisposables"));
+            Assert.Equal(4, Subscriptions("_debuffDisposables")); // poison, boost, fire and fog, once
+
+            Self.PoisonedTimestamp.Value = Time.timeSinceLevelLoad; // poisoned for its effect time
+            world.Run(.5f);
+            Assert.Single(Object.FindObjectsOfType<SyvaNix.WelraTro.UI.UIDebuff>());
+            world.Run(5);
+            Assert.Empty(Object.FindObjectsOfType<SyvaNix.WelraTro.UI.UIDebuff>());
+        }
+
+        [Fact]
         public void AFirstMatchOpensWithTheTutorialWhoseSkipStartsTheClockButAWinOrThreeMatchesSkipIt()
         {
             using (var world = AtMainMenu(informed: false))
