@@ -200,6 +200,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ASingleMatchBelowEveryThresholdAfterOneAboveShowsTheFirstRewardAsItIsPaid()
+        {
+            using var world = AtMainMenu(mode: GameModes.Single);
+            PlayMatch(world, () => Match.AllPlayers.Single(p => p.IsSelf.Value).FoodEaten.Value = Match.AllFoods.Count * 3 / 5);
+            world.Tap("getRewardButton", 3);
+            world.Tap("collectButton", 3);
+            if (World.Menu != Menus.MainMenu) world.Back(); // the menu may offer a skin the coins now buy
+
+            World.Resolve<CConfig>().Core.SingleRewards[0].targetInPercent = 10; // nothing eaten reaches no threshold
+            PlayMatch(world, () => { });
+            world.Tap("getRewardButton", 3);
+            Assert.Contains("rewardText: 15\n", Game.Screen()); // the first reward's, not the 50 % threshold's
+            world.Tap("collectButton", 3);
+            Assert.Equal(265, User.SoftCurrency.Value);
+        }
+
+        [Fact]
         public void OfflineTheRewardIsPaidLocallyAndTheStatisticsWait()
         {
             using var world = AtMainMenu(online: false);

@@ -147,11 +147,12 @@ namespace SyvaNix.WelraTro.UI
             }
             SingleGmReward[] rewards = App.Common.Resolve<CConfig>().Core.SingleRewards;
             var rewardElements = new List<UISingleGMRewardElement>();
+            _rewardIndex = 0;
             for (int i = 0; i < rewards.Length; i++)
             {
                 SingleGmReward reward = rewards[i];
                 // Each reached threshold overwrites _rewardIndex, so it ends on the last reached
-                // index. If none is reached, it is not changed here.
+                // index. If none is reached, it stays 0, the reward paid below the second threshold.
                 bool on = _match.SelfMatchResults.Value.FoodEatenPercentage / 100f >= reward.targetInPercent / 100f;
                 if (on)
                 {
