@@ -104,6 +104,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ADebuffIconReusedRightAfterABoostKeepsItsOwnColour()
+        {
+            using var world = Start();
+            SpeedBoostSystem.SetBoosted(Self);
+            world.Run(.2f);
+            Self.SpeedBoostedTimestamp.Value -= 100; // the boost ends, its icon goes back to the pool
+            world.Run(.1f);
+            Self.PoisonedTimestamp.Value = Time.timeSinceLevelLoad;
+            world.Run(1.5f);
+
+            var icon = Object.FindObjectsOfType<SyvaNix.WelraTro.UI.UIDebuff>().Single();
+            Assert.Equal(SyvaNix.WelraTro.UI.DebuffEnum.Poison, icon.DebuffType);
+            Assert.Equal(icon.Get<Color>("_poisonColor"), icon.Get<UnityEngine.UI.Image>("_debuffImage").color);
+        }
+
+        [Fact]
         public void AFirstMatchOpensWithTheTutorialWhoseSkipStartsTheClockButAWinOrThreeMatchesSkipIt()
         {
             using (var world = AtMainMenu(informed: false))

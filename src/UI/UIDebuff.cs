@@ -80,6 +80,7 @@ namespace SyvaNix.WelraTro.UI
         [SerializeField] private float _energyGlowDuration = .5f;
         
         private bool _isRandomize;
+        private int _energyLoop;
         
         /// <summary>
         /// Анимация смены цвета подсвечивания
@@ -153,8 +154,7 @@ namespace SyvaNix.WelraTro.UI
             _glowColorTween.Kill();
             _debuffColorTween.Kill();
             _frameColorTween.Kill();
-            // Clearing the flag ends the EnergyColor loop, though only after its current timer
-            // wait has finished.
+            // Clearing the flag ends the EnergyColor loop once its current timer wait has finished.
             _isRandomize = false;
         }
 
@@ -164,6 +164,7 @@ namespace SyvaNix.WelraTro.UI
         private async void EnergyColor()
         {
             _isRandomize = true;
+            var loop = ++_energyLoop;
 
             while (_isRandomize)
             {
@@ -173,6 +174,8 @@ namespace SyvaNix.WelraTro.UI
                     _glowColorTween = _glowEffectImage.DOColor(energyColor, _energyGlowDuration);
                     _frameColorTween = _frameImage.DOColor(energyColor, _energyGlowDuration);
                     await Observable.Timer(TimeSpan.FromSeconds(_energyGlowDuration));
+                    // A stop, or a newer loop after a rebind, ends this one.
+                    if (!_isRandomize || loop != _energyLoop) return;
                 }
             }
         }
