@@ -331,6 +331,19 @@ namespace Tests
         }
 
         [Fact]
+        public void SkipOnTheShownLastPanelHidesTheRewindOverlay()
+        {
+            using var world = World.Returning(online: false);
+            world.Tap("comicsButton");
+            var comics = Object.FindObjectOfType<Comics>();
+            for (var i = 0; i < 7; i++) world.Tap("nextComicsButton", .2f);
+            Assert.All(comics.Get<List<UIBase>>("_comicsElems"), p => Assert.Equal(VisbilityStates.Shown, p.State));
+
+            world.Tap("skipButton", .5f);
+            Assert.False(comics.Get<GameObject>("_filmRewindPanel").activeSelf);
+        }
+
+        [Fact]
         public void APopupShowsOnlyItsOwnModuleAndRunsOnlyItsOwnActions()
         {
             using var world = World.Returning(online: false);

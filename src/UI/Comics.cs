@@ -169,7 +169,7 @@ namespace SyvaNix.WelraTro.UI
 
         /// <summary>
         /// Reveals panels one by one with a short delay, skipping those already shown or appearing;
-        /// the rewind overlay is hidden only when the final index is processed.
+        /// the rewind overlay is hidden once every panel is revealed.
         /// </summary>
         private async void SkipComics(int from, int to)
         {
@@ -182,12 +182,8 @@ namespace SyvaNix.WelraTro.UI
                 await Observable.Timer(TimeSpan.FromSeconds(_config.Core.SkipIntervalBetweenComics));
 
                 _comicsElems[i].Show();
-
-                if (i == to - 1)
-                {
-                    HideFilmRewind();
-                }
             }
+            HideFilmRewind();
         }
 
         private void HideFilmRewind()
