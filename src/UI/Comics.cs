@@ -80,6 +80,8 @@ namespace SyvaNix.WelraTro.UI
             }
 
             await _comicsElems[_currentComics].Show();
+            // A Next or Skip pressed during the show has set a timer of its own.
+            _timer?.Dispose();
             _timer = Observable.Timer(TimeSpan.FromSeconds(_config.Core.IntervalsBetweenComics[_currentComics])).Subscribe(_ => { AutoShowNext(); });
         }
 
@@ -123,6 +125,7 @@ namespace SyvaNix.WelraTro.UI
                 await _comicsElems[_currentComics].Show();
                 _currentComics++;
                 _dontIncrement = true;
+                _timer?.Dispose();
                 _timer = Observable.Timer(TimeSpan.FromSeconds(_config.Core.IntervalsBetweenComics[_currentComics])).Subscribe(_ => { AutoShowNext(); });
             }
             else if (_currentComics > _comicsNumberForSecondPage && _currentComics < _comicsElems.Count)
@@ -154,6 +157,7 @@ namespace SyvaNix.WelraTro.UI
             _secondPage.SetActive(false);
             _currentComics = 0;
             await _comicsElems[_currentComics].Show();
+            _timer?.Dispose();
             _timer = Observable.Timer(TimeSpan.FromSeconds(_config.Core.IntervalsBetweenComics[0])).Subscribe(_ => { AutoShowNext(); });
         }
 
