@@ -120,6 +120,20 @@ namespace Tests
         }
 
         [Fact]
+        public void AGlowDisabledNearlyFadedPulsesToFullAlphaOnceEnabledAgain()
+        {
+            using var world = new World(boot: false);
+            var image = new GameObject("glow").AddComponent<UnityEngine.UI.Image>();
+            image.gameObject.AddComponent<SyvaNix.WelraTro.UI.UIGlowFromAlpha>();
+            world.Run(.9f);
+            image.gameObject.SetActive(false);
+            image.gameObject.SetActive(true);
+            var top = 0f;
+            for (var i = 0; i < 20; i++, world.Run(.1f)) top = Mathf.Max(top, image.color.a);
+            Assert.Equal(1f, top, 2);
+        }
+
+        [Fact]
         public void AFirstMatchOpensWithTheTutorialWhoseSkipStartsTheClockButAWinOrThreeMatchesSkipIt()
         {
             using (var world = AtMainMenu(informed: false))
