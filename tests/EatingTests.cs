@@ -159,6 +159,25 @@ namespace Tests
         }
 
         [Fact]
+        public void ThePlayerInfoBarShowsThePointsWithinTheLevelOnBindingAndAfterALevelUp()
+        {
+            using var world = Start();
+            NoFood();
+            SetPoints(world, Self, 5);
+            var info = new GameObject("playerInfo").AddComponent<UIPlayerInfo>();
+            var fill = new GameObject("fill").AddComponent<Image>();
+            info.Set("_playerLevelText", new GameObject("level").AddComponent<Text>()).Set("_progressBackImage", new GameObject("back").AddComponent<Image>())
+                .Set("_progressFillImage", fill);
+            info.BindingInfo();
+            world.Run(.1f);
+            Assert.Equal(.5f, fill.fillAmount, 2); // 5 of level 1's 0 to 10
+
+            SetPoints(world, Self, 30);
+            Assert.Equal(2, Self.Level.Value);
+            Assert.Equal(.25f, fill.fillAmount, 2); // 5 of level 3's 25 to 45
+        }
+
+        [Fact]
         public void APlayersViewShowsItsSkinAndStageNameCrestLevelAndPointPopups()
         {
             using var world = Start();

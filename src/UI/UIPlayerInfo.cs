@@ -72,11 +72,13 @@ namespace SyvaNix.WelraTro.UI
             
             // The points span of one level, e.g. thresholds 100 and 250 give 150.
             _pointsDelta = _pointsForNextLvl - currentLvlPoints;
-            _progressFillImage.fillAmount = 0;
+            // The points are shown against the new span at once, not only at their next change.
+            ShowProgress(_lastPoints);
         }
 
         private void ShowProgress(int points)
         {
+            _lastPoints = points;
             if (!_progressFillImage.enabled)
             {
                 return;
