@@ -22,6 +22,7 @@ namespace SyvaNix.WelraTro.UI
         private ReactiveProperty<int> _timeLeft;
 
         private Camera _cam;
+        private int _disableCount;
         
         public Sprite EmotionSprite => _emotionImage.sprite;
 
@@ -32,18 +33,20 @@ namespace SyvaNix.WelraTro.UI
 
         /// <summary>
         /// The click subscription is made only after the UI manager resolves, so a click before
-        /// that does nothing; if the object is disabled mid-await, the subscription is still added
-        /// afterwards.
+        /// that does nothing; if the object is disabled mid-await, the subscription is not added.
         /// </summary>
         private async void OnEnable()
         {
+            var disableCount = _disableCount;
             var uiManagerGetter = App.Common.ResolveAsync<CUIManager>().GetAwaiter();
             _uiManager = await uiManagerGetter;
+            if (disableCount != _disableCount) return;
             _emotionButton.OnClickAsObservable().Subscribe(_ => OnEmotionButtonClick()).AddTo(_lifeTifeDisposables);
         }
 
         private void OnDisable()
         {
+            _disableCount++;
             _lifeTifeDisposables.Clear();
         }
 
