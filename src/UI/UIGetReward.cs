@@ -278,7 +278,8 @@ namespace SyvaNix.WelraTro.UI
         /// </summary>
         public void BindingReward(int rewardSum, bool isDaily = false)
         {
-            // This runs first so that any starter-pack view left from a store reward is hidden.
+            // This runs first so that any starter-pack view left from a store reward is hidden
+            // and the centred reward text put back beside the coin.
             BindDailyBoxSprite(isDaily);
 
             if (isDaily)
@@ -360,6 +361,7 @@ namespace SyvaNix.WelraTro.UI
             _starterPackView.SetActive(false);
             _coinImage.enabled = true;
             _boxImage.enabled = true;
+            _rewardText.rectTransform.anchoredPosition = _rewardTextDefaultAnchorPos;
 
             // IndexColorOfFifthDayBox must be a valid index into _dailyBoxes.
             _boxImage.sprite = isDaily ? _dailyBoxes[_userData.IndexColorOfFifthDayBox.Value] : _defaultSprite;
