@@ -200,7 +200,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ASingleMatchBelowEveryThresholdAfterOneAboveShowsTheFirstRewardAsItIsPaid()
+        public void ASecondSingleMatchBelowEveryThresholdShowsOnlyItsOwnMarkersAndTheFirstRewardAsPaid()
         {
             using var world = AtMainMenu(mode: GameModes.Single);
             PlayMatch(world, () => Match.AllPlayers.Single(p => p.IsSelf.Value).FoodEaten.Value = Match.AllFoods.Count * 3 / 5);
@@ -210,6 +210,7 @@ namespace Tests
 
             World.Resolve<CConfig>().Core.SingleRewards[0].targetInPercent = 10; // nothing eaten reaches no threshold
             PlayMatch(world, () => { });
+            Assert.Equal(3, Object.FindObjectsOfType<UISingleGMRewardElement>().Length); // the second screen's markers only (the first reward has none)
             world.Tap("getRewardButton", 3);
             Assert.Contains("rewardText: 15\n", Game.Screen()); // the first reward's, not the 50 % threshold's
             world.Tap("collectButton", 3);
