@@ -79,6 +79,61 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSettingsOpenedInTheCountdownAndInTheGameAddNoHudSubscriptionsAndTheDebuffIconsStillFollow()
+        {
+            using var world = World.Returning(d => d.selectedMode = (int)GameModes.Single);
+            world.Tap("playButton", 3);
+            var hud = Object.FindObjectOfType<UIGameMain>();
+            int Subscriptions(string set) => hud.Get<CompositeDisposable>(set).Count;
+            var lifetime = Subscriptions("_lifetimeDisposables");
+            foreach (var state in new[] { MatchState.StartCountdown, MatchState.Game })
+            {
+                world.Run(state == MatchState.Game ? 4 : 0);
+                Assert.Equal(state, Match.State.Value);
+                world.Tap("settingsButton");
+                world.Back();
+            }
+            Assert.Equal(lifetime, Subscriptions("_lifetimeDisposables"));
+            Assert.Equal(4, Subscriptions("_debuffDisposables")); // poison, boost, fire and fog, once
+
+            Self.PoisonedTimestamp.Value = Time.timeSinceLevelLoad; // poisoned for its effect time
+            world.Run(.5f);
+            Assert.Single(Object.FindObjectsOfType<SyvaNix.WelraTro.UI.UIDebuff>());
+            world.Run(5);
+            Assert.Empty(Object.FindObjectsOfType<SyvaNix.WelraTro.UI.UIDebuff>());
+        }
+
+        [Fact]
+        public void ADebuffIconReusedRightAfterABoostKeepsItsOwnColour()
+        {
+            using var world = Start();
+            SpeedBoostSystem.SetBoosted(Self);
+            world.Run(.2f);
+            Self.SpeedBoostedTimestamp.Value -= 100; // the boost ends, its icon goes back to the pool
+            world.Run(.1f);
+            Self.PoisonedTimestamp.Value = Time.timeSinceLevelLoad;
+            world.Run(1.5f);
+
+            var icon = Object.FindObjectsOfType<SyvaNix.WelraTro.UI.UIDebuff>().Single();
+            Assert.Equal(SyvaNix.WelraTro.UI.DebuffEnum.Poison, icon.DebuffType);
+            Assert.Equal(icon.Get<Color>("_poisonColor"), icon.Get<UnityEngine.UI.Image>("_debuffImage").color);
+        }
+
+        [Fact]
+        public void AGlowDisabledNearlyFadedPulsesToFullAlphaOnceEnabledAgain()
+        {
+            using var world = new World(boot: false);
+            var image = new GameObject("glow").AddComponent<UnityEngine.UI.Image>();
+            image.gameObject.AddComponent<SyvaNix.WelraTro.UI.UIGlowFromAlpha>();
+            world.Run(.9f);
+            image.gameObject.SetActive(false);
+            image.gameObject.SetActive(true);
+            var top = 0f;
+            for (var i = 0; i < 20; i++, world.Run(.1f)) top = Mathf.Max(top, image.color.a);
+            Assert.Equal(1f, top, 2);
+        }
+
+        [Fact]
         public void AFirstMatchOpensWithTheTutorialWhoseSkipStartsTheClockButAWinOrThreeMatchesSkipIt()
         {
             using (var world = AtMainMenu(informed: false))

@@ -80,6 +80,8 @@ namespace SyvaNix.WelraTro.UI
             }
 
             await _comicsElems[_currentComics].Show();
+            // A Next or Skip pressed during the show has set a timer of its own.
+            _timer?.Dispose();
             _timer = Observable.Timer(TimeSpan.FromSeconds(_config.Core.IntervalsBetweenComics[_currentComics])).Subscribe(_ => { AutoShowNext(); });
         }
 
@@ -123,6 +125,7 @@ namespace SyvaNix.WelraTro.UI
                 await _comicsElems[_currentComics].Show();
                 _currentComics++;
                 _dontIncrement = true;
+                _timer?.Dispose();
                 _timer = Observable.Timer(TimeSpan.FromSeconds(_config.Core.IntervalsBetweenComics[_currentComics])).Subscribe(_ => { AutoShowNext(); });
             }
             else if (_currentComics > _comicsNumberForSecondPage && _currentComics < _comicsElems.Count)
@@ -154,6 +157,7 @@ namespace SyvaNix.WelraTro.UI
             _secondPage.SetActive(false);
             _currentComics = 0;
             await _comicsElems[_currentComics].Show();
+            _timer?.Dispose();
             _timer = Observable.Timer(TimeSpan.FromSeconds(_config.Core.IntervalsBetweenComics[0])).Subscribe(_ => { AutoShowNext(); });
         }
 
@@ -169,7 +173,7 @@ namespace SyvaNix.WelraTro.UI
 
         /// <summary>
         /// Reveals panels one by one with a short delay, skipping those already shown or appearing;
-        /// the rewind overlay is hidden only when the final index is processed.
+        /// the rewind overlay is hidden once every panel is revealed.
         /// </summary>
         private async void SkipComics(int from, int to)
         {
@@ -182,12 +186,8 @@ namespace SyvaNix.WelraTro.UI
                 await Observable.Timer(TimeSpan.FromSeconds(_config.Core.SkipIntervalBetweenComics));
 
                 _comicsElems[i].Show();
-
-                if (i == to - 1)
-                {
-                    HideFilmRewind();
-                }
             }
+            HideFilmRewind();
         }
 
         private void HideFilmRewind()
