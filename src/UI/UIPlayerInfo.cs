@@ -44,7 +44,7 @@ namespace SyvaNix.WelraTro.UI
             selfPlayer.Level.Subscribe(SetLevel)
                 .AddTo(_disposables);
             
-            // A skin change resets progress to count from zero toward the current level's
+            // A skin change resets progress to count from zero toward the next level's
             // threshold.
             selfPlayer.SkinType.Subscribe(_ => SetPointsForFirstLvlUp())
                 .AddTo(_disposables);
@@ -117,7 +117,7 @@ namespace SyvaNix.WelraTro.UI
         private void SetPointsForFirstLvlUp()
         {
             _pointsStarted = 0;
-            _pointsForNextLvl = _settings.Core.PlayersConfig.Levels[_level].Points;
+            _pointsForNextLvl = _settings.Core.PlayersConfig.Levels[_level + 1].Points;
             _pointsDelta = _pointsForNextLvl;
         }
     }
