@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using AppodealAds.Unity.Api;
 using AppodealAds.Unity.Common;
 using Common;
@@ -47,10 +47,10 @@ namespace SyvaNix.WelraTro.Managers
 		}
 
 		/// <summary>
-		/// SDK listener methods only enqueue here; MainCallbackHandler dequeues in the player loop,
-		/// so contract state changes happen on Unity's thread.
+		/// SDK listener methods only enqueue here, on the SDK's own thread; MainCallbackHandler dequeues
+		/// in the player loop, so contract state changes happen on Unity's thread.
 		/// </summary>
-		private readonly Queue<CallbackTypes> _callbacks = new Queue<CallbackTypes>();
+		private readonly ConcurrentQueue<CallbackTypes> _callbacks = new ConcurrentQueue<CallbackTypes>();
 
 		/// <summary>
 		/// The contract is registered before the _disableLogic check, so other systems can still
@@ -218,12 +218,10 @@ namespace SyvaNix.WelraTro.Managers
 		/// </summary>
 		private void MainCallbackHandler()
 		{
-			if (_callbacks.Count == 0)
+			if (!_callbacks.TryDequeue(out var callback))
 			{
 				return;
 			}
-
-			var callback = _callbacks.Dequeue();
             
 			switch (callback)
 			{
