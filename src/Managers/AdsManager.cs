@@ -158,7 +158,7 @@ namespace SyvaNix.WelraTro.Managers
 			Appodeal.setBannerAnimation(false);
 			Appodeal.setTabletBanners(false);
 			Appodeal.setBannerBackground(false);
-			Appodeal.initialize(_appKey, Appodeal.INTERSTITIAL | Appodeal.BANNER_VIEW | Appodeal.REWARDED_VIDEO);
+			Appodeal.initialize(_appKey, Appodeal.INTERSTITIAL | Appodeal.BANNER | Appodeal.REWARDED_VIDEO);
 			Appodeal.setLogLevel(Appodeal.LogLevel.Verbose);
 			// Listeners are attached after initialize; events are then routed into the queue.
 			Appodeal.setBannerCallbacks(this);
