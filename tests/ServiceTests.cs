@@ -224,6 +224,30 @@ namespace Tests
         }
 
         [Fact]
+        public void TheNetworkPlayFabUIAndUserDataManagersWorkAgainAfterTheirObjectIsDisabledAndEnabled()
+        {
+            using var world = World.Returning();
+            foreach (var manager in new MonoBehaviour[] { Object.FindObjectOfType<NetworkManager>(), Object.FindObjectOfType<PlayFabManager>(), Object.FindObjectOfType<UIManager>(), Object.FindObjectOfType<UserDataManager>() })
+            {
+                manager.gameObject.SetActive(false);
+                manager.gameObject.SetActive(true);
+            }
+            world.Run(1);
+
+            Engine.Online = false;
+            World.Resolve<CNetworkManager>().UpdateConnectionStatus.Execute(1);
+            world.Run(2);
+            Assert.Equal(NetworkManager.InternetStatus.NotReachable, World.Resolve<CNetworkManager>().InternetStatus.Value);
+            Assert.Equal(PlayFabManager.LoginState.NotReachable, World.Resolve<CPlayFabManager>().LoginState.Value);
+            World.Resolve<CUIManager>().ShowSettings.Execute(false);
+            world.Run(1);
+            Assert.Equal(Menus.Settings, World.Menu);
+            User.AddVictory.Execute();
+            User.SaveUserData.Execute();
+            Assert.Equal(1, SaveSystem.LoadUserData().difficultyLevel);
+        }
+
+        [Fact]
         public void FacebookIsInitialisedOnceTheGameIsOnline()
         {
             using var world = new World(online: false);

@@ -64,7 +64,7 @@ namespace SyvaNix.WelraTro.Managers
                 StopCoroutine(_waiterForInternet);
             }
 
-            _lifeTimeDisposables.Dispose();
+            _lifeTimeDisposables.Clear();
         }
 
         /// <summary>

@@ -98,9 +98,9 @@ namespace SyvaNix.WelraTro.Managers
 
         private void OnDisable()
         {
-            // Dispose, not Clear: later additions to this CompositeDisposable are disposed at
-            // once, so re-enabling does not bring back these subscriptions.
-            _lifetimeDisposables.Dispose();
+            // Clear, not Dispose: the container stays usable, so re-enabling brings back these
+            // subscriptions.
+            _lifetimeDisposables.Clear();
         }
 
         private void LoadSettingsFromTitleData()

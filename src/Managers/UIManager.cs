@@ -82,8 +82,9 @@ namespace SyvaNix.WelraTro.Managers
 
 		void OnDisable()
 		{
-			// Drops every contract subscription, so this manager ignores commands while disabled.
-			_disposables.Dispose();
+			// Drops every contract subscription, so this manager ignores commands while disabled;
+			// Clear keeps the container usable for the subscriptions OnEnable adds again.
+			_disposables.Clear();
 		}
 
 		void InitUIRoot()

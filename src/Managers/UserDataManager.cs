@@ -57,7 +57,7 @@ namespace SyvaNix.WelraTro.Managers
 
         private void OnDisable()
         {
-            _lifeTimeDisposables.Dispose();
+            _lifeTimeDisposables.Clear();
         }
 
         private void LoadData()
