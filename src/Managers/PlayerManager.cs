@@ -89,9 +89,8 @@ namespace SyvaNix.WelraTro.Managers
         {
             PlayerInfoComponent info = player.GetComponent<PlayerInfoComponent>();
 
-            // Reads the level before it is reset to 0 below, so the size follows the level the
-            // object had on entry, not level 0.
-            info.SizeCoeff.Value = _config.Core.PlayersConfig.Levels[info.Level.Value].SizeCoeff;
+            // The size of level 0, the level set below, whatever level the object had on entry.
+            info.SizeCoeff.Value = _config.Core.PlayersConfig.Levels[0].SizeCoeff;
 
             info.IsPoisoned.Value = false;
             // MinValue makes any earlier poison timestamp look long expired.
