@@ -163,6 +163,21 @@ namespace Tests
             .GetComponentsInChildren<UILeaderboardElement>().Select(e => e.Get<Text>("_nameText").enabled ? $"{e.EntryPosition} {e.Get<Text>("_nameText").text}" : "...").ToArray();
 
         [Fact]
+        public void ANewMissionSetOfTheSavedSizeIsSavedAfreshInsteadOfMatchedToTheOldIds()
+        {
+            using var world = AtMainMenu();
+            var count = PlayFab.Missions.MissionsProgress.Value.Count;
+            SaveSystem.SaveMissionsData(Enumerable.Range(0, count).Select(i => new MissionLocalData { MissionId = "old_" + i }).ToList());
+            PlayFab.Statistics.UpdateStatValue(StatisticNameEnum.Total_MatchesPlayed, 3);
+            PlayFab.Statistics.UpdateStatistics.Execute(0);
+            world.Run(1);
+
+            StatsManager.CheckMissions();
+            world.Run(1);
+            Assert.True(SaveSystem.LoadMissionsData().Single(m => m.MissionId == "play_3_matches").IsCompleted);
+        }
+
+        [Fact]
         public void TheLeaderboardShowsEachPeriodsTopListAndTheBoardAroundAPlayerOutsideIt()
         {
             using var world = AtMainMenu();

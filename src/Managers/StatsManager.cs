@@ -196,10 +196,11 @@ namespace SyvaNix.WelraTro.Managers
 
             var savedMissions = SaveSystem.LoadMissionsData();
 
-            // On first run, or when the mission count no longer matches the saved list, only a
-            // snapshot is stored and no events are sent. Missions already completed at that moment
-            // are never reported.
-            if (savedMissions == null || savedMissions.Count == 0 || missions.Count != savedMissions.Count)
+            // On first run, or when the missions no longer match the saved list by count or Id, only
+            // a snapshot is stored and no events are sent. Missions already completed at that
+            // moment are never reported.
+            if (savedMissions == null || savedMissions.Count == 0 || missions.Count != savedMissions.Count
+                || missions.Exists(m => !savedMissions.Exists(sm => sm.MissionId == m.Id)))
             {
                 savedMissions = new List<MissionLocalData>();
                 missions.ForEach(m => savedMissions.Add(new MissionLocalData{MissionId = m.Id, IsCompleted = m.IsCompleted}));
