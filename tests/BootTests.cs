@@ -27,6 +27,18 @@ namespace Tests
         }
 
         [Fact]
+        public void TheLoginThatCreatesTheAccountReportsANewProfileAndALaterOneDoesNot()
+        {
+            using var world = new World();
+            world.Run(5);
+            Assert.True(World.Resolve<CPlayFabManager>().LoginWithNewProfile.Value);
+
+            world.Restart();
+            world.Run(5);
+            Assert.False(World.Resolve<CPlayFabManager>().LoginWithNewProfile.Value);
+        }
+
+        [Fact]
         public void OfflineStartStillReachesTheMainMenu()
         {
             using var world = new World(online: false);

@@ -127,10 +127,11 @@ namespace SyvaNix.WelraTro.Managers
 
         private void TryLoginToPlayFab()
         {
-            // Payload and id are set before LoginState and OnLogin, so listeners on either see the
-            // filled data.
+            // Payload, id and new-profile flag are set before LoginState and OnLogin, so listeners
+            // on either see the filled data.
             System.Action<LoginResult> responseHandler = result =>
             {
+                _loginWithNewProfile.Value = result.NewlyCreated;
                 _contract.Payload.Value = result.InfoResultPayload;
                 _contract.PlayFabID.Value = result.PlayFabId;
                 _contract.LoginState.Value = LoginState.Logged;

@@ -85,6 +85,7 @@ namespace PlayFab.ClientModels
     public class LoginResult
     {
         public string PlayFabId;
+        public bool NewlyCreated;
         public GetPlayerCombinedInfoResultPayload InfoResultPayload;
     }
 

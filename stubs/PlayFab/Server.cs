@@ -101,7 +101,7 @@ namespace PlayFab
                 _state.Players.Add(p);
                 Save();
             }
-            return new LoginResult { PlayFabId = p.PlayFabId, InfoResultPayload = Payload(p.PlayFabId, info) };
+            return new LoginResult { PlayFabId = p.PlayFabId, NewlyCreated = created, InfoResultPayload = Payload(p.PlayFabId, info) };
         }
 
         internal static GetPlayerCombinedInfoResultPayload Payload(string id, GetPlayerCombinedInfoRequestParams q)
