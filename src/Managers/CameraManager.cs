@@ -144,7 +144,7 @@ namespace SyvaNix.WelraTro.Managers
             
             // A copy of the material is made so the shared blur asset is not modified.
             var mat = new Material(_blurMaterial);
-            var temp = RenderTexture.GetTemporary(source.height, source.height);
+            var temp = RenderTexture.GetTemporary(source.width, source.height);
             for (var i = 0; i < iterations; i++)
             {
                 Graphics.SetRenderTarget(temp);
