@@ -157,6 +157,7 @@ namespace SyvaNix.WelraTro.Managers
             }
 
             RenderTexture.ReleaseTemporary(temp);
+            Destroy(mat);
             
             return renderTexture;
         }
