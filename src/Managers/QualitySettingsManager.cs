@@ -16,13 +16,16 @@ namespace SyvaNix.WelraTro.Managers
         private int _defaultScreenX;
         private int _defaultScreenY;
         private AFPSCounter _fpsCounter;
+        private int _disableCount;
 
         /// <summary>
         /// Nothing below the awaits runs until the config and user data resolve, so the
-        /// subscriptions start late and the contract is registered last.
+        /// subscriptions start late and the contract is registered last; a disable before then
+        /// stops them.
         /// </summary>
         private async void OnEnable()
         {
+            var disableCount = _disableCount;
             _fpsCounter = FindObjectOfType<AFPSCounter>();
             _contract = this.Get<CQualitySettingsManager>();
 
@@ -33,6 +36,7 @@ namespace SyvaNix.WelraTro.Managers
             _defaultScreenY = Screen.height;
 
             var userData = await App.Common.ResolveAsync<CUserDataManager>();
+            if (disableCount != _disableCount) return;
 
             userData.QualitySetting.Subscribe(val =>
             {
@@ -75,6 +79,7 @@ namespace SyvaNix.WelraTro.Managers
 
         private void OnDisable()
         {
+            _disableCount++;
             // Clear disposes every subscription and leaves the container usable, so the next
             // OnEnable can add new ones.
             _lifetimeDisposables.Clear();
