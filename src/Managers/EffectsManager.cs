@@ -7,8 +7,8 @@ using UnityEngine;
 namespace SyvaNix.WelraTro.Managers
 {
     /// <summary>
-    /// Each effect type has a fixed-size pool that is filled when the component is enabled and
-    /// reused as a ring after that.
+    /// Each effect type has a fixed-size pool that is filled when the component is first enabled
+    /// and reused as a ring after that, across later enables too.
     /// </summary>
     public class EffectsManager : MonoBehaviour
     {
@@ -66,32 +66,32 @@ namespace SyvaNix.WelraTro.Managers
         {
             _contract = this.Get<CEffectsManager>();
 
-            // Spawn buffers
-            _eatFoodEffectBufferSize.Every(   _ => 
+            // Spawn buffers, once
+            if (_eatFoodEffectBuffer.Count == 0) _eatFoodEffectBufferSize.Every(   _ => 
                 {
                     var effect = Instantiate(_eatFoodEffect, _effectsAnchor);
                     effect.gameObject.SetActive(false);
                     _eatFoodEffectBuffer.Enqueue(effect);
                 } );
-            _eatPlayerEffectBufferSize.Every( _ => 
+            if (_eatPlayerEffectBuffer.Count == 0) _eatPlayerEffectBufferSize.Every( _ => 
                 {
                     var effect = Instantiate(_eatPlayerEffect, _effectsAnchor);
                     effect.gameObject.SetActive(false);
                     _eatPlayerEffectBuffer.Enqueue(effect);
                 } );
-            _poisonSmokeEffectBufferSize.Every(   _ => 
+            if (_poisonSmokeEffectBuffer.Count == 0) _poisonSmokeEffectBufferSize.Every(   _ => 
                 {
                     var effect = Instantiate(_poisonSmokeEffect, _effectsAnchor);
                     effect.gameObject.SetActive(false);
                     _poisonSmokeEffectBuffer.Enqueue(effect);
                 } );
-            _petardExplosionEffectBufferSize.Every(   _ => 
+            if (_petardExplosionEffectBuffer.Count == 0) _petardExplosionEffectBufferSize.Every(   _ => 
                 {
                     var effect = Instantiate(_petardExplosionEffect, _effectsAnchor);
                     effect.gameObject.SetActive(false);
                     _petardExplosionEffectBuffer.Enqueue(effect);
                 } );
-            _eatHumanEffectBufferSize.Every( _ => 
+            if (_eatHumanEffectBuffer.Count == 0) _eatHumanEffectBufferSize.Every( _ => 
                 {
                     var effect = Instantiate(_eatHumanEffect, _effectsAnchor);
                     effect.gameObject.SetActive(false);
