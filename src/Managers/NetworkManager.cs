@@ -64,6 +64,12 @@ namespace SyvaNix.WelraTro.Managers
                 StopCoroutine(_waiterForInternet);
             }
 
+            if (_connectionRequestRoutine != null)
+            {
+                StopCoroutine(_connectionRequestRoutine);
+            }
+
+            _www?.Dispose();
             _lifeTimeDisposables.Clear();
         }
 
