@@ -2,6 +2,7 @@ using Common;
 using UniRx;
 using UnityEngine;
 using UnityEngine.Audio;
+using AppodealAds.Unity.Api;
 
 namespace SyvaNix.WelraTro.Managers
 {
@@ -57,9 +58,9 @@ namespace SyvaNix.WelraTro.Managers
             App.Common.Register(_contract);
 
             _adsManager = await App.Common.ResolveAsync<CAdsManager>();
-            // Music stops when a rewarded ad is attempted and restarts from the start of the
-            // current clip when the video closes.
-            _adsManager.TryShowRewarded.Subscribe(_ => _musicSource.Stop()).AddTo(_lifetimeDisposables);
+            // Music stops when a rewarded ad is attempted while one is loaded (else none shows and
+            // none closes) and restarts from the start of the current clip when the video closes.
+            _adsManager.TryShowRewarded.Where(_ => Appodeal.isLoaded(Appodeal.REWARDED_VIDEO)).Subscribe(_ => _musicSource.Stop()).AddTo(_lifetimeDisposables);
             _adsManager.OnRewardedVideoClosed.Subscribe(_ => _musicSource.Play()).AddTo(_lifetimeDisposables);
         }
 
