@@ -14,12 +14,15 @@ namespace SyvaNix.WelraTro.Managers
         private CInputManager   _contract           = null;
         private Vector2         _halfScreenSize     = Vector2.zero;
         private CConfig         _settings           = null;
+        private int             _disableCount;
 
         private async void OnEnable()
         {
+            var disableCount = _disableCount;
             _contract = this.Get<CInputManager>();
 
             _settings = await App.Common.ResolveAsync<CConfig>();
+            if (disableCount != _disableCount) return;
 
             InitBindings();
 
@@ -33,13 +36,17 @@ namespace SyvaNix.WelraTro.Managers
 
         private void OnDisable()
         {
-            _joystick.gameObject.SetActive(false);
+            _disableCount++;
+            // Null while the UI has not resolved yet.
+            _joystick?.gameObject.SetActive(false);
             _lifetimeDisposables.Clear();
         }
 
         private async void InitBindings()
         {
+            var disableCount = _disableCount;
             var ui  = await App.Common.ResolveAsync<CUIManager>();
+            if (disableCount != _disableCount) return;
             _joystick = ui.Joystick.Value;
             _joystick.gameObject.SetActive(true);
 
