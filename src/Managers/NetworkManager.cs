@@ -64,7 +64,13 @@ namespace SyvaNix.WelraTro.Managers
                 StopCoroutine(_waiterForInternet);
             }
 
-            _lifeTimeDisposables.Dispose();
+            if (_connectionRequestRoutine != null)
+            {
+                StopCoroutine(_connectionRequestRoutine);
+            }
+
+            _www?.Dispose();
+            _lifeTimeDisposables.Clear();
         }
 
         /// <summary>
