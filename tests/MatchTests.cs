@@ -240,6 +240,27 @@ namespace Tests
         }
 
         [Fact]
+        public void ABotGoingForFoodFleesABiggerPlayerThatComesWithPrey()
+        {
+            using var world = AtMainMenu();
+            var hunter = Hunter(BotFoodRetargetTypes.Always);
+            hunter.BotsCount = 2;
+            hunter.CanPursueNonPlayers = true;
+            BotTypes(hunter);
+            world.Tap("playButton", 4);
+            world.Run(3.5f);
+            var (bot, prey) = (Bots[0], Bots[1]);
+            bot.Points.Value = 10; // level 1: the other bot at level 0 is prey
+            Self.Points.Value = 25; // level 2: a threat
+            Self.transform.position = prey.transform.position = new Vector3(10, 0, -40); // out of sight
+            Until(world, () => State(bot) == "MoveToFood" && Self.Level.Value == 2);
+            prey.transform.position = bot.transform.position + new Vector3(0, 0, 4);
+            Self.transform.position = bot.transform.position + new Vector3(4, 0, 0);
+            world.Run(0.2f);
+            Assert.Equal("Escape", State(bot));
+        }
+
+        [Fact]
         public void AnAlwaysBotLeavesItsFoodForFartherPreyAndAnIfPlayerCloserBotFinishesItsFoodFirst()
         {
             using var world = AtMainMenu();

@@ -284,6 +284,7 @@ namespace SyvaNix.WelraTro.Components
             if (ShouldEscape)
             {
                 SetEscape();
+                return;
             }
             if (_playersICanEat.Count > 0)
             {
