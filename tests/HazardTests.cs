@@ -324,6 +324,20 @@ namespace Tests
         }
 
         [Fact]
+        public void NpcFoodTurnedOffAndOnAgainMovesAgain()
+        {
+            using var world = Start();
+            SetPoints(world, Self, 25);
+            var npcs = new MonoBehaviour[] { Object.FindObjectOfType<Worker>(), Object.FindObjectOfType<Kurman>(), Object.FindObjectOfType<Person>() };
+            Put(Self, npcs[2].transform.position + Vector3.right * 3); // a person stands still until a player that could eat it comes
+            foreach (var npc in npcs) { npc.enabled = false; npc.enabled = true; }
+            var from = npcs.Select(n => n.transform.position).ToArray();
+            world.Run(1);
+            Assert.All(npcs.Zip(from), p => Assert.InRange((p.First.transform.position - p.Second).magnitude, 1f, 4f));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void ABlastTakesLessFartherAwayNothingPastItsRadiusAndNeverBelowTheLevelsPoints()
         {
             using var world = Start();

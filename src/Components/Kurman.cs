@@ -49,6 +49,8 @@ namespace SyvaNix.WelraTro.Components
 		private async void OnEnable()
 		{
 			_agent = GetComponent<NavMeshAgent>();
+			// OnDisable turns the agent off, so each enable turns it back on.
+			_agent.enabled = true;
 			_agent.updateRotation = true;
 			_animator = GetComponent<Animator>();
 			

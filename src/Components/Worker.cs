@@ -40,6 +40,8 @@ namespace SyvaNix.WelraTro.Components
 		private void OnEnable()
 		{
 			_agent = GetComponent<NavMeshAgent>();
+			// OnDisable turns the agent off, so each enable turns it back on.
+			_agent.enabled = true;
 			_asFoodInfo = GetComponent<FoodInfoComponent>();
 			_animator = GetComponent<Animator>();
 			_asFoodInfo
