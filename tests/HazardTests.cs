@@ -146,6 +146,22 @@ namespace Tests
         }
 
         [Fact]
+        public void AFireTrapTurnedOffAndOnAgainStartsItsCycleAfresh()
+        {
+            using var world = Start();
+            var trap = Object.FindObjectsOfType<FireTrap>().First(t => !t.Get<bool>("_startWithIdle")); // fires 3 s, idles 3 s
+            var firing = trap.IsFiring;
+            Until(world, () => trap.IsFiring != firing, 3.5f);
+            world.Run(1);
+            trap.enabled = false;
+            trap.enabled = true;
+            world.Run(2.5f);
+            Assert.True(trap.IsFiring);
+            world.Run(1);
+            Assert.False(trap.IsFiring);
+        }
+
+        [Fact]
         public void FogSlowsAPlayerWhileItStandsInIt()
         {
             using var world = Start();

@@ -39,13 +39,14 @@ namespace SyvaNix.WelraTro.Components
             _isFiring = !_startWithIdle;
             _currentStageIndex = 0;
             
-            // Unity stops coroutines when the component is disabled, so the next enable starts a
-            // fresh cycle from index 0.
+            // OnDisable stops the running cycle (disabling the component alone does not), so each
+            // enable starts a fresh cycle from index 0.
             _alternationRoutine = StartCoroutine(AlternationRoutine());
         }
 
         private void OnDisable()
         {
+            StopCoroutine(_alternationRoutine);
         }
         
         IEnumerator AlternationRoutine()
