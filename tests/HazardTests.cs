@@ -119,6 +119,9 @@ namespace Tests
             Assert.Equal(stat + 1, Queued(StatisticNameEnum.Total_BlowUpOnBomb));
             world.Run(1);
             Assert.True(Common.Utils.PlaneDistSquared(food.transform.position, bomb.transform.position) > 2.2f * 2.2f);
+            bomb.gameObject.SetActive(false); // reused, as from a pool
+            bomb.gameObject.SetActive(true);
+            Assert.All(bomb.GetComponentsInChildren<Animator>(), a => Assert.True(a.enabled));
             Assert.Empty(Errors);
         }
 

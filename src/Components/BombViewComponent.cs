@@ -26,6 +26,8 @@ namespace SyvaNix.WelraTro.Components
         private void OnEnable()
         {
             _viewAnchror.SetActive(true);
+            _animator1.enabled = true;
+            _animator2.enabled = true;
             _info = GetComponent<BombInfoComponent>();
             _triggeredEffect.Stop(true);
 
