@@ -313,6 +313,8 @@ namespace Tests
             world.Run(0.2f);
             Assert.False(food.IsVisible.Value || food.Colliders[0].enabled || !food.Rigidbody.isKinematic);
             Assert.False(bot.IsVisible.Value || bot.Collisions.Value.SkinCollider.enabled || bot.CurrentSkinStage.Value.MouthCollider.enabled);
+            food.gameObject.SetActive(false); // reused out of view, as from a pool
+            food.gameObject.SetActive(true);
             Arena.Put(food, camera.position + Vector3.forward * 15);
             world.Run(0.2f);
             Assert.True(food.IsVisible.Value && food.Colliders[0].enabled && !food.Rigidbody.isKinematic);

@@ -26,7 +26,7 @@ namespace SyvaNix.WelraTro.Components
 		public BoolReactiveProperty IsVisible = new BoolReactiveProperty();
 		/// <summary>
 		/// Both spellings return the same flag, which records whether the rigidbody was kinematic
-		/// when enabled.
+		/// when first enabled.
 		/// </summary>
 		public bool HasKinameticRB => _hasKinamaticRB;
 		public bool HasKinamaticRb => _hasKinamaticRB;
@@ -51,10 +51,10 @@ namespace SyvaNix.WelraTro.Components
 			{
 			});
 
-			if (Rigidbody != null)
+			if (Rigidbody != null && _physicsStateDisposable == null)
 			{
-				// Captured once per enable so physics toggling never overrides a body authored as
-				// kinematic.
+				// Captured at the first enable only, before DisablePhysics can make the body
+				// kinematic, so physics toggling never overrides a body authored as kinematic.
 				_hasKinamaticRB = Rigidbody.isKinematic;
 			}
 
