@@ -245,6 +245,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ATileTurnedOffBeforeATierIsPublishedStaysOff()
+        {
+            using var world = Start(core => core.FallingFloorMaxTier = 1);
+            var system = Object.FindObjectOfType<FallingFloorSystem>();
+            var tile = Tiles[0]; // even tiles fall in tier 1
+            system.enabled = false; // no tier
+            tile.enabled = false;
+            tile.enabled = true;
+            tile.enabled = false;
+            system.enabled = true;
+            Put(Self, tile.transform.position);
+            world.Run(.5f);
+            Assert.False(tile.enabled);
+            Assert.Equal(FloorTileState.Calm, tile.State);
+        }
+
+        [Fact]
         public void TheApocalypseComesNearTheEndOfTheRound()
         {
             using var world = Start(core => core.RoundTime = 40);

@@ -31,15 +31,18 @@ namespace SyvaNix.WelraTro.Components
         
         private CMapManager _mapManager;
         private CConfig _config;
+        private int _disableCount;
 
         async void OnEnable()
         {
+            var disableCount = _disableCount;
             _state = FloorTileState.Calm;
             _config = App.Common.Resolve<CConfig>();
 
             // Waits until a positive tier is published; the code after this runs only once that
-            // happens.
+            // happens, and only if the tile was not disabled meanwhile.
             await FallingFloorSystem.ActiveTier.Where(val => val > 0).First().GetAwaiter();
+            if (disableCount != _disableCount) return;
 
             // Tiles not listed for the active tier disable themselves and never react to players.
             if (!_tiers.Contains(FallingFloorSystem.ActiveTier.Value))
@@ -60,6 +63,7 @@ namespace SyvaNix.WelraTro.Components
 
         void OnDisable()
         {
+            _disableCount++;
             _fallAwaiterDisposable?.Dispose();
             _lifetimeDisposables.Clear();
         }
