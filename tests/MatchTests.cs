@@ -261,6 +261,26 @@ namespace Tests
         }
 
         [Fact]
+        public void ABotsAttractionChecksStopWhenItIsTurnedOffOrTheBotIsDisabled()
+        {
+            using var world = AtMainMenu();
+            BotTypes(Hunter(BotFoodRetargetTypes.Always), Hunter(BotFoodRetargetTypes.Always));
+            world.Tap("playButton", 4);
+            world.Run(3.5f);
+            Self.transform.position = new Vector3(10, 0, -40); // out of sight, past the attraction radius
+            var (a, b) = (Bots[0].BotAI.Value, Bots[1].BotAI.Value);
+            a.SetAttractedByPlayer(true);
+            b.SetAttractedByPlayer(true);
+            b.SetAttractedByPlayer(true);
+            world.Run(0.5f); // the distances to the player are measured; the first check comes at 2 s
+            a.SetAttractedByPlayer(false);
+            b.enabled = false;
+            world.Run(2);
+            Assert.NotEqual("MoveToPlayersArea", State(Bots[0]));
+            Assert.NotEqual("MoveToPlayersArea", State(Bots[1]));
+        }
+
+        [Fact]
         public void AnAlwaysBotLeavesItsFoodForFartherPreyAndAnIfPlayerCloserBotFinishesItsFoodFirst()
         {
             using var world = AtMainMenu();

@@ -636,13 +636,15 @@ namespace SyvaNix.WelraTro.Components
         public void SetAttractedByPlayer(bool val)
         {
             _isAttractedByPlayer = val;
-            InitAttraction();
+            _attractionRadiusCheckDisposable?.Dispose();
+            if (val)
+                InitAttraction();
         }
 
         private void InitAttraction()
         {
             var interval = _config.Core.Bots.AttractionRadiusCheckInterval;
-            // Each call starts a new periodic check and keeps only the newest handle.
+            // SetAttractedByPlayer disposes the previous periodic check first, so only this one runs.
             _attractionRadiusCheckDisposable = Observable.Interval(TimeSpan.FromSeconds(interval))
                 .Subscribe(__ => TrySetMoveToPlayersArea());
             TrySetMoveToPlayersArea();
