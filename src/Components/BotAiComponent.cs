@@ -483,6 +483,8 @@ namespace SyvaNix.WelraTro.Components
             _playersCanEatMe.Clear();
             var sqRadius = _actualViewRadius * _actualViewRadius;
             var sqBaseRadius = BaseViewRadius * BaseViewRadius;
+            if (_attractionCooldown > 0)
+                _attractionCooldown -= ENEMIES_STATS_UPDATE_PERIOD;
             _allEnemies.ForEach(e =>
             {
                 // Enemies skipped here keep their cooldowns, and the self player's Distance is not
@@ -492,11 +494,6 @@ namespace SyvaNix.WelraTro.Components
                     return;
                 if (e.PursuitCooldown > 0)
                     e.PursuitCooldown -= ENEMIES_STATS_UPDATE_PERIOD;
-                // This sits inside the per-enemy loop, so the attraction cooldown drops once per
-                // enemy passed in, not once per call; with four counted enemies it falls by 0.24
-                // per call.
-                if (_attractionCooldown > 0)
-                    _attractionCooldown -= ENEMIES_STATS_UPDATE_PERIOD;
                 if (_isAttractedByPlayer && e.Player.IsSelf.Value)
                 {
                     e.Distance = Vector2.Distance(transform.position.GetXZ(), e.Player.transform.position.GetXZ());
