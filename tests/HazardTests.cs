@@ -119,6 +119,9 @@ namespace Tests
             Assert.Equal(stat + 1, Queued(StatisticNameEnum.Total_BlowUpOnBomb));
             world.Run(1);
             Assert.True(Common.Utils.PlaneDistSquared(food.transform.position, bomb.transform.position) > 2.2f * 2.2f);
+            bomb.gameObject.SetActive(false); // reused, as from a pool
+            bomb.gameObject.SetActive(true);
+            Assert.All(bomb.GetComponentsInChildren<Animator>(), a => Assert.True(a.enabled));
             Assert.Empty(Errors);
         }
 
@@ -143,6 +146,22 @@ namespace Tests
             world.Run(1);
             Assert.False(self.IsOnFire.Value);
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void AFireTrapTurnedOffAndOnAgainStartsItsCycleAfresh()
+        {
+            using var world = Start();
+            var trap = Object.FindObjectsOfType<FireTrap>().First(t => !t.Get<bool>("_startWithIdle")); // fires 3 s, idles 3 s
+            var firing = trap.IsFiring;
+            Until(world, () => trap.IsFiring != firing, 3.5f);
+            world.Run(1);
+            trap.enabled = false;
+            trap.enabled = true;
+            world.Run(2.5f);
+            Assert.True(trap.IsFiring);
+            world.Run(1);
+            Assert.False(trap.IsFiring);
         }
 
         [Fact]
@@ -223,6 +242,23 @@ namespace Tests
             Assert.True(self.IsAlive.Value);
             Assert.False(self.IsFalling.Value);
             Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void ATileTurnedOffBeforeATierIsPublishedStaysOff()
+        {
+            using var world = Start(core => core.FallingFloorMaxTier = 1);
+            var system = Object.FindObjectOfType<FallingFloorSystem>();
+            var tile = Tiles[0]; // even tiles fall in tier 1
+            system.enabled = false; // no tier
+            tile.enabled = false;
+            tile.enabled = true;
+            tile.enabled = false;
+            system.enabled = true;
+            Put(Self, tile.transform.position);
+            world.Run(.5f);
+            Assert.False(tile.enabled);
+            Assert.Equal(FloorTileState.Calm, tile.State);
         }
 
         [Fact]
@@ -350,6 +386,20 @@ namespace Tests
             Assert.False(worker.gameObject.activeSelf);
             Assert.Equal(points + 15, self.Points.Value);
             Assert.Equal(eaten + 1, self.FoodEaten.Value);
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
+        public void NpcFoodTurnedOffAndOnAgainMovesAgain()
+        {
+            using var world = Start();
+            SetPoints(world, Self, 25);
+            var npcs = new MonoBehaviour[] { Object.FindObjectOfType<Worker>(), Object.FindObjectOfType<Kurman>(), Object.FindObjectOfType<Person>() };
+            Put(Self, npcs[2].transform.position + Vector3.right * 3); // a person stands still until a player that could eat it comes
+            foreach (var npc in npcs) { npc.enabled = false; npc.enabled = true; }
+            var from = npcs.Select(n => n.transform.position).ToArray();
+            world.Run(1);
+            Assert.All(npcs.Zip(from), p => Assert.InRange((p.First.transform.position - p.Second).magnitude, 1f, 4f));
             Assert.Empty(Errors);
         }
 

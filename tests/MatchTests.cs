@@ -295,6 +295,47 @@ namespace Tests
         }
 
         [Fact]
+        public void ABotGoingForFoodFleesABiggerPlayerThatComesWithPrey()
+        {
+            using var world = AtMainMenu();
+            var hunter = Hunter(BotFoodRetargetTypes.Always);
+            hunter.BotsCount = 2;
+            hunter.CanPursueNonPlayers = true;
+            BotTypes(hunter);
+            world.Tap("playButton", 4);
+            world.Run(3.5f);
+            var (bot, prey) = (Bots[0], Bots[1]);
+            bot.Points.Value = 10; // level 1: the other bot at level 0 is prey
+            Self.Points.Value = 25; // level 2: a threat
+            Self.transform.position = prey.transform.position = new Vector3(10, 0, -40); // out of sight
+            Until(world, () => State(bot) == "MoveToFood" && Self.Level.Value == 2);
+            prey.transform.position = bot.transform.position + new Vector3(0, 0, 4);
+            Self.transform.position = bot.transform.position + new Vector3(4, 0, 0);
+            world.Run(0.2f);
+            Assert.Equal("Escape", State(bot));
+        }
+
+        [Fact]
+        public void ABotsAttractionChecksStopWhenItIsTurnedOffOrTheBotIsDisabled()
+        {
+            using var world = AtMainMenu();
+            BotTypes(Hunter(BotFoodRetargetTypes.Always), Hunter(BotFoodRetargetTypes.Always));
+            world.Tap("playButton", 4);
+            world.Run(3.5f);
+            Self.transform.position = new Vector3(10, 0, -40); // out of sight, past the attraction radius
+            var (a, b) = (Bots[0].BotAI.Value, Bots[1].BotAI.Value);
+            a.SetAttractedByPlayer(true);
+            b.SetAttractedByPlayer(true);
+            b.SetAttractedByPlayer(true);
+            world.Run(0.5f); // the distances to the player are measured; the first check comes at 2 s
+            a.SetAttractedByPlayer(false);
+            b.enabled = false;
+            world.Run(2);
+            Assert.NotEqual("MoveToPlayersArea", State(Bots[0]));
+            Assert.NotEqual("MoveToPlayersArea", State(Bots[1]));
+        }
+
+        [Fact]
         public void AnAlwaysBotLeavesItsFoodForFartherPreyAndAnIfPlayerCloserBotFinishesItsFoodFirst()
         {
             using var world = AtMainMenu();
@@ -347,6 +388,8 @@ namespace Tests
             world.Run(0.2f);
             Assert.False(food.IsVisible.Value || food.Colliders[0].enabled || !food.Rigidbody.isKinematic);
             Assert.False(bot.IsVisible.Value || bot.Collisions.Value.SkinCollider.enabled || bot.CurrentSkinStage.Value.MouthCollider.enabled);
+            food.gameObject.SetActive(false); // reused out of view, as from a pool
+            food.gameObject.SetActive(true);
             Arena.Put(food, camera.position + Vector3.forward * 15);
             world.Run(0.2f);
             Assert.True(food.IsVisible.Value && food.Colliders[0].enabled && !food.Rigidbody.isKinematic);

@@ -284,6 +284,7 @@ namespace SyvaNix.WelraTro.Components
             if (ShouldEscape)
             {
                 SetEscape();
+                return;
             }
             if (_playersICanEat.Count > 0)
             {
@@ -482,6 +483,8 @@ namespace SyvaNix.WelraTro.Components
             _playersCanEatMe.Clear();
             var sqRadius = _actualViewRadius * _actualViewRadius;
             var sqBaseRadius = BaseViewRadius * BaseViewRadius;
+            if (_attractionCooldown > 0)
+                _attractionCooldown -= ENEMIES_STATS_UPDATE_PERIOD;
             _allEnemies.ForEach(e =>
             {
                 // Enemies skipped here keep their cooldowns, and the self player's Distance is not
@@ -491,11 +494,6 @@ namespace SyvaNix.WelraTro.Components
                     return;
                 if (e.PursuitCooldown > 0)
                     e.PursuitCooldown -= ENEMIES_STATS_UPDATE_PERIOD;
-                // This sits inside the per-enemy loop, so the attraction cooldown drops once per
-                // enemy passed in, not once per call; with four counted enemies it falls by 0.24
-                // per call.
-                if (_attractionCooldown > 0)
-                    _attractionCooldown -= ENEMIES_STATS_UPDATE_PERIOD;
                 if (_isAttractedByPlayer && e.Player.IsSelf.Value)
                 {
                     e.Distance = Vector2.Distance(transform.position.GetXZ(), e.Player.transform.position.GetXZ());
@@ -635,13 +633,15 @@ namespace SyvaNix.WelraTro.Components
         public void SetAttractedByPlayer(bool val)
         {
             _isAttractedByPlayer = val;
-            InitAttraction();
+            _attractionRadiusCheckDisposable?.Dispose();
+            if (val)
+                InitAttraction();
         }
 
         private void InitAttraction()
         {
             var interval = _config.Core.Bots.AttractionRadiusCheckInterval;
-            // Each call starts a new periodic check and keeps only the newest handle.
+            // SetAttractedByPlayer disposes the previous periodic check first, so only this one runs.
             _attractionRadiusCheckDisposable = Observable.Interval(TimeSpan.FromSeconds(interval))
                 .Subscribe(__ => TrySetMoveToPlayersArea());
             TrySetMoveToPlayersArea();
