@@ -331,6 +331,19 @@ namespace Tests
         }
 
         [Fact]
+        public void APanelShownOnStartShowsTheSharedCloseButton()
+        {
+            using var world = World.Returning(online: false);
+            var go = new GameObject("panel");
+            go.SetActive(false);
+            var panel = go.AddComponent<UIBase>().Set("_canvasGroup", go.AddComponent<CanvasGroup>()).Set("_enabledOnStart", true).Set("_withCloseButton", true);
+            go.SetActive(true);
+            world.Run(1);
+            Assert.Equal(VisbilityStates.Shown, panel.State);
+            Assert.True(World.Resolve<CUIManager>().UICloseButton.Value.CloseButton.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void APopupShowsOnlyItsOwnModuleAndRunsOnlyItsOwnActions()
         {
             using var world = World.Returning(online: false);

@@ -39,14 +39,13 @@ namespace SyvaNix.WelraTro.UI
         }
 
         /// <summary>
-        /// CheckStartState runs before UIManager is resolved. With the close button or currency
-        /// panel flags set and the panel enabled on start, SilentShow reaches UIManager while it
-        /// may still be null.
+        /// CheckStartState runs once UIManager is resolved, since SilentShow reaches the close
+        /// button and currency panel through it.
         /// </summary>
         protected virtual async void Awake()
         {
-            CheckStartState();
             UIManager = await App.Common.ResolveAsync<CUIManager>();
+            CheckStartState();
         }
 
         private void CheckStartState()
