@@ -182,6 +182,16 @@ namespace Tests
         }
 
         [Fact]
+        public void OnlineButNotLoggedInTheLeaderboardShowsTheNoConnectionTextAndLocksItsToggles()
+        {
+            using var world = AtMainMenu(online: false);
+            Engine.Online = true;
+            world.Tap("leaderboardButton", 5); // its connection check brings the login, which answers only later
+            Assert.Contains("STR_NO_INTERNET_CONNECTION", Game.Screen());
+            Assert.False(Game.Tap("weeklyToggle"));
+        }
+
+        [Fact]
         public void TheSingleModeShowsTheEatenFoodOnTheSliderAndPaysTheReachedThreshold()
         {
             using var world = AtMainMenu(mode: GameModes.Single);

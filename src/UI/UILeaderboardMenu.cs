@@ -100,7 +100,7 @@ namespace SyvaNix.WelraTro.UI
             await networkManager.InternetStatus.Where(val => (int)val > 0).First();
             uIManager.ClosePopup.Execute();
 
-            if (networkManager.InternetStatus.Value == NetworkManager.InternetStatus.Connected)
+            if (networkManager.InternetStatus.Value == NetworkManager.InternetStatus.Connected && _playFab.IsLogged)
             {
                 // These subscriptions live in _showtimeDisposables, so OnHideEnd drops them and
                 // each show starts from a fresh pair.
@@ -109,8 +109,8 @@ namespace SyvaNix.WelraTro.UI
                 ToggleComponents(false);
             }
 
-            // Opens on the daily board. This also sets the no-connection text when the player is
-            // not logged in or offline.
+            // Opens on the daily board. This also sets the no-connection text, left shown with the
+            // toggles locked, when the player is not logged in or offline.
             if (LoggedInPlayFab())
                 OnDailyToggle(true);
         }
