@@ -48,9 +48,9 @@ namespace SyvaNix.WelraTro.UI
         private CUserDataManager _userData;
 
         /// <summary>
-        /// async void: each await can resume after later lifecycle calls, so fields such as
-        /// _userData and _playFab can still be null when OnShowBegin or OnShowEnd runs. Button
-        /// handlers are subscribed once _cam and _mainManager are resolved, before _userData is.
+        /// async void: each await can resume after later lifecycle calls, so _playFab can still be
+        /// null when OnShowEnd runs; OnShowBegin resolves _userData itself if it is still unset.
+        /// Button handlers are subscribed once _cam and _mainManager are resolved, before _userData is.
         /// </summary>
         private async void OnEnable()
         {
@@ -106,8 +106,11 @@ namespace SyvaNix.WelraTro.UI
             ads.IsRewardedAvailable.Subscribe(val => _freeCoinsBadge.SetActive(val)).AddTo(_lifetimeDisposables);
         }
 
-        protected override Task OnShowBegin()
+        protected override async Task OnShowBegin()
         {
+            if (_userData == null)
+                _userData = await App.Common.ResolveAsync<CUserDataManager>();
+
             UIManager.ToggleBackgroundVisibility.Execute(true);
             ShowBurger();
 
@@ -117,8 +120,6 @@ namespace SyvaNix.WelraTro.UI
             _currencyPanelInMainMenu.gameObject.SetActive(_userData.ShowButtonsInMainMenu.Value);
             _gameModeButton.gameObject.SetActive(_userData.ShowButtonsInMainMenu.Value);
             _mapMenuButton.gameObject.SetActive(_userData.ShowButtonsInMainMenu.Value);
-            
-            return Task.CompletedTask;
         }
 
         protected override Task OnShowEnd()
@@ -277,7 +278,7 @@ namespace SyvaNix.WelraTro.UI
             var crestIcon = _mainManager.ItemsData.Value.crests[0].crestIcon;
             _userData.CrestID.Value = _mainManager.ItemsData.Value.crests[0].crestId;
 
-            _playFab.Account.UpdateCrestID.Execute(_userData.CrestID.Value);
+            App.Common.Resolve<CPlayFabManager>().Account.UpdateCrestID.Execute(_userData.CrestID.Value);
             
             return crestIcon;
         }
