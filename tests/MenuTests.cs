@@ -75,6 +75,20 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void ANameEditedThenTypedBackToTheStoredOneIsNotSavedOnClose()
+        {
+            using var world = World.Returning(d => d.showButtonsInMainMenu = false);
+            var stored = User.PlayerName.Value;
+            world.Tap("playerAreaButton");
+            Assert.True(Game.Type("playerNameInputField", "Alice"));
+            Assert.True(Game.Type("playerNameInputField", stored));
+            world.Tap("closeButton");
+
+            Assert.Equal(stored, SaveSystem.LoadUserData().playerName);
+            Assert.NotEqual("Alice", PlayFab.Account.DisplayName.Value);
+        }
+
         static void CrestInfo(World world, string id)
         {
             Assert.True(Item<UICrestItem>(c => c.CrestItem.Id == id).GetComponentsInChildren<Button>().Single(b => b.name == "infoButton").Press());

@@ -208,9 +208,12 @@ namespace SyvaNix.WelraTro.UI
 
     private void NameCorrection()
     {
-      // An unchanged name is not flagged as edited, so nothing is saved on hide.
+      // An unchanged name clears the edited flag, so nothing is saved on hide.
       if (_playerNameInputField.text == _userData.PlayerName.Value)
+      {
+        _nickEdited = false;
         return;
+      }
 
       // An empty entry restores the stored name instead of saving it.
       if (string.IsNullOrEmpty(_playerNameInputField.text))
