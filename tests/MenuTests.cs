@@ -305,6 +305,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ARateUsMenuNeverEnabledYetStillAnswersWhetherToAsk()
+        {
+            using var world = World.Returning();
+            Played(world, won: true);
+            Played(world, won: false);
+            var go = new GameObject("rateUs");
+            go.SetActive(false);
+            var ask = go.AddComponent<UIRateUs>().NeedToShowRateUs();
+            world.Run(1);
+            Assert.True(ask.Result);
+        }
+
+        [Fact]
         public void MainMenuBadgesMarkUnviewedAndAffordableItems()
         {
             using var world = World.Returning(_ => SaveSystem.SaveItemInstances(new List<ItemInstanceData>

@@ -88,6 +88,8 @@ namespace SyvaNix.WelraTro.UI
         {
             if (_userData == null)
                 _userData = await App.Common.ResolveAsync<CUserDataManager>();
+            if (_playFab == null)
+                _playFab = await App.Common.ResolveAsync<CPlayFabManager>();
 
             // Both statistics must exist, or no prompt is shown.
             if (_userData.PlayerGaveRating.Value)
