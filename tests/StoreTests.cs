@@ -81,6 +81,14 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSkinsTabLabelsTheCategoryScrolledTo()
+        {
+            using var world = AtMainMenu();
+            OpenSkins(world);
+            Assert.Equal("Burgers", Object.FindObjectOfType<UISkinsTab>().Get<Text>("_skinCategoryText").text); // the seed's one category
+        }
+
+        [Fact]
         public void ARealMoneySkinAnsweredUnpaidGrantsNothingAndAPaidOneIsValidatedAndGranted()
         {
             using var world = AtMainMenu();

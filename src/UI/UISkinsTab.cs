@@ -82,11 +82,13 @@ namespace SyvaNix.WelraTro.UI
             _indexCat = _pages.IndexOf(v => Mathf.Abs(v - closest) < 0.1f);
 
             // && binds tighter than ||, so this returns on a negative index or when the category
-            // is unchanged and the label already has text.
+            // is unchanged and the label already has text; otherwise the label shows the category
+            // scrolled to.
             if (_prevIndexCat == _indexCat && !string.IsNullOrEmpty(_skinCategoryText.text) || _indexCat < 0)
                 return;
 
             _prevIndexCat = _indexCat;
+            _skinCategoryText.text = Resolve<CMain>().ItemsData.Value.GetSkinCategoryName(_skinCategories[_indexCat].Category);
         }
 
         public void Show()
