@@ -129,6 +129,22 @@ namespace Tests
         }
 
         [Fact]
+        public void EachCoinPackCardKeepsOneEffectOverRepeatedVisits()
+        {
+            using var world = AtMainMenu();
+            OpenCurrency(world);
+            static int Effects() => Object.FindObjectsOfType<UICurrencyPackItem>().Sum(p => p.FxHolderRectTrans.GetComponentsInChildren<ParticleSystem>(true).Count(f => f.gameObject.activeSelf));
+            var first = Effects();
+            Assert.Equal(4, first); // one per coin pack, none on the starter pack
+
+            Assert.True(Game.Tap("skinsTabToggle"));
+            world.Run(3);
+            Assert.True(Game.Tap("currencyTabToggle"));
+            world.Run(3);
+            Assert.Equal(first, Effects());
+        }
+
+        [Fact]
         public void TheFreeCoinPackPlaysARewardedAdThenCreditsItsCoins()
         {
             using var world = AtMainMenu();

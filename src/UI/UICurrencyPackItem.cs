@@ -135,7 +135,9 @@ namespace SyvaNix.WelraTro.UI
                 var fx = cmain.ItemsData.Value.currencyPacks
                               .Find(c => c.currencyPackId == _currencyItem.Id).fxPrefab;
                 // The effect is spawned under _fxHolder with the prefab's local position and
-                // rotation.
+                // rotation; the one of an earlier Init goes back to the pool first.
+                if (_fx != null)
+                    LeanPool.Despawn(_fx);
                 _fx = LeanPool.Spawn(fx, fx.transform.localPosition, fx.transform.localRotation, _fxHolder);
             }
         }
