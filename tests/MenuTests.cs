@@ -121,6 +121,22 @@ namespace Tests
             Assert.Equal("C01", PlayFab.Account.CrestID.Value);
         }
 
+        [Fact]
+        public void DraggingTheCrestGridBackToTheFirstPageMakesItTheCurrentOne()
+        {
+            using var world = World.Returning(d => d.showButtonsInMainMenu = false);
+            var snap = Object.FindObjectOfType<UIGridHorizontalScrollSnap>().Set("_cellsInPage", 3); // two pages of the five crests
+            world.Tap("playerAreaButton");
+            Assert.True(snap.Get<Button>("_nextPageButton").Press());
+            world.Run(1);
+            Assert.True(snap.Get<Button>("_prevPageButton").interactable);
+
+            snap.Get<ScrollRect>("_scrollRect").horizontalNormalizedPosition = 0;
+            snap.OnEndDrag(null);
+            Assert.False(snap.Get<Button>("_prevPageButton").interactable);
+            Assert.True(snap.Get<Toggle[]>("_dotToggles")[0].isOn);
+        }
+
         static void Press<T>(World world, System.Func<T, bool> which) where T : Component
         {
             Assert.True(Item(which).Get<Button>("_actionButton").Press());

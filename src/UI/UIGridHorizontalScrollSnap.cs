@@ -157,10 +157,11 @@ namespace SyvaNix.WelraTro.UI
             float currentNormalPos = _scrollRect.horizontalNormalizedPosition;
             foreach (var normalPos in _pagesNormalPosX)
             {
-                // Already within 0.01 of a page, so no snap is needed.
+                // Already within 0.01 of a page, so no snap is needed; that page becomes current.
                 if (Math.Abs(normalPos - currentNormalPos) < 0.01f)
                 {
                     needCenter = false;
+                    CurrentPage = _pagesNormalPosX.IndexOf(normalPos) + 1;
                 }
             }
 
