@@ -122,6 +122,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ACrestCardBoundAgainWithItsAnimationRunsOnlyTheNewTweens()
+        {
+            using var world = World.Returning(d => d.showButtonsInMainMenu = false);
+            world.Tap("playerAreaButton");
+            var card = Item<UICrestItem>(c => c.CrestItem.Id == "C02");
+            card.Init(card.CrestItem, true);
+            card.Init(card.CrestItem, true);
+            Assert.Equal(2, DG.Tweening.DOTween.Kill(card.Get<Image>("_crestImage").rectTransform)); // its punch and its rotation
+        }
+
+        [Fact]
         public void DraggingTheCrestGridBackToTheFirstPageMakesItTheCurrentOne()
         {
             using var world = World.Returning(d => d.showButtonsInMainMenu = false);

@@ -233,8 +233,8 @@ namespace SyvaNix.WelraTro.UI
                     break;
             }
 
-            // Without animation the image keeps whatever pose it has, and BindView does not kill
-            // any tween that is already running.
+            // Without animation the image keeps whatever pose and running tweens it has; with it,
+            // TweenImage first kills the running ones.
             if (!doTween) return;
 
             TweenImage();
@@ -276,6 +276,7 @@ namespace SyvaNix.WelraTro.UI
         /// </summary>
         private void TweenImage()
         {
+            ResetCrestImage();
             // Random offsets and duration keep the cards in a list from wobbling in step.
             var xVibro = UnityEngine.Random.Range(1f, 2f);
             var yVibro = UnityEngine.Random.Range(1f, 3f);
