@@ -86,7 +86,8 @@ namespace SyvaNix.WelraTro.UI
             // colour before it calls this.
             _skinsTab.BindSkinItemView(this, _rarityText.color);
 
-            DevToDev.Analytics.CustomEvent(DevToDevEvents.PLAYER_CLICK_STARTER_PACK);
+            if (FromStarterPack)
+                DevToDev.Analytics.CustomEvent(DevToDevEvents.PLAYER_CLICK_STARTER_PACK);
         }
 
         protected override void OnPurchaseSuccessHandler()
