@@ -29,6 +29,7 @@ namespace SyvaNix.WelraTro.UI
         private CStoreController _store;
         private List<ItemInstanceData> _itemInstancesData;
         private readonly CompositeDisposable _lifeTimeDisposables = new CompositeDisposable();
+        private int _disableCount;
 
         private void Awake()
         {
@@ -39,6 +40,7 @@ namespace SyvaNix.WelraTro.UI
 
         private async void OnEnable()
         {
+            var disableCount = _disableCount;
             _userData = await App.Common.ResolveAsync<CUserDataManager>();
 
             CPlayFabManager playFab = await App.Common.ResolveAsync<CPlayFabManager>();
@@ -52,6 +54,8 @@ namespace SyvaNix.WelraTro.UI
             // Awaiting the timer observable yields its single value and then continues, so
             // IsInitialized flips after the delay.
             await Observable.Timer(System.TimeSpan.FromSeconds(_initializeDelay));
+            // A disable during the waits leaves the rest to the next OnEnable.
+            if (disableCount != _disableCount) return;
             IsInitialized.Value = true;
 
             // Each payload that carries a player profile merges newly owned items into the list.
@@ -72,6 +76,7 @@ namespace SyvaNix.WelraTro.UI
 
         private void OnDisable()
         {
+            _disableCount++;
             // Clear disposes the payload subscription but keeps the container usable, so the next
             // OnEnable can subscribe again.
             _lifeTimeDisposables.Clear();
