@@ -25,6 +25,7 @@ namespace SyvaNix.WelraTro.UI
         [SerializeField] private GameObject _freeCoinsBadge;
         private bool _isIphoneX;
         private readonly CompositeDisposable _lifeTimeDisposables = new CompositeDisposable();
+        private int _disableCount;
 
         public Toggle SkinsToggle => _skinsTabToggle;
         public Toggle CurrencyToggle => _currencyTabToggle;
@@ -51,17 +52,20 @@ namespace SyvaNix.WelraTro.UI
         /// </summary>
         private async void OnEnable()
         {
+            var disableCount = _disableCount;
             _currencyTabToggle.OnValueChangedAsObservable().Skip(1).Subscribe(OnCurrencyToggleClick).AddTo(_lifeTimeDisposables);
             _skinsTabToggle.OnValueChangedAsObservable().Skip(1).Subscribe(OnSkinsToggleClick).AddTo(_lifeTimeDisposables);
             UIManager.UICurrencyPanel.Value.AddCurrencyButton.OnClickAsObservable().Subscribe(_ => { _currencyTabToggle.isOn = true; }).AddTo(_lifeTimeDisposables); ;
             // The badge subscription waits for the ads manager; if the menu is disabled before
-            // this resolves, it is added after the Clear in OnDisable.
+            // this resolves, it is left to the next OnEnable.
             var adsManager = await App.Common.ResolveAsync<CAdsManager>();
+            if (disableCount != _disableCount) return;
             adsManager.IsRewardedAvailable.Subscribe(val => _freeCoinsBadge.SetActive(val)).AddTo(_lifeTimeDisposables);
         }
 
         private void OnDisable()
         {
+            _disableCount++;
             _lifeTimeDisposables.Clear();
         }
 
