@@ -28,6 +28,7 @@ namespace SyvaNix.WelraTro.UI
         private readonly CompositeDisposable _disposables = new CompositeDisposable();
 
         private CUIManager _uiManager;
+        private int _disableCount;
 
         public Button AddCurrencyButton => _addCurrencyButton;
 
@@ -38,17 +39,20 @@ namespace SyvaNix.WelraTro.UI
 
         private async void OnEnable()
         {
+            var disableCount = _disableCount;
             // The click subscription is made before the await, so a click can arrive before Awake
             // has resolved _uiManager.
             _addCurrencyButton.OnClickAsObservable().Subscribe(_ => OnAddCurrencyButton()).AddTo(_disposables);
             var userDataManager = await App.Common.ResolveAsync<CUserDataManager>();
-            // If the panel is disabled before this resolve finishes, the subscription is added
-            // after the Clear and stays until the next disable.
+            // If the panel is disabled before this resolve finishes, the subscription is left to
+            // the next OnEnable.
+            if (disableCount != _disableCount) return;
             userDataManager.SoftCurrency.SubscribeToText(_softCurrencyText).AddTo(_disposables);
         }
 
         private void OnDisable()
         {
+            _disableCount++;
             _disposables.Clear();
         }
 
