@@ -55,6 +55,7 @@ namespace SyvaNix.WelraTro.UI
         CUserDataManager _userData;
         readonly CompositeDisposable _lifeTimeDisposables = new CompositeDisposable();
         IDisposable _timer;
+        readonly SerialDisposable _infoOKClick = new SerialDisposable();
         Tween _shakeTween;
         Tween _coinTween;
         Transform _currentDayForAnimatedCoin;
@@ -170,9 +171,8 @@ namespace SyvaNix.WelraTro.UI
                 CloseButton.gameObject.SetActive(false);
                 CurrencyPanel.SetActive(false);
                 
-                // This subscription is not added to _lifeTimeDisposables, so each call while
-                // uninformed adds one more handler to the OK button.
-                _infoOKButton.OnClickAsObservable().Subscribe(_ =>
+                // Each call while uninformed replaces the OK button's handler, so only one runs.
+                _infoOKClick.Disposable = _infoOKButton.OnClickAsObservable().Subscribe(_ =>
                 {
                     _userData.InformedAboutDailyReward.Value = true;
                     _userData.SaveUserData.Execute();
