@@ -75,6 +75,20 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void ANameEditedThenTypedBackToTheStoredOneIsNotSavedOnClose()
+        {
+            using var world = World.Returning(d => d.showButtonsInMainMenu = false);
+            var stored = User.PlayerName.Value;
+            world.Tap("playerAreaButton");
+            Assert.True(Game.Type("playerNameInputField", "Alice"));
+            Assert.True(Game.Type("playerNameInputField", stored));
+            world.Tap("closeButton");
+
+            Assert.Equal(stored, SaveSystem.LoadUserData().playerName);
+            Assert.NotEqual("Alice", PlayFab.Account.DisplayName.Value);
+        }
+
         static void CrestInfo(World world, string id)
         {
             Assert.True(Item<UICrestItem>(c => c.CrestItem.Id == id).GetComponentsInChildren<Button>().Single(b => b.name == "infoButton").Press());
@@ -105,6 +119,33 @@ namespace Tests
             Assert.Equal("C01", User.CrestID.Value);
             Assert.Equal("C01", SaveSystem.LoadUserData().crestId);
             Assert.Equal("C01", PlayFab.Account.CrestID.Value);
+        }
+
+        [Fact]
+        public void ACrestCardBoundAgainWithItsAnimationRunsOnlyTheNewTweens()
+        {
+            using var world = World.Returning(d => d.showButtonsInMainMenu = false);
+            world.Tap("playerAreaButton");
+            var card = Item<UICrestItem>(c => c.CrestItem.Id == "C02");
+            card.Init(card.CrestItem, true);
+            card.Init(card.CrestItem, true);
+            Assert.Equal(2, DG.Tweening.DOTween.Kill(card.Get<Image>("_crestImage").rectTransform)); // its punch and its rotation
+        }
+
+        [Fact]
+        public void DraggingTheCrestGridBackToTheFirstPageMakesItTheCurrentOne()
+        {
+            using var world = World.Returning(d => d.showButtonsInMainMenu = false);
+            var snap = Object.FindObjectOfType<UIGridHorizontalScrollSnap>().Set("_cellsInPage", 3); // two pages of the five crests
+            world.Tap("playerAreaButton");
+            Assert.True(snap.Get<Button>("_nextPageButton").Press());
+            world.Run(1);
+            Assert.True(snap.Get<Button>("_prevPageButton").interactable);
+
+            snap.Get<ScrollRect>("_scrollRect").horizontalNormalizedPosition = 0;
+            snap.OnEndDrag(null);
+            Assert.False(snap.Get<Button>("_prevPageButton").interactable);
+            Assert.True(snap.Get<Toggle[]>("_dotToggles")[0].isOn);
         }
 
         static void Press<T>(World world, System.Func<T, bool> which) where T : Component
@@ -291,6 +332,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ARateUsMenuNeverEnabledYetStillAnswersWhetherToAsk()
+        {
+            using var world = World.Returning();
+            Played(world, won: true);
+            Played(world, won: false);
+            var go = new GameObject("rateUs");
+            go.SetActive(false);
+            var ask = go.AddComponent<UIRateUs>().NeedToShowRateUs();
+            world.Run(1);
+            Assert.True(ask.Result);
+        }
+
+        [Fact]
         public void MainMenuBadgesMarkUnviewedAndAffordableItems()
         {
             using var world = World.Returning(_ => SaveSystem.SaveItemInstances(new List<ItemInstanceData>
@@ -341,6 +395,19 @@ namespace Tests
 
             world.Tap("skipButton", .5f);
             Assert.False(comics.Get<GameObject>("_filmRewindPanel").activeSelf);
+        }
+
+        [Fact]
+        public void APanelShownOnStartShowsTheSharedCloseButton()
+        {
+            using var world = World.Returning(online: false);
+            var go = new GameObject("panel");
+            go.SetActive(false);
+            var panel = go.AddComponent<UIBase>().Set("_canvasGroup", go.AddComponent<CanvasGroup>()).Set("_enabledOnStart", true).Set("_withCloseButton", true);
+            go.SetActive(true);
+            world.Run(1);
+            Assert.Equal(VisbilityStates.Shown, panel.State);
+            Assert.True(World.Resolve<CUIManager>().UICloseButton.Value.CloseButton.gameObject.activeSelf);
         }
 
         [Fact]

@@ -81,6 +81,14 @@ namespace Tests
         }
 
         [Fact]
+        public void TheSkinsTabLabelsTheCategoryScrolledTo()
+        {
+            using var world = AtMainMenu();
+            OpenSkins(world);
+            Assert.Equal("Burgers", Object.FindObjectOfType<UISkinsTab>().Get<Text>("_skinCategoryText").text); // the seed's one category
+        }
+
+        [Fact]
         public void ARealMoneySkinAnsweredUnpaidGrantsNothingAndAPaidOneIsValidatedAndGranted()
         {
             using var world = AtMainMenu();
@@ -118,6 +126,22 @@ namespace Tests
             Assert.Equal(0.99, tracked.revenue.Value, 3);
             Assert.Contains(DevToDev.Analytics.Events, e => e.name == "RealPayment");
             Assert.Equal(500, SaveSystem.LoadIncome());
+        }
+
+        [Fact]
+        public void EachCoinPackCardKeepsOneEffectOverRepeatedVisits()
+        {
+            using var world = AtMainMenu();
+            OpenCurrency(world);
+            static int Effects() => Object.FindObjectsOfType<UICurrencyPackItem>().Sum(p => p.FxHolderRectTrans.GetComponentsInChildren<ParticleSystem>(true).Count(f => f.gameObject.activeSelf));
+            var first = Effects();
+            Assert.Equal(4, first); // one per coin pack, none on the starter pack
+
+            Assert.True(Game.Tap("skinsTabToggle"));
+            world.Run(3);
+            Assert.True(Game.Tap("currencyTabToggle"));
+            world.Run(3);
+            Assert.Equal(first, Effects());
         }
 
         [Fact]
