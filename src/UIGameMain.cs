@@ -187,9 +187,9 @@ namespace SyvaNix.WelraTro
 
         private void SetMatchTime()
         {
-            var l = _match.RemainingTicks.Value;
+            var ticks = _match.RemainingTicks.Value;
             // Ticks are shown as minutes and seconds, e.g. 125 gives "02 : 05".
-            _timeText.text = string.Format("{0:D2} : {1:D2}", l / 60, l % 60);
+            _timeText.text = string.Format("{0:D2} : {1:D2}", ticks / 60, ticks % 60);
         }
 
         protected override Task OnHideEnd()
