@@ -75,22 +75,22 @@ namespace SyvaNix.WelraTro.UI
         public void BindingMenu(bool firstLaunch)
         {
             var match = App.IngameVisibleOnly.Resolve<CMatchManager>();
-            // noMatch is true only on first launch while a match manager exists; only then is the
+            // firstLaunchInMatch is true only on first launch while a match manager exists; only then is the
             // skip flow shown.
-            var noMatch = firstLaunch && match != null;
+            var firstLaunchInMatch = firstLaunch && match != null;
             
-            CloseButton.gameObject.SetActive(!noMatch);
-            _skipButton.enabled = noMatch;
-            _firstLaunchBlock.SetActive(noMatch);
-            _defaultBlock.SetActive(!noMatch);
-            _tintImage.color = noMatch ? _tintFirstLaunchColor : _tintDefaultColor;
-            if (noMatch)
+            CloseButton.gameObject.SetActive(!firstLaunchInMatch);
+            _skipButton.enabled = firstLaunchInMatch;
+            _firstLaunchBlock.SetActive(firstLaunchInMatch);
+            _defaultBlock.SetActive(!firstLaunchInMatch);
+            _tintImage.color = firstLaunchInMatch ? _tintFirstLaunchColor : _tintDefaultColor;
+            if (firstLaunchInMatch)
             {
                 _skipButton.onClick.AddListener(OnSkipButtonHandler);
                 _tintImage.enabled = true;
             }
             // The background is hidden only in the first-launch skip flow.
-            if (!noMatch) return;
+            if (!firstLaunchInMatch) return;
             
             UIManager.ToggleBackgroundVisibility.Execute(false);
         }
