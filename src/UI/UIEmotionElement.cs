@@ -38,8 +38,7 @@ namespace SyvaNix.WelraTro.UI
         private async void OnEnable()
         {
             var disableCount = _disableCount;
-            var uiManagerGetter = App.Common.ResolveAsync<CUIManager>().GetAwaiter();
-            _uiManager = await uiManagerGetter;
+            _uiManager = await App.Common.ResolveAsync<CUIManager>().GetAwaiter();
             if (disableCount != _disableCount) return;
             _emotionButton.OnClickAsObservable().Subscribe(_ => OnEmotionButtonClick()).AddTo(_lifeTifeDisposables);
         }
