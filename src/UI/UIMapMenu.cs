@@ -128,17 +128,17 @@ namespace SyvaNix.WelraTro.UI
 
         private void ChangeBackInMenu()
         {
-            Scenes Scenes = App.Common.Resolve<CUserDataManager>().SelectedMap.Value;
+            Scenes selectedMap = App.Common.Resolve<CUserDataManager>().SelectedMap.Value;
             // This scene shows no menu background at all. Other scenes take their sprite from
             // ItemsData.
-            if (Scenes == Scenes.GameSimpleCollisions)
+            if (selectedMap == Scenes.GameSimpleCollisions)
             {
                 _background.enabled = false;
                 return;
             }
             _background.enabled = true;
 
-            Sprite back = App.Common.Resolve<CMain>().ItemsData.Value.GetBackForMenuByScene(Scenes);
+            Sprite back = App.Common.Resolve<CMain>().ItemsData.Value.GetBackForMenuByScene(selectedMap);
             _background.sprite = back;
         }
     }
