@@ -138,8 +138,7 @@ namespace SyvaNix.WelraTro.UI
             }
             _background.enabled = true;
 
-            Sprite back = App.Common.Resolve<CMain>().ItemsData.Value.GetBackForMenuByScene(selectedMap);
-            _background.sprite = back;
+            _background.sprite = App.Common.Resolve<CMain>().ItemsData.Value.GetBackForMenuByScene(selectedMap);
         }
     }
 }
