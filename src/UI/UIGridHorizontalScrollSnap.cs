@@ -99,7 +99,7 @@ namespace SyvaNix.WelraTro.UI
             };
 
             int nextPagePosition = _cellsInPage;
-            int multiLy = 1;
+            int pageIndex = 1;
 
             foreach (var item in _items)
             {
@@ -108,10 +108,10 @@ namespace SyvaNix.WelraTro.UI
                 if (item.transform.GetSiblingIndex() == nextPagePosition)
                 {
                     // With a 3-cell page in a 12-column grid, page 2 is at 0.25 + 0.125 = 0.375.
-                    float normalPosX = _pageWidth / _gridWidth * multiLy;
+                    float normalPosX = _pageWidth / _gridWidth * pageIndex;
                     _pagesNormalPosX.Add(normalPosX + space);
                     nextPagePosition += _cellsInPage;
-                    multiLy++;
+                    pageIndex++;
                 }
             }
 
