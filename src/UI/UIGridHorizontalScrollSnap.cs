@@ -207,8 +207,7 @@ namespace SyvaNix.WelraTro.UI
             while (Math.Abs(_scrollRect.horizontalNormalizedPosition - targetPos) > 0.01f)
             {
                 t += Time.deltaTime;
-                var time = t / _transitionTime;
-                _scrollRect.horizontalNormalizedPosition = Mathf.Lerp(startPos, targetPos, time);
+                _scrollRect.horizontalNormalizedPosition = Mathf.Lerp(startPos, targetPos, t / _transitionTime);
                 yield return null;
             }
         }
