@@ -263,9 +263,9 @@ namespace SyvaNix.WelraTro.UI
 
         private Sprite GetPlayerCrest()
         {
-            var temp = _mainManager.ItemsData.Value.crests.Find(c => c.crestId == _userData.CrestID.Value);
+            var crest = _mainManager.ItemsData.Value.crests.Find(c => c.crestId == _userData.CrestID.Value);
             // A crest id that is not found in the items data is replaced with the first crest.
-            return temp != null ? temp.crestIcon : ChangeOldCrest();
+            return crest != null ? crest.crestIcon : ChangeOldCrest();
         }
         
         /// <summary>
