@@ -39,12 +39,12 @@ namespace SyvaNix.WelraTro.UI
 
         private float GetClosestMultiple()
         {
-            var transCenter = Mathf.FloorToInt(_dotsWidth % _spriteX);
-            if (transCenter == 0)
+            var remainder = Mathf.FloorToInt(_dotsWidth % _spriteX);
+            if (remainder == 0)
                 return _dotsWidth;
             // Rounds up to the next whole dot. For example, 120 + 50 crest = 170 with 20 px dots
             // gives 180.
-            return _dotsWidth + (_dotsWidth > -1 ? _spriteX - transCenter : -transCenter);
+            return _dotsWidth + (_dotsWidth > -1 ? _spriteX - remainder : -remainder);
         }
     }
 }
