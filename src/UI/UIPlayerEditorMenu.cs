@@ -245,24 +245,25 @@ namespace SyvaNix.WelraTro.UI
     }
 
     /// <summary>
-    /// Returns the smallest multiple of j that is at least i, for positive i and j. Example: i=4,
-    /// j=3: number=-4, remainder=-1, so number becomes -3, then 3, which is below 4, so 6.
+    /// Returns the smallest multiple of step that is at least value, for positive value and step.
+    /// Example: value=4, step=3: number=-4, remainder=-1, so number becomes -3, then 3, which is
+    /// below 4, so 6.
     /// </summary>
-    private int GetConstraintCount(int i, int j)
+    private int GetConstraintCount(int value, int step)
     {
-      var number    = -i;
-      var remainder = number % j;
+      var number    = -value;
+      var remainder = number % step;
 
       if (remainder != 0)
       {
-        number += number > -1 ? j - remainder : -remainder;
+        number += number > -1 ? step - remainder : -remainder;
       }
 
       number = Mathf.Abs(number);
 
-      if (number < i)
+      if (number < value)
       {
-        number += j;
+        number += step;
       }
 
       return number;
