@@ -140,9 +140,9 @@ namespace SyvaNix.WelraTro.UI
                     _skinGo = LeanPool.Spawn(_defaultSkinPrefab, _skinPosition, Quaternion.identity);
                 }
 
-                var id = App.Rules.SkinLevelIndexByPlayerLevel(killer.Level.Value);
+                var skinLevelIndex = App.Rules.SkinLevelIndexByPlayerLevel(killer.Level.Value);
                 // The skin level index is passed one higher than App.Rules returns it.
-                _skinGo.GetComponent<UIBurger>().SetSkin(killer.SkinType.Value, id + 1, true, false);
+                _skinGo.GetComponent<UIBurger>().SetSkin(killer.SkinType.Value, skinLevelIndex + 1, true, false);
                 
                 _killerNameText.text = killer.Name.Value;
                 _killerCrestImage.sprite = App.Common.Resolve<CMain>().ItemsData.Value.GetCrestSpriteById(killer.CrestId.Value);
