@@ -373,9 +373,9 @@ namespace SyvaNix.WelraTro.UI
         private async void SelectBurger(string id)
         {
             _uiManager.SetItemInstanceAsViewed.Execute(id);
-            var m = await App.Common.ResolveAsync<CUserDataManager>();
-            m.SkinID.Value = id;
-            m.SaveUserData.Execute();
+            var userData = await App.Common.ResolveAsync<CUserDataManager>();
+            userData.SkinID.Value = id;
+            userData.SaveUserData.Execute();
 
             // Rebuilds the list without the connection check so every item shows its new state.
             RefillSkins();
