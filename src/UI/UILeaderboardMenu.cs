@@ -214,7 +214,7 @@ namespace SyvaNix.WelraTro.UI
 
                 // Position is zero-based, so the first entry is displayed as rank 1.
                 element.SetElement(entry.Position + 1, GetEntryName(entry), 
-                    (int)entry.StatValue, GetEntryCrest(entry), entry.PlayFabId == _playFab.PlayFabID.Value);
+                    entry.StatValue, GetEntryCrest(entry), entry.PlayFabId == _playFab.PlayFabID.Value);
                 _leaderboardElems.Add(element);
             }
 
@@ -275,7 +275,7 @@ namespace SyvaNix.WelraTro.UI
                         prevPosition = _leaderboardAroundPlayer[i - 1].Position + 1;
 
                     var entry = _leaderboardAroundPlayer[i - 1];
-                    element.SetElement(entry.Position + 1, GetEntryName(entry), (int)entry.StatValue, GetEntryCrest(entry), entry.PlayFabId == _playFab.PlayFabID.Value);
+                    element.SetElement(entry.Position + 1, GetEntryName(entry), entry.StatValue, GetEntryCrest(entry), entry.PlayFabId == _playFab.PlayFabID.Value);
                 }
                 _leaderboardElemsAroundPlayer.Add(element);
             }
