@@ -86,7 +86,7 @@ namespace SyvaNix.WelraTro.Managers
 
 			// Banner shows only while ShowAds and ComicsViewed are both true; either turning false
 			// hides it.
-			_userData.ShowAds.CombineLatest(_userData.ComicsViewed, (a, b) => a && b).Subscribe(val =>
+			_userData.ShowAds.CombineLatest(_userData.ComicsViewed, (showAds, comicsViewed) => showAds && comicsViewed).Subscribe(val =>
 			{
 				if (val)
 				{
