@@ -65,8 +65,7 @@ namespace SyvaNix.WelraTro.Managers
         {
             if (Input.GetMouseButton(0))
             {
-                var inputTouch = Input.mousePosition;
-                var v = Utils.InputToVirtualCoords(inputTouch) - _halfScreenSize;
+                var v = Utils.InputToVirtualCoords(Input.mousePosition) - _halfScreenSize;
                 _contract.Touch.MoveAngle.Value = Vector2.SignedAngle(Vector2.up, v);
             }
         }
