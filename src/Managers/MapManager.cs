@@ -121,12 +121,12 @@ namespace SyvaNix.WelraTro.Managers
             SpawnRegion spawnRegion = _mapData.GetSpawnRegions().RandomElement();
 
             // Bots plus the local player, so each participant gets one point.
-            int enPalyers = _settings.Core.Bots.TotalCount + 1;
+            int participantCount = _settings.Core.Bots.TotalCount + 1;
             // Integer division: with 7 participants the step is 51 and the last gap is 54 degrees
             // instead of 51.4.
-            int angleStep = 360 / enPalyers;
+            int angleStep = 360 / participantCount;
 
-            enPalyers.Every(i => {
+            participantCount.Every(i => {
                 // Points lie on evenly spaced rays from the region centre at a random distance
                 // between 1 and the radius.
                 Vector3 spawnPoint = spawnRegion.Center.position
