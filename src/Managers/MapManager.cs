@@ -67,7 +67,7 @@ namespace SyvaNix.WelraTro.Managers
 
             // Spawn points are rebuilt on every map init, discarding any unused points from a
             // previous match.
-            SpawnFoodAndSpawns();
+            CreateSpawnPoints();
 
             Vector3 center = _mapData.GetMapCenter();
 
@@ -114,7 +114,7 @@ namespace SyvaNix.WelraTro.Managers
             player.SetActive(true);
         }
 
-        private void SpawnFoodAndSpawns()
+        private void CreateSpawnPoints()
         {
             _spawnPoints = new List<Vector3>();
 
