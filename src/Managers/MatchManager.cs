@@ -201,7 +201,7 @@ namespace SyvaNix.WelraTro.Managers
             {
                 // FoodEatenPercentage is this player's share of all foods; e.g. 12 eaten of 200
                 // gives 6.
-                var win = new PlayerMatchResult
+                var result = new PlayerMatchResult
                 {
                     Name = p.Name.Value,
                     Place = i + 1,
@@ -216,10 +216,10 @@ namespace SyvaNix.WelraTro.Managers
                 // after this loop.
                 if (p.IsSelf.Value)
                 {
-                    _contract.SelfMatchResults.Value = win;
+                    _contract.SelfMatchResults.Value = result;
                 }
 
-                _contract.MatchResults.Add(win);
+                _contract.MatchResults.Add(result);
             });
 
             // Notify upper classes
