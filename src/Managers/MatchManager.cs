@@ -236,8 +236,7 @@ namespace SyvaNix.WelraTro.Managers
             {
                 // The single-mode highscore is the eaten-food percentage rounded down; e.g. 6.8 is
                 // reported as 6.
-                int sm = Mathf.FloorToInt(_contract.SelfMatchResults.Value.FoodEatenPercentage);
-                _playFab.Statistics.UpdateStatValue(StatisticNameEnum.Highscore_Single, sm);
+                _playFab.Statistics.UpdateStatValue(StatisticNameEnum.Highscore_Single, Mathf.FloorToInt(_contract.SelfMatchResults.Value.FoodEatenPercentage));
             }
 
             // Counters named Total_ and the win flags are sent as increments of 1 per match.
