@@ -92,81 +92,81 @@ namespace SyvaNix.WelraTro.Managers
             {
                 // Classic also reports how many times the player was eaten and the final place
                 // on this map.
-                var parameters1 = new CustomEventParams();
-                parameters1.AddParam("int", matchStats.EatenByEnemy);
-                Analytics.CustomEvent(DevToDevEvents.PLAYER_DIED, parameters1);
+                var parametersDied = new CustomEventParams();
+                parametersDied.AddParam("int", matchStats.EatenByEnemy);
+                Analytics.CustomEvent(DevToDevEvents.PLAYER_DIED, parametersDied);
 
-                var parameters6 = new CustomEventParams();
-                parameters6.AddParam("int", selfResult.Place);
-                parameters6.AddParam("string", map);
-                Analytics.CustomEvent(DevToDevEvents.PLAYER_GET_PLACE, parameters6);
+                var parametersPlace = new CustomEventParams();
+                parametersPlace.AddParam("int", selfResult.Place);
+                parametersPlace.AddParam("string", map);
+                Analytics.CustomEvent(DevToDevEvents.PLAYER_GET_PLACE, parametersPlace);
             }
             else if (userData.SelectedMode.Value == GameModes.Single)
             {
-                var parameters6 = new CustomEventParams();
+                var parametersSoloPoints = new CustomEventParams();
                 // Solo reports the share of food eaten as a ten-point bucket instead of a place.
-                parameters6.AddParam("string", GetPercentageRange(selfResult.FoodEatenPercentage));
-                parameters6.AddParam("string", map);
-                Analytics.CustomEvent(DevToDevEvents.PLAYER_SOLO_POINTS, parameters6);
+                parametersSoloPoints.AddParam("string", GetPercentageRange(selfResult.FoodEatenPercentage));
+                parametersSoloPoints.AddParam("string", map);
+                Analytics.CustomEvent(DevToDevEvents.PLAYER_SOLO_POINTS, parametersSoloPoints);
             }
             
-            var parameters2 = new CustomEventParams();
-            parameters2.AddParam("int", matchStats.HitFire);
-            parameters2.AddParam("string", map);
-            parameters2.AddParam("string", mode);
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_HIT_FIRE, parameters2);
+            var parametersHitFire = new CustomEventParams();
+            parametersHitFire.AddParam("int", matchStats.HitFire);
+            parametersHitFire.AddParam("string", map);
+            parametersHitFire.AddParam("string", mode);
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_HIT_FIRE, parametersHitFire);
 
-            var parameters3 = new CustomEventParams();
-            parameters3.AddParam("int", matchStats.HitFreeze);
-            parameters3.AddParam("string", map);
-            parameters3.AddParam("string", mode);
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_HIT_FREEZE, parameters3);
+            var parametersHitFreeze = new CustomEventParams();
+            parametersHitFreeze.AddParam("int", matchStats.HitFreeze);
+            parametersHitFreeze.AddParam("string", map);
+            parametersHitFreeze.AddParam("string", mode);
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_HIT_FREEZE, parametersHitFreeze);
 
-            var parameters4 = new CustomEventParams();
-            parameters4.AddParam("int", matchStats.HitBomb);
-            parameters4.AddParam("string", map);
-            parameters4.AddParam("string", mode);
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_HIT_BOMB, parameters4);
+            var parametersHitBomb = new CustomEventParams();
+            parametersHitBomb.AddParam("int", matchStats.HitBomb);
+            parametersHitBomb.AddParam("string", map);
+            parametersHitBomb.AddParam("string", mode);
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_HIT_BOMB, parametersHitBomb);
 
-            var parameters5 = new CustomEventParams();
-            parameters5.AddParam("int", matchStats.HitPoison);
-            parameters5.AddParam("string", map);
-            parameters5.AddParam("string", mode);
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_HIT_POISON, parameters5);
+            var parametersHitPoison = new CustomEventParams();
+            parametersHitPoison.AddParam("int", matchStats.HitPoison);
+            parametersHitPoison.AddParam("string", map);
+            parametersHitPoison.AddParam("string", mode);
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_HIT_POISON, parametersHitPoison);
 
             
 
-            var parameters7 = new CustomEventParams();
-            parameters7.AddParam("int", matchStats.FellHole);
-            parameters7.AddParam("string", map);
-            parameters7.AddParam("string", mode);
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_FELL_HOLE, parameters7);
+            var parametersFellHole = new CustomEventParams();
+            parametersFellHole.AddParam("int", matchStats.FellHole);
+            parametersFellHole.AddParam("string", map);
+            parametersFellHole.AddParam("string", mode);
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_FELL_HOLE, parametersFellHole);
 
-            var parameters8 = new CustomEventParams();
-            parameters8.AddParam("int", matchStats.EatEnergy);
-            parameters8.AddParam("string", map);
-            parameters8.AddParam("string", mode);
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_EAT_ENERGY, parameters8);
+            var parametersEatEnergy = new CustomEventParams();
+            parametersEatEnergy.AddParam("int", matchStats.EatEnergy);
+            parametersEatEnergy.AddParam("string", map);
+            parametersEatEnergy.AddParam("string", mode);
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_EAT_ENERGY, parametersEatEnergy);
 
-            var parameters9 = new CustomEventParams();
-            parameters9.AddParam("string", GetPlayerMassRange(selfResult.Points));
-            parameters9.AddParam("string", map);
-            parameters9.AddParam("string", mode);
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_GET_MASS, parameters9);
+            var parametersMass = new CustomEventParams();
+            parametersMass.AddParam("string", GetPlayerMassRange(selfResult.Points));
+            parametersMass.AddParam("string", map);
+            parametersMass.AddParam("string", mode);
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_GET_MASS, parametersMass);
 
-            var parameters10 = new CustomEventParams();
-            parameters10.AddParam("int", selfResult.Level);
-            parameters10.AddParam("string", map);
-            parameters10.AddParam("string", mode);
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_GET_LEVEL, parameters10);
+            var parametersLevel = new CustomEventParams();
+            parametersLevel.AddParam("int", selfResult.Level);
+            parametersLevel.AddParam("string", map);
+            parametersLevel.AddParam("string", mode);
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_GET_LEVEL, parametersLevel);
         }
 
         public static void SendGetDailyReward(int day)
         {
-            var parameters1 = new CustomEventParams();
+            var parameters = new CustomEventParams();
             // The day is sent as a string parameter rather than an int.
-            parameters1.AddParam("string", day.ToString());
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_DAILY_BONUS, parameters1);
+            parameters.AddParam("string", day.ToString());
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_DAILY_BONUS, parameters);
         }
 
         public static void SendGoldPerMatch(int totalIncome, int matchesPlayed)
