@@ -27,7 +27,7 @@ namespace SyvaNix.WelraTro.Managers
             _contract = this.Get<CUserDataManager>();
             _config = await App.Common.ResolveAsync<CConfig>();
             _playFab = await App.Common.ResolveAsync<CPlayFabManager>();
-            await _playFab.LoginState.Where(state => state != 0).First();
+            await _playFab.LoginState.Where(state => state != PlayFabManager.LoginState.None).First();
             if (!_playFab.IsLogged || _simulateOffline) _useLocalData = true;
             LoadData();
             if (!_useLocalData)
