@@ -29,8 +29,7 @@ namespace SyvaNix.WelraTro.Managers
             _fpsCounter = FindObjectOfType<AFPSCounter>();
             _contract = this.Get<CQualitySettingsManager>();
 
-            var config = await App.Common.ResolveAsync<CConfig>();
-            _settings = config;
+            _settings = await App.Common.ResolveAsync<CConfig>();
 
             _defaultScreenX = Screen.width;
             _defaultScreenY = Screen.height;
