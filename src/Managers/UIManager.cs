@@ -93,8 +93,7 @@ namespace SyvaNix.WelraTro.Managers
 			// object only when none exists.
 			_uiRoot = FindObjectOfType<UI.UIRoot>();
 			if (_uiRoot != null) return;
-			var o = Instantiate(_uiRootPrefab, Vector3.zero, Quaternion.identity, transform);
-			_uiRoot = o.GetComponent<UI.UIRoot>();
+			_uiRoot = Instantiate(_uiRootPrefab, Vector3.zero, Quaternion.identity, transform).GetComponent<UI.UIRoot>();
 		}
 
 		void BindCam(Camera cam)
@@ -119,15 +118,13 @@ namespace SyvaNix.WelraTro.Managers
 		UI.UIBase PopMenu()
 		{
 			if (_currentStackUI.Count == 0) { Debug.LogWarning("Can't close current menu because stack is empty."); return null; }
-			var menu = _currentStackUI.Pop();
-			return menu;
+			return _currentStackUI.Pop();
 		}
 
 		UI.UIBase PeekMenu()
 		{
 			if (_currentStackUI.Count == 0) { Debug.LogWarning("Can't hide current menu because stack is empty."); return null; }
-			var menu = _currentStackUI.Peek();
-			return menu;
+			return _currentStackUI.Peek();
 		}
 
 		/// <summary>
