@@ -67,7 +67,7 @@ namespace SyvaNix.WelraTro.Managers
 
             // Spawn points are rebuilt on every map init, discarding any unused points from a
             // previous match.
-            SpawnFoodAndSpawns();
+            CreateSpawnPoints();
 
             Vector3 center = _mapData.GetMapCenter();
 
@@ -114,19 +114,19 @@ namespace SyvaNix.WelraTro.Managers
             player.SetActive(true);
         }
 
-        private void SpawnFoodAndSpawns()
+        private void CreateSpawnPoints()
         {
             _spawnPoints = new List<Vector3>();
 
             SpawnRegion spawnRegion = _mapData.GetSpawnRegions().RandomElement();
 
             // Bots plus the local player, so each participant gets one point.
-            int enPalyers = _settings.Core.Bots.TotalCount + 1;
+            int participantCount = _settings.Core.Bots.TotalCount + 1;
             // Integer division: with 7 participants the step is 51 and the last gap is 54 degrees
             // instead of 51.4.
-            int angleStep = 360 / enPalyers;
+            int angleStep = 360 / participantCount;
 
-            enPalyers.Every(i => {
+            participantCount.Every(i => {
                 // Points lie on evenly spaced rays from the region centre at a random distance
                 // between 1 and the radius.
                 Vector3 spawnPoint = spawnRegion.Center.position

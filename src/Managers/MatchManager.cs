@@ -201,7 +201,7 @@ namespace SyvaNix.WelraTro.Managers
             {
                 // FoodEatenPercentage is this player's share of all foods; e.g. 12 eaten of 200
                 // gives 6.
-                var win = new PlayerMatchResult
+                var result = new PlayerMatchResult
                 {
                     Name = p.Name.Value,
                     Place = i + 1,
@@ -216,10 +216,10 @@ namespace SyvaNix.WelraTro.Managers
                 // after this loop.
                 if (p.IsSelf.Value)
                 {
-                    _contract.SelfMatchResults.Value = win;
+                    _contract.SelfMatchResults.Value = result;
                 }
 
-                _contract.MatchResults.Add(win);
+                _contract.MatchResults.Add(result);
             });
 
             // Notify upper classes
@@ -236,8 +236,7 @@ namespace SyvaNix.WelraTro.Managers
             {
                 // The single-mode highscore is the eaten-food percentage rounded down; e.g. 6.8 is
                 // reported as 6.
-                int sm = Mathf.FloorToInt(_contract.SelfMatchResults.Value.FoodEatenPercentage);
-                _playFab.Statistics.UpdateStatValue(StatisticNameEnum.Highscore_Single, sm);
+                _playFab.Statistics.UpdateStatValue(StatisticNameEnum.Highscore_Single, Mathf.FloorToInt(_contract.SelfMatchResults.Value.FoodEatenPercentage));
             }
 
             // Counters named Total_ and the win flags are sent as increments of 1 per match.
