@@ -54,11 +54,9 @@ namespace SyvaNix.WelraTro.Components
 			_agent.updateRotation = true;
 			_animator = GetComponent<Animator>();
 			
-			var someCmdb = await App.IngameVisibleOnly.ResolveAsync<CMatchManager>();
-			_match = someCmdb;
+			_match = await App.IngameVisibleOnly.ResolveAsync<CMatchManager>();
 			
-			var cMapManager = await App.Common.ResolveAsync<CMapManager>();
-			_mapManager = cMapManager;
+			_mapManager = await App.Common.ResolveAsync<CMapManager>();
 			_infoAsFood = GetComponent<FoodInfoComponent>();
 			// Squared once so the periodic distance check compares against PlaneDistSquared
 			// without a square root, e.g. radius 4 gives 16.
