@@ -52,11 +52,9 @@ namespace SyvaNix.WelraTro.Components
 			_agent.updateRotation = true;
 			_animator = GetComponent<Animator>();
 
-			var cmatchManager = await App.IngameVisibleOnly.ResolveAsync<CMatchManager>();
-			_match = cmatchManager;
+			_match = await App.IngameVisibleOnly.ResolveAsync<CMatchManager>();
 			
-			var mapManager = await App.Common.ResolveAsync<CMapManager>();
-			_mapManager = mapManager;
+			_mapManager = await App.Common.ResolveAsync<CMapManager>();
 
 			_infoAsFood = GetComponent<FoodInfoComponent>();
 			// Squared radius for comparison with PlaneDistSquared, e.g. radius 5 gives 25.
