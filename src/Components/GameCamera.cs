@@ -72,9 +72,8 @@ namespace SyvaNix.WelraTro.Components
 			var playerLevelData = _config.Core.PlayersConfig.Levels[_playerManager.SelfPlayer.Value.Level.Value];
 			_actualCameraAngle = Mathf.Lerp(_actualCameraAngle, playerLevelData.CameraAngle,
 				4f * Time.deltaTime);
-			// 0.017453292 converts degrees to radians.
-			_cosCoeff = Mathf.Cos(_actualCameraAngle * 0.017453292f);
-			_sinCoeff = Mathf.Sin(_actualCameraAngle * 0.017453292f);
+			_cosCoeff = Mathf.Cos(_actualCameraAngle * Mathf.Deg2Rad);
+			_sinCoeff = Mathf.Sin(_actualCameraAngle * Mathf.Deg2Rad);
 			transform.rotation = Quaternion.identity;
 			transform.Rotate(Vector3.right, _actualCameraAngle);
 			// The distance eases slower than the angle (rate 1 against 4), so zoom lags the tilt.
