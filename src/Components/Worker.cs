@@ -82,9 +82,9 @@ namespace SyvaNix.WelraTro.Components
 		{
 			// End points use a 3 unit arrival distance, inner points 0.4, so the worker starts its
 			// stop earlier at the ends.
-			var remainingDistance = _waypointIndex == 0 || _waypointIndex == _way.Points.Count -1 ? 3 : .4f;
+			var arrivalDistance = _waypointIndex == 0 || _waypointIndex == _way.Points.Count -1 ? 3 : .4f;
 			
-			if (_agent.remainingDistance < remainingDistance)
+			if (_agent.remainingDistance < arrivalDistance)
 			{
 				var turnBack = UpdateWaypointIndex();
 				if (turnBack)
