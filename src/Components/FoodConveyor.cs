@@ -86,16 +86,16 @@ namespace SyvaNix.WelraTro.Components
 				var pivotWpPosXz = _waypoints[closestWpIndex].transform.position.GetXZ();
 				var foodPosXz = food.transform.position.GetXZ();
 				var projection = Utils.GetProjection(foodPosXz, lastWpPosXz, pivotWpPosXz);
-				var det1 = (food.transform.position.GetXZ() - projection).sqrMagnitude;
+				var incomingSqrDist = (food.transform.position.GetXZ() - projection).sqrMagnitude;
 
 				var pivotWpPosXz2 = _waypoints[closestWpIndex].transform.position.GetXZ();
 				// This needs a waypoint after the cycle point, so _cyclePointIndex must be below
 				// the last index.
 				var firstWpPosXz = _waypoints[closestWpIndex+1].transform.position.GetXZ();
 				var projection2 = Utils.GetProjection(foodPosXz, pivotWpPosXz2, firstWpPosXz);
-				var det2 = (food.transform.position.GetXZ() - projection2).sqrMagnitude;
+				var outgoingSqrDist = (food.transform.position.GetXZ() - projection2).sqrMagnitude;
 
-				if (det1 < det2)
+				if (incomingSqrDist < outgoingSqrDist)
 				{
 					food.ConveyorInfo.WaypointIndex = _cyclePointIndex;
 					food.ConveyorInfo.PrevWaypointIndex = _waypoints.GetLast().Index;
@@ -120,16 +120,16 @@ namespace SyvaNix.WelraTro.Components
 				var pivotWpPosXz = _waypoints[closestWpIndex].transform.position.GetXZ();
 				var foodPosXz = food.transform.position.GetXZ();
 				var projection = Utils.GetProjection(foodPosXz, prevWpPosXz, pivotWpPosXz);
-				var det1 = (food.transform.position.GetXZ() - projection).sqrMagnitude;
+				var incomingSqrDist = (food.transform.position.GetXZ() - projection).sqrMagnitude;
 
 				var pivotWpPosXz2 = _waypoints[closestWpIndex].transform.position.GetXZ();
 				var nextWpPosXz = _waypoints[nextWpIndex].transform.position.GetXZ();
 				var projection2 = Utils.GetProjection(foodPosXz, pivotWpPosXz2, nextWpPosXz);
-				var det2 = (food.transform.position.GetXZ() - projection2).sqrMagnitude;
+				var outgoingSqrDist = (food.transform.position.GetXZ() - projection2).sqrMagnitude;
 
 				// The food joins whichever segment it lies closer to, measured as squared XZ
 				// distance to the projection onto that line.
-				if (det1 < det2)
+				if (incomingSqrDist < outgoingSqrDist)
 				{
 					food.ConveyorInfo.WaypointIndex = closestWpIndex;
 					food.ConveyorInfo.PrevWaypointIndex = closestWpIndex - 1;
