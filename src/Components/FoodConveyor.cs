@@ -88,11 +88,10 @@ namespace SyvaNix.WelraTro.Components
 				var projection = Utils.GetProjection(foodPosXz, lastWpPosXz, pivotWpPosXz);
 				var incomingSqrDist = (food.transform.position.GetXZ() - projection).sqrMagnitude;
 
-				var pivotWpPosXz2 = _waypoints[closestWpIndex].transform.position.GetXZ();
 				// This needs a waypoint after the cycle point, so _cyclePointIndex must be below
 				// the last index.
 				var firstWpPosXz = _waypoints[closestWpIndex+1].transform.position.GetXZ();
-				var projection2 = Utils.GetProjection(foodPosXz, pivotWpPosXz2, firstWpPosXz);
+				var projection2 = Utils.GetProjection(foodPosXz, pivotWpPosXz, firstWpPosXz);
 				var outgoingSqrDist = (food.transform.position.GetXZ() - projection2).sqrMagnitude;
 
 				if (incomingSqrDist < outgoingSqrDist)
@@ -122,9 +121,8 @@ namespace SyvaNix.WelraTro.Components
 				var projection = Utils.GetProjection(foodPosXz, prevWpPosXz, pivotWpPosXz);
 				var incomingSqrDist = (food.transform.position.GetXZ() - projection).sqrMagnitude;
 
-				var pivotWpPosXz2 = _waypoints[closestWpIndex].transform.position.GetXZ();
 				var nextWpPosXz = _waypoints[nextWpIndex].transform.position.GetXZ();
-				var projection2 = Utils.GetProjection(foodPosXz, pivotWpPosXz2, nextWpPosXz);
+				var projection2 = Utils.GetProjection(foodPosXz, pivotWpPosXz, nextWpPosXz);
 				var outgoingSqrDist = (food.transform.position.GetXZ() - projection2).sqrMagnitude;
 
 				// The food joins whichever segment it lies closer to, measured as squared XZ
