@@ -87,18 +87,18 @@ namespace SyvaNix.WelraTro.Components
         public ReactiveCommand<PlayerInfoComponent> OnPlayerExitsPotentialEatZoneRx = new ReactiveCommand<PlayerInfoComponent>();
         public ReactiveCommand<PlayerInfoComponent> OnPlayerStaysInPotentialEatZoneRx = new ReactiveCommand<PlayerInfoComponent>();
         
-        void OnObjectEntersMouth(Collider obj)
+        void OnObjectEntersMouth(Collider other)
         {
             // Food is checked first, so a body with both components is reported only as food.
             // Colliders without a rigidbody are ignored.
-            FoodInfoComponent foodInfoComponent = obj.attachedRigidbody?.GetComponent<FoodInfoComponent>();
+            FoodInfoComponent foodInfoComponent = other.attachedRigidbody?.GetComponent<FoodInfoComponent>();
             if (foodInfoComponent!=null)
             {
                 OnFoodEntersMouthRx.Execute(foodInfoComponent);
                 return;
             }
             
-            PlayerInfoComponent playerInfoComponent = obj.attachedRigidbody?.GetComponent<PlayerInfoComponent>();
+            PlayerInfoComponent playerInfoComponent = other.attachedRigidbody?.GetComponent<PlayerInfoComponent>();
             if (playerInfoComponent != null)
             {
                 OnPlayerEntersMouthRx.Execute(playerInfoComponent);
@@ -106,16 +106,16 @@ namespace SyvaNix.WelraTro.Components
             }
         }
         
-        void OnObjectExitsMouth(Collider obj)
+        void OnObjectExitsMouth(Collider other)
         {
-            FoodInfoComponent foodInfoComponent = obj.attachedRigidbody?.GetComponent<FoodInfoComponent>();
+            FoodInfoComponent foodInfoComponent = other.attachedRigidbody?.GetComponent<FoodInfoComponent>();
             if (foodInfoComponent!=null)
             {
                 OnFoodExitsMouthRx.Execute(foodInfoComponent);
                 return;
             }
             
-            PlayerInfoComponent playerInfoComponent = obj.attachedRigidbody?.GetComponent<PlayerInfoComponent>();
+            PlayerInfoComponent playerInfoComponent = other.attachedRigidbody?.GetComponent<PlayerInfoComponent>();
             if (playerInfoComponent != null)
             {
                 OnPlayerExitsMouthRx.Execute(playerInfoComponent);
@@ -126,9 +126,9 @@ namespace SyvaNix.WelraTro.Components
         /// <summary>
         /// The eat zone reports only players; food entering it raises nothing.
         /// </summary>
-        void OnObjectEntersPotentialEatZone(Collider obj)
+        void OnObjectEntersPotentialEatZone(Collider other)
         {
-            PlayerInfoComponent playerInfoComponent = obj.attachedRigidbody?.GetComponent<PlayerInfoComponent>();
+            PlayerInfoComponent playerInfoComponent = other.attachedRigidbody?.GetComponent<PlayerInfoComponent>();
             if (playerInfoComponent != null)
             {
                 OnPlayerEntersPotentialEatZoneRx.Execute(playerInfoComponent);
@@ -136,9 +136,9 @@ namespace SyvaNix.WelraTro.Components
             }
         }
         
-        void OnObjectExitsPotentialEatZone(Collider obj)
+        void OnObjectExitsPotentialEatZone(Collider other)
         {
-            PlayerInfoComponent playerInfoComponent = obj.attachedRigidbody?.GetComponent<PlayerInfoComponent>();
+            PlayerInfoComponent playerInfoComponent = other.attachedRigidbody?.GetComponent<PlayerInfoComponent>();
             if (playerInfoComponent != null)
             {
                 OnPlayerExitsPotentialEatZoneRx.Execute(playerInfoComponent);
@@ -146,9 +146,9 @@ namespace SyvaNix.WelraTro.Components
             }
         }
         
-        void OnObjectStaysInPotentialEatZone(Collider obj)
+        void OnObjectStaysInPotentialEatZone(Collider other)
         {
-            PlayerInfoComponent playerInfoComponent = obj.attachedRigidbody?.GetComponent<PlayerInfoComponent>();
+            PlayerInfoComponent playerInfoComponent = other.attachedRigidbody?.GetComponent<PlayerInfoComponent>();
             if (playerInfoComponent != null)
             {
                 OnPlayerStaysInPotentialEatZoneRx.Execute(playerInfoComponent);
