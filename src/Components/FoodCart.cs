@@ -62,7 +62,7 @@ namespace SyvaNix.WelraTro.Components
             });
         }
 
-        protected void CheckCrash(Collider obj)
+        protected void CheckCrash(Collider other)
         {
             // Any collider entering starts the crash; no filtering by type is done here.
             _crashCollisionDetection.Dispose();
