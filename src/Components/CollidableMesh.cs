@@ -42,17 +42,17 @@ namespace SyvaNix.WelraTro.Components
 
         void EndbleColliders()
         {
-            for (int a = 0; a < _colliders.Length; a++)
+            for (int i = 0; i < _colliders.Length; i++)
             {
-                _colliders[a].enabled = true;
+                _colliders[i].enabled = true;
             }
         }
         
         void DisableColliders()
         {
-            for (int a = 0; a < _colliders.Length; a++)
+            for (int i = 0; i < _colliders.Length; i++)
             {
-                _colliders[a].enabled = false;
+                _colliders[i].enabled = false;
             }
         }
     }
