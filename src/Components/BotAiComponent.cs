@@ -433,12 +433,12 @@ namespace SyvaNix.WelraTro.Components
 
         private bool TrySetPursuitFromMoveToFood()
         {
-            var t = ChooseTarget();
-            if (t == null) 
+            var target = ChooseTarget();
+            if (target == null) 
                 return false;
-            if (t.Type == TargetType.Player)
+            if (target.Type == TargetType.Player)
             {
-                SetPursuit(t as EnemyTargetStat);
+                SetPursuit(target as EnemyTargetStat);
                 return true;
             }
             return false;
@@ -461,13 +461,13 @@ namespace SyvaNix.WelraTro.Components
         
         private bool CheckSetTarget()
         {
-            var t = ChooseTarget();
-            if (t != null)
+            var target = ChooseTarget();
+            if (target != null)
             {
-                if (t.Type == TargetType.Food)
-                    SetMoveToFood(t as FoodTargetStat);
-                else if (t.Type == TargetType.Player)
-                    SetPursuit(t as EnemyTargetStat);
+                if (target.Type == TargetType.Food)
+                    SetMoveToFood(target as FoodTargetStat);
+                else if (target.Type == TargetType.Player)
+                    SetPursuit(target as EnemyTargetStat);
                 // Picking any target resets the widened view zone back to its base radius and
                 // restarts the widening timer.
                 _sinceLastNotch = 0;
