@@ -196,8 +196,7 @@ namespace SyvaNix.WelraTro.Components
             // and retries next frame.
             if (_randomPoints.Count < 1)
                 return;
-            var point = _randomPoints.RandomElement();
-            _agent.SetDestination(point);
+            _agent.SetDestination(_randomPoints.RandomElement());
             _state = State.RandomDirection;
         }
 
@@ -237,8 +236,7 @@ namespace SyvaNix.WelraTro.Components
         {
             if (_config.Core.Bots.TotalCount == 1)
                 Debug.Log("Set Escape");
-            var point = CalcEscapePoint();
-            _agent.SetDestination(point);
+            _agent.SetDestination(CalcEscapePoint());
             _state = State.Escape;
         }
 
