@@ -196,8 +196,7 @@ namespace SyvaNix.WelraTro.Components
             // and retries next frame.
             if (_randomPoints.Count < 1)
                 return;
-            var point = _randomPoints.RandomElement();
-            _agent.SetDestination(point);
+            _agent.SetDestination(_randomPoints.RandomElement());
             _state = State.RandomDirection;
         }
 
@@ -237,8 +236,7 @@ namespace SyvaNix.WelraTro.Components
         {
             if (_config.Core.Bots.TotalCount == 1)
                 Debug.Log("Set Escape");
-            var point = CalcEscapePoint();
-            _agent.SetDestination(point);
+            _agent.SetDestination(CalcEscapePoint());
             _state = State.Escape;
         }
 
@@ -433,12 +431,12 @@ namespace SyvaNix.WelraTro.Components
 
         private bool TrySetPursuitFromMoveToFood()
         {
-            var t = ChooseTarget();
-            if (t == null) 
+            var target = ChooseTarget();
+            if (target == null) 
                 return false;
-            if (t.Type == TargetType.Player)
+            if (target.Type == TargetType.Player)
             {
-                SetPursuit(t as EnemyTargetStat);
+                SetPursuit(target as EnemyTargetStat);
                 return true;
             }
             return false;
@@ -461,13 +459,13 @@ namespace SyvaNix.WelraTro.Components
         
         private bool CheckSetTarget()
         {
-            var t = ChooseTarget();
-            if (t != null)
+            var target = ChooseTarget();
+            if (target != null)
             {
-                if (t.Type == TargetType.Food)
-                    SetMoveToFood(t as FoodTargetStat);
-                else if (t.Type == TargetType.Player)
-                    SetPursuit(t as EnemyTargetStat);
+                if (target.Type == TargetType.Food)
+                    SetMoveToFood(target as FoodTargetStat);
+                else if (target.Type == TargetType.Player)
+                    SetPursuit(target as EnemyTargetStat);
                 // Picking any target resets the widened view zone back to its base radius and
                 // restarts the widening timer.
                 _sinceLastNotch = 0;
