@@ -17,10 +17,10 @@ namespace SyvaNix.WelraTro.Systems
             _match = await App.IngameVisibleOnly.ResolveAsync<CMatchManager>();
             // Collision masks are recomputed only when some player's level changes, not when
             // players join.
-            App.SharedEvents.OnAnyPlayerLevelChanged.Subscribe(OnAnyPlayerLevelUp).AddTo(_lifetimeDisposables);
+            App.SharedEvents.OnAnyPlayerLevelChanged.Subscribe(OnAnyPlayerLevelChanged).AddTo(_lifetimeDisposables);
         }
 
-        private void OnAnyPlayerLevelUp(UniRx.Unit noParams)
+        private void OnAnyPlayerLevelChanged(UniRx.Unit noParams)
         {
             _match.AllPlayers.ForEachPair((p1, p2) =>
             {
