@@ -114,12 +114,12 @@ namespace SyvaNix.WelraTro.Scenarios
             // one item.
             if (items == null || items.Count == 0) return;
 
-            var chance = items.Where(s => s.State == ItemStoreState.Unlocked && s.Price <= userData.SoftCurrency.Value && !s.IsOnlyForRealMoney).ToList();
+            var affordableSkins = items.Where(s => s.State == ItemStoreState.Unlocked && s.Price <= userData.SoftCurrency.Value && !s.IsOnlyForRealMoney).ToList();
 
-            if (chance.Count > 0)
+            if (affordableSkins.Count > 0)
             {
                 uiManager.HideCurrentMenu.Execute();
-                uiManager.Store.ShowSkinsAndSelect.Execute(chance.RandomElement().Id);
+                uiManager.Store.ShowSkinsAndSelect.Execute(affordableSkins.RandomElement().Id);
             }
             else
             {
@@ -130,12 +130,12 @@ namespace SyvaNix.WelraTro.Scenarios
 
                 // Real-money skins whose state is below Buying; with none, any skin from the
                 // catalog is offered.
-                var chance2 = items.Where(s => s.IsOnlyForRealMoney && s.State < ItemStoreState.Buying).ToList();
+                var realMoneySkins = items.Where(s => s.IsOnlyForRealMoney && s.State < ItemStoreState.Buying).ToList();
 
                 uiManager.HideCurrentMenu.Execute();
 
-                if (chance2.Count > 0)
-                    uiManager.Store.ShowSkinsAndSelect.Execute(chance2.RandomElement().Id);
+                if (realMoneySkins.Count > 0)
+                    uiManager.Store.ShowSkinsAndSelect.Execute(realMoneySkins.RandomElement().Id);
                 else
                     uiManager.Store.ShowSkinsAndSelect.Execute(items.RandomElement().Id);
             }
