@@ -131,11 +131,11 @@ namespace SyvaNix.WelraTro.Scenarios
             
             if( stats != null && stats.Count > 0 )
             {
-                var cnt = stats
+                var wins = stats
                     .Find(s => s.Name == StatisticNameEnum.Total_MatchesWins.ToString());
                 var played = stats.Find(s => s.Name == StatisticNameEnum.Total_MatchesPlayed.ToString());
 
-                if( (cnt != null && cnt.Value >= 1) || (played != null && played.Value >= 3) )
+                if( (wins != null && wins.Value >= 1) || (played != null && played.Value >= 3) )
                 {
                     var userData = App.Common.Resolve<CUserDataManager>();
                     userData.InformedAboutGameplay.Value = true;
