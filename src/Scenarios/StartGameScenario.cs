@@ -49,10 +49,10 @@ namespace SyvaNix.WelraTro.Scenarios
             mapManager.SpawnPlayer.Execute( playerObject );
             playerManager.InitPlayer.Execute( playerObject );
 
-            var skin = new CustomEventParams();
+            var skinEventParams = new CustomEventParams();
             // This reads SelfPlayer, so it must come after InitPlayer.
-            skin.AddParam("int", (int)playerManager.SelfPlayer.Value.SkinType.Value);
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_GET_SKIN, skin);
+            skinEventParams.AddParam("int", (int)playerManager.SelfPlayer.Value.SkinType.Value);
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_GET_SKIN, skinEventParams);
 
             if( config.Core.Bots.Enabled )
             {
