@@ -114,9 +114,7 @@ namespace SyvaNix.WelraTro.Scenarios
 
         private Scenes GetGameScene( CUserDataManager userData, CConfig config )
         {
-            var scene = config.Dev.OverrideGameScene ? config.Dev.GameScene : userData.SelectedMap.Value;
-
-            return scene;
+            return config.Dev.OverrideGameScene ? config.Dev.GameScene : userData.SelectedMap.Value;
         }
 
         /// <summary>
