@@ -147,8 +147,7 @@ namespace SyvaNix.WelraTro.Systems
             // The coroutine ends on its own once the match state falls below Game.
             while (_match.State.Value >= MatchState.Game)
             {
-                var spawnRadius = _settings.FallRadius;
-                SpawnPiece(spawnRadius);
+                SpawnPiece(_settings.FallRadius);
                 yield return new WaitForSeconds(Random.Range(_settings.FallInterval.x, _settings.FallInterval.y));
             }
         }
