@@ -149,10 +149,8 @@ namespace SyvaNix.WelraTro.Systems
           // A resistance coefficient of 0.25 removes a quarter of the tick damage.
           mass -= mass * _config.Core.PlayersConfig.Levels[player.Level.Value].PoisonResistanceCoeff;
 
-          var temp = player.Points.Value - mass;
-
           // Unlike bombs, fire can take points down to zero, below the level threshold.
-          player.Points.Value = (int) Mathf.Max(0, temp);
+          player.Points.Value = (int) Mathf.Max(0, player.Points.Value - mass);
         });
     }
 
