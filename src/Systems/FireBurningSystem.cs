@@ -143,14 +143,14 @@ namespace SyvaNix.WelraTro.Systems
 
           // Damage scales with the next level's points; at the top level the last level's points
           // are used instead.
-          var mass = (player.Level.Value == _config.Core.PlayersConfig.Levels.Length - 1
+          var hpLoss = (player.Level.Value == _config.Core.PlayersConfig.Levels.Length - 1
                        ? _config.Core.PlayersConfig.Levels.GetLast().Points
                        : _config.Core.PlayersConfig.Levels[player.Level.Value + 1].Points) * _tickDamageRatio;
           // A resistance coefficient of 0.25 removes a quarter of the tick damage.
-          mass -= mass * _config.Core.PlayersConfig.Levels[player.Level.Value].PoisonResistanceCoeff;
+          hpLoss -= hpLoss * _config.Core.PlayersConfig.Levels[player.Level.Value].PoisonResistanceCoeff;
 
           // Unlike bombs, fire can take points down to zero, below the level threshold.
-          player.Points.Value = (int) Mathf.Max(0, player.Points.Value - mass);
+          player.Points.Value = (int) Mathf.Max(0, player.Points.Value - hpLoss);
         });
     }
 
