@@ -186,8 +186,6 @@ namespace SyvaNix.WelraTro.Systems
                     if (vector.sqrMagnitude >= sqrRadius)
                         continue;
 
-                    var distance = vector.magnitude;
-
                     // Food without a Rigidbody is skipped.
                     var rid = food.GetComponent<Rigidbody>();
                     if (rid != null)
