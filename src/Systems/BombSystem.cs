@@ -187,9 +187,9 @@ namespace SyvaNix.WelraTro.Systems
                         continue;
 
                     // Food without a Rigidbody is skipped.
-                    var rid = food.GetComponent<Rigidbody>();
-                    if (rid != null)
-                        rid.AddExplosionForce(
+                    var foodRigidbody = food.GetComponent<Rigidbody>();
+                    if (foodRigidbody != null)
+                        foodRigidbody.AddExplosionForce(
                             bomb.BlastForce / _config.Core.Bombs.FoodAffectDivider,
                             bomb.transform.position,
                             bomb.BlastRadius,
