@@ -49,10 +49,10 @@ namespace SyvaNix.WelraTro.Scenarios
             mapManager.SpawnPlayer.Execute( playerObject );
             playerManager.InitPlayer.Execute( playerObject );
 
-            var skin = new CustomEventParams();
+            var skinEventParams = new CustomEventParams();
             // This reads SelfPlayer, so it must come after InitPlayer.
-            skin.AddParam("int", (int)playerManager.SelfPlayer.Value.SkinType.Value);
-            Analytics.CustomEvent(DevToDevEvents.PLAYER_GET_SKIN, skin);
+            skinEventParams.AddParam("int", (int)playerManager.SelfPlayer.Value.SkinType.Value);
+            Analytics.CustomEvent(DevToDevEvents.PLAYER_GET_SKIN, skinEventParams);
 
             if( config.Core.Bots.Enabled )
             {
@@ -114,9 +114,7 @@ namespace SyvaNix.WelraTro.Scenarios
 
         private Scenes GetGameScene( CUserDataManager userData, CConfig config )
         {
-            var scene = config.Dev.OverrideGameScene ? config.Dev.GameScene : userData.SelectedMap.Value;
-
-            return scene;
+            return config.Dev.OverrideGameScene ? config.Dev.GameScene : userData.SelectedMap.Value;
         }
 
         /// <summary>
@@ -131,11 +129,11 @@ namespace SyvaNix.WelraTro.Scenarios
             
             if( stats != null && stats.Count > 0 )
             {
-                var cnt = stats
+                var wins = stats
                     .Find(s => s.Name == StatisticNameEnum.Total_MatchesWins.ToString());
                 var played = stats.Find(s => s.Name == StatisticNameEnum.Total_MatchesPlayed.ToString());
 
-                if( (cnt != null && cnt.Value >= 1) || (played != null && played.Value >= 3) )
+                if( (wins != null && wins.Value >= 1) || (played != null && played.Value >= 3) )
                 {
                     var userData = App.Common.Resolve<CUserDataManager>();
                     userData.InformedAboutGameplay.Value = true;

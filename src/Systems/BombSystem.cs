@@ -186,12 +186,10 @@ namespace SyvaNix.WelraTro.Systems
                     if (vector.sqrMagnitude >= sqrRadius)
                         continue;
 
-                    var distance = vector.magnitude;
-
                     // Food without a Rigidbody is skipped.
-                    var rid = food.GetComponent<Rigidbody>();
-                    if (rid != null)
-                        rid.AddExplosionForce(
+                    var foodRigidbody = food.GetComponent<Rigidbody>();
+                    if (foodRigidbody != null)
+                        foodRigidbody.AddExplosionForce(
                             bomb.BlastForce / _config.Core.Bombs.FoodAffectDivider,
                             bomb.transform.position,
                             bomb.BlastRadius,
